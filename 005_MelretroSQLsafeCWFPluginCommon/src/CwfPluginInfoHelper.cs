@@ -11,7 +11,7 @@ namespace Melretro.SQLsafe.CWFPlugin.Common
         }
         public void SaveCwfInfo(CwfPluginInfo cwfPluginInfo)
         {
-            _repository.GetCwfInfo();
+            _repository.SaveCwfInfo(cwfPluginInfo);
         }
 
         public CwfPluginInfo GetSavedCwfInfo()

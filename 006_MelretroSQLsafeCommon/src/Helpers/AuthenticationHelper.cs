@@ -391,6 +391,11 @@ namespace Melretro.SQLsafe.Common.Helpers
                     return false;
                 return AuthToken.Equals(other.AuthToken) && Remote.Equals(other.Remote);
             }
+
+            public override int GetHashCode()
+            {
+                return ArgumentHelper.GetHashCode(AuthToken, Remote);
+            }
         }
     }
 }

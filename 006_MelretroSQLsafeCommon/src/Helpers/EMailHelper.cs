@@ -118,7 +118,7 @@ namespace Melretro.SQLsafe.Common.Helpers
                 catch (Exception ex)
                 {
                     string message = string.Format("A problem occurred {0}. {1}", step, ex.Message);
-                    logX.ErrorCall(message);
+                    logX.Error(message);
                     throw new Exception(message);
                 }
             }

@@ -15,6 +15,9 @@ namespace Melretro.SQLsafe.Common.SqlServer
         User,
 
         /// <summary>Windows impersonation. Similar to integrated security, but uses the actual token of a Windows user to perform the impersonation.</summary>
-        IntegratedWindowsImpersonation
+        IntegratedWindowsImpersonation,
+
+        /// <summary>Windows (integrated) security: the same value as <see cref="Integrated"/>.</summary>
+        Windows = Integrated
     }
 }

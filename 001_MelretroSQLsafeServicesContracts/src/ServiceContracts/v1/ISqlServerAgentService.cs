@@ -1,4 +1,6 @@
 using Melretro.SQLsafe.Shared;
+using Melretro.SQLsafe.Common.Helpers;
+using Melretro.SQLsafe.Common.SqlServer;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;

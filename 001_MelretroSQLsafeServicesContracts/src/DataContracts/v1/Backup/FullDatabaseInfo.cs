@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Melretro.SQLsafe.Common.Extensions;
+using Melretro.SQLsafe.Common.SqlServer;
 using Melretro.SQLsafe.Shared.Service.Backup;
 
 namespace Melretro.SQLsafe.Services.Contracts.DataContracts.v1.Backup

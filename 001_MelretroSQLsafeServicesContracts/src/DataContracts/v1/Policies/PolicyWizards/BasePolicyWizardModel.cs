@@ -9,6 +9,7 @@ using Melretro.SQLsafe.Shared;
 using Melretro.SQLsafe.Services.Contracts.DataContracts.v1.Policies.PolicyWizards.Locations;
 using Melretro.SQLsafe.Shared.Service.Backup;
 using Melretro.SQLsafe.Shared.Enums;
+using Melretro.SQLsafe.Common.Helpers;
 
 namespace Melretro.SQLsafe.Services.Contracts.DataContracts.v1.Policies.PolicyWizards
 {
