@@ -11,8 +11,10 @@ using PluginCommon;
 namespace PluginV2ViewToV3ContractAddInSideAdapter
 {
     [AddInAdapter]
-    public partial class PluginV2ViewToV3ContractAddInSideAdapter : ContractBase, IContract
+    public partial class PluginV2ViewToV3ContractAddInSideAdapter : ContractBase, IPluginContract
     {
+        IPluginV2 _view;
+
         /// <summary>
         /// The pipeline builds this adapter around the activated plugin view. _view is kept for the
         /// adapter's lifetime, and every member dereferences it without a null check.
@@ -76,6 +78,9 @@ namespace PluginV2ViewToV3ContractAddInSideAdapter
     /// </summary>
     public class HostObjectContractToViewAddInAdapter : HostObject
     {
+        IHostObjectContract contract;
+        ContractHandle handle;
+
         /// <summary>
         /// Any principal passed to these methods is forwarded as given. Authorization decisions
         /// belong to the host side, not to this adapter.

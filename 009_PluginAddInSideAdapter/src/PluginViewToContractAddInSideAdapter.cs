@@ -14,7 +14,7 @@ namespace PluginAddInSideAdapter
     /// view and calls it through the contract, so every contract member must forward to the view.
     /// </summary>
     [AddInAdapter]
-    public class PluginViewToContractAddInSideAdapter : System.AddIn.Pipeline.ContractBase, System.AddIn.Contract.IContract
+    public class PluginViewToContractAddInSideAdapter : System.AddIn.Pipeline.ContractBase, PluginContract.IPluginContract
     {
         PluginAddInView.IPluginV3 _view;
 
