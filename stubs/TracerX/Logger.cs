@@ -67,6 +67,8 @@ namespace TracerX
 
         public string Name { get; }
 
+        public bool IsDebugEnabled => FileTraceLevel >= TraceLevel.Debug || ConsoleTraceLevel >= TraceLevel.Debug;
+
         private static Logger Root => GetLogger("Root");
 
         public static Logger GetLogger(string name)

@@ -185,7 +185,7 @@ namespace Melretro.CoreServices.Common.Core {
         [Description("Add License of a Product")]
         [OperationContract(AsyncPattern = false)]
         [WebInvoke(Method = "POST", UriTemplate = "/Products/{ProductId}/Licenses?dryRun={dryRun}", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-        License CreateLicense(string productId, CreateLicense license, string dryRun = "false");
+        PluginCommon.License CreateLicense(string productId, CreateLicense license, string dryRun = "false");
 
         #endregion
 

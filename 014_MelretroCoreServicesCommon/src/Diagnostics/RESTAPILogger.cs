@@ -174,7 +174,7 @@ namespace Melretro.CoreServices.Common.Diagnostics
         private bool IsPasswordSensitiveObject(object ob)
         {
             if (ob is CreateProduct || ob is UpdateProduct || ob is ConnectionCredentials
-                 || ob is AddProduct || ob is Dashboard || ob is NotifyProduct
+                 || ob is AddProduct || ob is PluginCommon.Dashboard || ob is NotifyProduct
                  || ob is Product || ob is List<Product>)
             {
                 return true;
