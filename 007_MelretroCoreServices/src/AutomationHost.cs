@@ -641,6 +641,24 @@ namespace Melretro.CoreServices
         }
 
         /// <summary>
+        /// This function is used to Register Product Databases
+        /// </summary>
+        /// <param name="productId">The product identifier.</param>
+        /// <param name="registerproductdatabases">Register Product Databases Object</param>
+        /// <param name="principal">Authenitcation principal object</param>
+        /// <returns>Product Databases Object</returns>
+        public override ProductDatabases RegisterProductDatabases(string productId, RegisterProductDatabases registerproductdatabases, IPrincipal principal)
+        {
+            LogX.InfoFormat("Product with id:{0} is calling RegisterProductDatabases", productId);
+            if (principal == null)
+            {
+                LogX.ErrorFormat("Skipping RegisterProductDatabases for productID= {0}, as User Principal is null", productId);
+                return null;
+            }
+            return _service.RegisterProductDatabases(productId, registerproductdatabases);
+        }
+
+        /// <summary>
         /// Adds the databases to product.
         /// </summary>
         /// <param name="productId">The product identifier.</param>

@@ -386,7 +386,7 @@ namespace Melretro.CoreServices
                     // This lists every password and key setting by name. A new secret setting
                     // belongs in this list too.
                     ObjectLogger.Dump(Log, Properties.Settings.Default, 1, ObjectLogger.SelectApplicationAndUserScopedProperties,
-                                  "ServiceAdminPassword", "EmailPassword", "SSRSPassword", "SqlSaPassword", "TokenSigningKey");
+                                  new[] { "ServiceAdminPassword", "EmailPassword", "SSRSPassword", "SqlSaPassword", "TokenSigningKey" });
                 }
                 catch (Exception e)
                 {

@@ -18,12 +18,10 @@ using System.IdentityModel.Selectors;
 using System.IdentityModel.Tokens;
 using System.Text;
 using Melretro.CoreServices.Properties;
-using Melretro.CoreServices.Common.Exceptions;
 using System.Security.Cryptography;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using Melretro.CoreServices.Common.Helpers;
-using Melretro.CoreServices.Common.Security.AD;
 using System.Diagnostics;
 
 namespace Melretro.CoreServices.Authentication

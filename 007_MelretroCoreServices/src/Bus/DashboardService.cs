@@ -11,7 +11,6 @@ using TracerX;
 using System.ServiceModel.Activation;
 using System.Web;
 using PluginCommon.Filters;
-using Melretro.CoreServices.Common.Authorization;
 using Melretro.CoreServices.Common.Diagnostics.Web;
 using PluginCommon.Authentication;
 using PluginCommon.Attributes;

@@ -12,7 +12,6 @@ using System.Text;
 using Melretro.CoreServices.Common;
 using System.Security.Principal;
 using Melretro.CoreServices.Repository.Helpers;
-using Melretro.CoreServices.Security;
 using System.Data.Common;
 using DetailedAlertsVariables = PluginCommon.DetailedAlertsVariables;
 using PluginCommon.Helpers;
@@ -507,7 +506,7 @@ namespace Melretro.CoreServices.Helpers
         /// </summary>
         /// <param name="filter">Used parameters: Count - number of categories to return, ViewerUserId - user id for sensitive data limitation, InstanceName - instance to limit the alerts to</param>
         /// <returns>List of alert categories with the number of alerts of the severity critical, ok, warning, information, ordered by total number of alerts</returns>
-        internal static IEnumerable<AlertsByCategory> GetAlertsByCategory(Filters.LimitedOutputFilter filter)
+        internal static IEnumerable<AlertsByCategory> GetAlertsByCategory(PluginCommon.Filters.LimitedOutputFilter filter)
         {
             using (LogX.InfoCall("GetAlertsByCategory"))
             {

@@ -425,6 +425,11 @@ namespace Melretro.CoreServices.Helpers
               }
       }
 
+      internal static Product GetProduct(string name, string InstanceName)
+      {
+          return GetProduct(name, InstanceName, null);
+      }
+
       /// <summary>
       /// A null instance name or version is sent as SQL NULL. Returns null when nothing matches,
       /// and only the first row is used.

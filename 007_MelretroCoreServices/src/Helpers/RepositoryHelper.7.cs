@@ -9,13 +9,10 @@ using PluginCommon;
 using System.Data.SqlClient;
 using System.Data;
 using PluginHVA;
-using PluginHVA.Monitoring;
 using System.Configuration;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Net;
-using Melretro.SQLdm.CoreServices;
-using Melretro.SQLdm.CoreServices.Repository.Extensions;
 using Melretro.CoreServices.Common;
 using Melretro.CoreServices.Common.Extensions;
 using System.ServiceModel;
@@ -550,10 +547,10 @@ namespace Melretro.CoreServices.Helpers
                     {
                         foreach(var entry in tabOrders)
                         {
-                            // Each key is sent as @tabOrder and each value as @productId. Both are
-                            // strings converted to int when the parameter is sent.
-                            SqlParameter productId = SqlServerHelper.NewParameter("@productId", System.Data.SqlDbType.Int, entry.Value),
-                                        tabOrder = SqlServerHelper.NewParameter("@tabOrder", System.Data.SqlDbType.Int, entry.Key);
+                            // Each key is sent as @productId and each value as @tabOrder, as GetTabOrder
+                            // returns them. Both are strings converted to int when the parameter is sent.
+                            SqlParameter productId = SqlServerHelper.NewParameter("@productId", System.Data.SqlDbType.Int, entry.Key),
+                                        tabOrder = SqlServerHelper.NewParameter("@tabOrder", System.Data.SqlDbType.Int, entry.Value);
 
                             SqlServerHelper.ExecuteNonQueryStoredProc(connection, "Common.p_UpdateTabOrderOfProduct", productId, tabOrder);
                         }
@@ -661,11 +658,11 @@ namespace Melretro.CoreServices.Helpers
                                     {
                                         productDatabase = CreateProductDatabase(rdr);
                                         // The managed filter is tested only when a database is
-                                        // first seen, against that first row. If op is exactly
-                                        // "or" or managed is empty, every database is kept.
+                                        // first seen, against that first row. If op is "or" (in
+                                        // any case) or managed is empty, every database is kept.
                                         // Otherwise managed must parse as a boolean, and a value
                                         // such as "yes" throws a FormatException.
-                                        if (string.Equals(op, "or") || string.IsNullOrEmpty(managed) || Convert.ToBoolean(managed) == productDatabase.isRegistered)
+                                        if (sqlOp == "or" || string.IsNullOrEmpty(managed) || Convert.ToBoolean(managed) == productDatabase.isRegistered)
                                         {
                                             productDatabases.Add(databaseId, productDatabase);
                                             AddDatabaseInfo(productDatabase, rdr);

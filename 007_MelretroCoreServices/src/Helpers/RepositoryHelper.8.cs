@@ -27,7 +27,7 @@ namespace Melretro.CoreServices.Helpers
             {
                 try
                 {
-                    using (SqlConnection connection = Repository.RepositoryManager.OpenConnection())
+                    using (SqlConnection connection = RepositoryManager.OpenConnection())
                     {
                         // -1 marks that the procedure returned no row.
                         int _newDatabaseId = -1;
@@ -36,23 +36,23 @@ namespace Melretro.CoreServices.Helpers
                         // reach the procedure as "SALES". A null Name throws
                         // NullReferenceException here, before any call.
                         SqlParameter nameParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@Name", SqlDbType.NVarChar, database.Name.ToUpper());
+                            SqlServerHelper.NewParameter("@Name", SqlDbType.NVarChar, database.Name.ToUpper());
                         SqlParameter firstSeenParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@FirstSeen", SqlDbType.DateTime, database.UtcFirstSeen);
+                            SqlServerHelper.NewParameter("@FirstSeen", SqlDbType.DateTime, database.UtcFirstSeen);
                         SqlParameter lastSeenParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@LastSeen", SqlDbType.DateTime, database.UtcLastSeen != null ? (object)database.UtcLastSeen : DBNull.Value);
+                            SqlServerHelper.NewParameter("@LastSeen", SqlDbType.DateTime, database.UtcLastSeen != null ? (object)database.UtcLastSeen : DBNull.Value);
                         SqlParameter ownerParameter =
-                             Repository.Helpers.SqlServerHelper.NewParameter("@Owner", SqlDbType.NVarChar, (object)database.Owner ?? DBNull.Value);
+                             SqlServerHelper.NewParameter("@Owner", SqlDbType.NVarChar, (object)database.Owner ?? DBNull.Value);
                         SqlParameter instanceIDParameter =
-                             Repository.Helpers.SqlServerHelper.NewParameter("@InstanceID", SqlDbType.Int, database.InstanceID);
+                             SqlServerHelper.NewParameter("@InstanceID", SqlDbType.Int, database.InstanceID);
                         SqlParameter productIdParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productId == -1 ? DBNull.Value : (object)productId);
+                            SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productId == -1 ? DBNull.Value : (object)productId);
                         SqlParameter statusParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@Status", SqlDbType.Int, (object)database.Status ?? DBNull.Value);
+                            SqlServerHelper.NewParameter("@Status", SqlDbType.Int, (object)database.Status ?? DBNull.Value);
                         // The reader is disposed before GetDatabase runs, and the connection is
                         // disposed when the outer using ends.
                         using (SqlDataReader reader =
-                            Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                            SqlServerHelper.ExecuteStoredProcedureQueryR(
                                 connection,
                                 "Common.p_CreateDatabase",
                                 nameParameter,
@@ -100,7 +100,7 @@ namespace Melretro.CoreServices.Helpers
             {
                 try
                 {
-                    using (SqlConnection connection = Repository.RepositoryManager.OpenConnection())
+                    using (SqlConnection connection = RepositoryManager.OpenConnection())
                     {
                         StringBuilder xmlDatabases = new StringBuilder();
                         xmlDatabases.Append("<Databases>");
@@ -114,10 +114,10 @@ namespace Melretro.CoreServices.Helpers
                         }
                         xmlDatabases.Append("</Databases>");
                         SqlParameter propertyCategoryNameParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@DatabaseXML", SqlDbType.NVarChar, xmlDatabases.ToString());
+                            SqlServerHelper.NewParameter("@DatabaseXML", SqlDbType.NVarChar, xmlDatabases.ToString());
                         SqlParameter productIdParameter =
-                              Repository.Helpers.SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productId);
-                        Repository.Helpers.SqlServerHelper.ExecuteNonQueryStoredProc(
+                              SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productId);
+                        SqlServerHelper.ExecuteNonQueryStoredProc(
                             connection,
                             "Common.p_UnregisterProductDatabases",
                             propertyCategoryNameParameter,
@@ -141,17 +141,17 @@ namespace Melretro.CoreServices.Helpers
             {
                 try
                 {
-                    using (SqlConnection connection = Repository.RepositoryManager.OpenConnection())
+                    using (SqlConnection connection = RepositoryManager.OpenConnection())
                     {
                         SqlParameter databaseIdParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@DatabaseID", SqlDbType.Int, databaseid);
+                            SqlServerHelper.NewParameter("@DatabaseID", SqlDbType.Int, databaseid);
                         SqlParameter productIdParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productid);
+                            SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productid);
                         SqlParameter statusParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@Status", SqlDbType.Int, (int)status);
+                            SqlServerHelper.NewParameter("@Status", SqlDbType.Int, (int)status);
 
                         using (SqlDataReader reader =
-                            Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                            SqlServerHelper.ExecuteStoredProcedureQueryR(
                                 connection,
                                 "Common.p_RegisterProductDatabase",
                                 databaseIdParameter,
@@ -176,11 +176,11 @@ namespace Melretro.CoreServices.Helpers
                                     product = CreateProductDatabase(reader);
                                 }
                                 AddDatabaseInfo(product, reader);
-                                // The instance comes from the first row of the next result set.
-                                if (reader.NextResult() && reader.Read())
-                                {
-                                    product.Instance = CreateProductInstance(reader);
-                                }
+                            }
+                            // The instance comes from the first row of the next result set.
+                            if (product != null && reader.NextResult() && reader.Read())
+                            {
+                                product.Instance = CreateProductInstance(reader);
                             }
                             return product;
                         }
@@ -242,9 +242,9 @@ namespace Melretro.CoreServices.Helpers
                 {
                     Database database = null;
                     SqlParameter databaseIdParameter =
-                        Repository.Helpers.SqlServerHelper.NewParameter("@DatabaseID", SqlDbType.Int, databaseId);
+                        SqlServerHelper.NewParameter("@DatabaseID", SqlDbType.Int, databaseId);
                     using (SqlDataReader reader =
-                        Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                        SqlServerHelper.ExecuteStoredProcedureQueryR(
                             connection,
                             "Common.p_GetDatabase",
                             databaseIdParameter))
@@ -272,8 +272,8 @@ namespace Melretro.CoreServices.Helpers
                     {
                         Databases databases = new Databases();
                         SqlParameter parameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@InstanceID", SqlDbType.Int, instanceID);
-                        using (SqlDataReader reader = Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                            SqlServerHelper.NewParameter("@InstanceID", SqlDbType.Int, instanceID);
+                        using (SqlDataReader reader = SqlServerHelper.ExecuteStoredProcedureQueryR(
                             connection,
                             "Common.p_GetDatabasesForInstanceID",
                             parameter))
@@ -313,37 +313,37 @@ namespace Melretro.CoreServices.Helpers
                         // not null.
                         License license = new License();
                         SqlParameter productIdParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@ProductId", SqlDbType.Int, createLicense.ProductId);
+                           SqlServerHelper.NewParameter("@ProductId", SqlDbType.Int, createLicense.ProductId);
                         SqlParameter keyStringParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@KeyString", SqlDbType.NVarChar, createLicense.KeyString);
+                           SqlServerHelper.NewParameter("@KeyString", SqlDbType.NVarChar, createLicense.KeyString);
                         SqlParameter repositoryParameter =
-                             Repository.Helpers.SqlServerHelper.NewParameter("@Repository", SqlDbType.NVarChar, createLicense.Repository);
+                             SqlServerHelper.NewParameter("@Repository", SqlDbType.NVarChar, createLicense.Repository);
                         SqlParameter statusParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@Status", SqlDbType.Int, (int)createLicense.Status);
+                            SqlServerHelper.NewParameter("@Status", SqlDbType.Int, (int)createLicense.Status);
                         SqlParameter isTrialParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@IsTrial", SqlDbType.Bit, createLicense.IsTrial);
+                            SqlServerHelper.NewParameter("@IsTrial", SqlDbType.Bit, createLicense.IsTrial);
                         SqlParameter isPermanentParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@IsPermanent", SqlDbType.Bit, createLicense.IsPermanent);
+                            SqlServerHelper.NewParameter("@IsPermanent", SqlDbType.Bit, createLicense.IsPermanent);
                         SqlParameter isEnterpriseParameter =
-                             Repository.Helpers.SqlServerHelper.NewParameter("@IsEnterprise", SqlDbType.Bit, createLicense.IsEnterprise);
+                             SqlServerHelper.NewParameter("@IsEnterprise", SqlDbType.Bit, createLicense.IsEnterprise);
                         SqlParameter isExpirationParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@LicenseAboutToExpire", SqlDbType.Bit, createLicense.LicenseAboutToExpire);
+                            SqlServerHelper.NewParameter("@LicenseAboutToExpire", SqlDbType.Bit, createLicense.LicenseAboutToExpire);
                         SqlParameter expirationParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@Expiration", SqlDbType.DateTime, createLicense.Expiration);
+                           SqlServerHelper.NewParameter("@Expiration", SqlDbType.DateTime, createLicense.Expiration);
                         SqlParameter daysParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@DaysToExpire", SqlDbType.Int, createLicense.DaysToExpire);
+                           SqlServerHelper.NewParameter("@DaysToExpire", SqlDbType.Int, createLicense.DaysToExpire);
                         SqlParameter licenseServerParameter =
-                          Repository.Helpers.SqlServerHelper.NewParameter("@LicensedServers", SqlDbType.Int, createLicense.LicensedServers);
+                          SqlServerHelper.NewParameter("@LicensedServers", SqlDbType.Int, createLicense.LicensedServers);
                         SqlParameter monitorServerParameter =
-                          Repository.Helpers.SqlServerHelper.NewParameter("@MonitoredServers", SqlDbType.Int, createLicense.MonitoredServers);
+                          SqlServerHelper.NewParameter("@MonitoredServers", SqlDbType.Int, createLicense.MonitoredServers);
                         SqlParameter commentParameter =
-                         Repository.Helpers.SqlServerHelper.NewParameter("@Comments", SqlDbType.NVarChar, createLicense.Comment);
+                         SqlServerHelper.NewParameter("@Comments", SqlDbType.NVarChar, createLicense.Comment);
                         SqlParameter restURLParameter =
-                         Repository.Helpers.SqlServerHelper.NewParameter("@RestURL", SqlDbType.NVarChar, createLicense.RestURL);
+                         SqlServerHelper.NewParameter("@RestURL", SqlDbType.NVarChar, createLicense.RestURL);
                         SqlParameter webURLParameter =
-                         Repository.Helpers.SqlServerHelper.NewParameter("@WebURL", SqlDbType.NVarChar, createLicense.WebURL);
+                         SqlServerHelper.NewParameter("@WebURL", SqlDbType.NVarChar, createLicense.WebURL);
                         using (SqlDataReader reader =
-                            Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                            SqlServerHelper.ExecuteStoredProcedureQueryR(
                                 connection,
                                 "Common.p_CreateLicense",
                                 productIdParameter,
@@ -391,7 +391,7 @@ namespace Melretro.CoreServices.Helpers
                     using (SqlConnection connection = RepositoryManager.OpenConnection())
                     {
                         using (SqlDataReader reader =
-                             Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                             SqlServerHelper.ExecuteStoredProcedureQueryR(
                                 connection,
                                "Common.p_GetLicenses"))
                         {
@@ -436,10 +436,10 @@ namespace Melretro.CoreServices.Helpers
                         }
                         concatenatedIDs.Append("</Databases>");
                         SqlParameter xmlParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@DatabasesXML", SqlDbType.NVarChar, concatenatedIDs.ToString());
+                            SqlServerHelper.NewParameter("@DatabasesXML", SqlDbType.NVarChar, concatenatedIDs.ToString());
 
                         using (SqlDataReader reader =
-                             Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                             SqlServerHelper.ExecuteStoredProcedureQueryR(
                                 connection,
                                "Common.p_GetDatabasesForIDs",
                                xmlParameter))
@@ -482,10 +482,10 @@ namespace Melretro.CoreServices.Helpers
                         }
                         concatenatedIDs.Append("</Instances>");
                         SqlParameter xmlParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@InstancesXML", SqlDbType.NVarChar, concatenatedIDs.ToString());
+                            SqlServerHelper.NewParameter("@InstancesXML", SqlDbType.NVarChar, concatenatedIDs.ToString());
 
                         using (SqlDataReader reader =
-                             Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                             SqlServerHelper.ExecuteStoredProcedureQueryR(
                                 connection,
                                "Common.p_GetInstancesForIDs",
                                xmlParameter))
@@ -534,12 +534,12 @@ namespace Melretro.CoreServices.Helpers
                         concatenated.Append("</Users>");
 
                         SqlParameter xmlParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@UsersXML", SqlDbType.NVarChar, concatenated.ToString());
+                            SqlServerHelper.NewParameter("@UsersXML", SqlDbType.NVarChar, concatenated.ToString());
                         SqlParameter pidParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, pid);
+                            SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, pid);
                         SqlParameter dryRunParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@DryRun", SqlDbType.Bit, dryRun);
-                        using (SqlDataReader reader = Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                            SqlServerHelper.NewParameter("@DryRun", SqlDbType.Bit, dryRun);
+                        using (SqlDataReader reader = SqlServerHelper.ExecuteStoredProcedureQueryR(
                             connection,
                             "Common.p_AddUsersToProduct",
                             pidParameter,
@@ -600,21 +600,21 @@ namespace Melretro.CoreServices.Helpers
                     using (SqlConnection connection = RepositoryManager.OpenConnection())
                     {
                         SqlParameter attemptIDParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@attemptID", SqlDbType.Int, attemptID);
+                            SqlServerHelper.NewParameter("@attemptID", SqlDbType.Int, attemptID);
 
                         SqlParameter migrationStatusParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@migrationStatus", SqlDbType.Int, Convert.ToInt32(migrationStatus));
+                            SqlServerHelper.NewParameter("@migrationStatus", SqlDbType.Int, Convert.ToInt32(migrationStatus));
 
                         SqlParameter lastUpdatedOnParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@lastUpdatedOn", SqlDbType.DateTime, DateTime.UtcNow);
+                           SqlServerHelper.NewParameter("@lastUpdatedOn", SqlDbType.DateTime, DateTime.UtcNow);
 
                         SqlParameter resultParameter =
-                         Repository.Helpers.SqlServerHelper.NewParameter("@result", SqlDbType.Text, result);
+                         SqlServerHelper.NewParameter("@result", SqlDbType.Text, result);
 
                         SqlParameter isActiveParameter =
-                         Repository.Helpers.SqlServerHelper.NewParameter("@isActive", SqlDbType.Bit, isActive);
+                         SqlServerHelper.NewParameter("@isActive", SqlDbType.Bit, isActive);
 
-                        Repository.Helpers.SqlServerHelper.ExecuteNonQueryStoredProc(
+                        SqlServerHelper.ExecuteNonQueryStoredProc(
                             connection,
                             "Common.p_UpdateProductMigration",
                             attemptIDParameter,
@@ -646,35 +646,35 @@ namespace Melretro.CoreServices.Helpers
                         // replaces it.
                         string result = "{}";
                         SqlParameter productIDParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@productID", SqlDbType.Int, productID);
+                            SqlServerHelper.NewParameter("@productID", SqlDbType.Int, productID);
 
                         SqlParameter migrationStatusParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@migrationStatus", SqlDbType.Int, migrationStatus);
+                           SqlServerHelper.NewParameter("@migrationStatus", SqlDbType.Int, migrationStatus);
 
                         SqlParameter lastUpdatedOnParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@lastUpdatedOn", SqlDbType.DateTime, DateTime.UtcNow);
+                           SqlServerHelper.NewParameter("@lastUpdatedOn", SqlDbType.DateTime, DateTime.UtcNow);
 
                         SqlParameter migratedByParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@migratedBy", SqlDbType.NVarChar, (object)dashboard.User ?? DBNull.Value);
+                           SqlServerHelper.NewParameter("@migratedBy", SqlDbType.NVarChar, (object)dashboard.User ?? DBNull.Value);
 
                         SqlParameter destinationHostParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@destinationHost", SqlDbType.NVarChar, (object)dashboard.Host ?? DBNull.Value);
+                           SqlServerHelper.NewParameter("@destinationHost", SqlDbType.NVarChar, (object)dashboard.Host ?? DBNull.Value);
 
                         SqlParameter destinationPortParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@destinationPort", SqlDbType.Int, (object)dashboard.Port ?? DBNull.Value);
+                           SqlServerHelper.NewParameter("@destinationPort", SqlDbType.Int, (object)dashboard.Port ?? DBNull.Value);
 
                         SqlParameter resultParameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@result", SqlDbType.Text, result);
+                            SqlServerHelper.NewParameter("@result", SqlDbType.Text, result);
 
                         SqlParameter isActiveParameter =
-                           Repository.Helpers.SqlServerHelper.NewParameter("@isActive", SqlDbType.Bit, isActive);
-                        SqlParameter attemptIDParameter = Repository.Helpers.SqlServerHelper.NewParameter("@attemptID", SqlDbType.Int, DBNull.Value);
+                           SqlServerHelper.NewParameter("@isActive", SqlDbType.Bit, isActive);
+                        SqlParameter attemptIDParameter = SqlServerHelper.NewParameter("@attemptID", SqlDbType.Int, DBNull.Value);
                         // The initial DBNull is only a placeholder; marking the parameter as
                         // Output lets the procedure write the new attempt id into it, and Value
                         // holds that id only after execution.
                         attemptIDParameter.Direction = ParameterDirection.Output;
 
-                        Repository.Helpers.SqlServerHelper.ExecuteNonQueryStoredProc(
+                        SqlServerHelper.ExecuteNonQueryStoredProc(
                             connection,
                             "Common.p_AddProductMigration",
                             productIDParameter,
@@ -718,9 +718,9 @@ namespace Melretro.CoreServices.Helpers
                     using (SqlConnection connection = RepositoryManager.OpenConnection())
                     {
                         SqlParameter productIDPerameter =
-                            Repository.Helpers.SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productID);
+                            SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productID);
 
-                        using (SqlDataReader reader = Repository.Helpers.SqlServerHelper.ExecuteStoredProcedureQueryR(
+                        using (SqlDataReader reader = SqlServerHelper.ExecuteStoredProcedureQueryR(
                             connection,
                             "Common.p_GetUsersAssociatedWithProduct",
                             productIDPerameter))

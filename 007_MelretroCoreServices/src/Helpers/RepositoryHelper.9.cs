@@ -11,7 +11,6 @@ using Melretro.CoreServices.Common.Helpers;
 using Melretro.CoreServices.Repository;
 using Melretro.CoreServices.Repository.Helpers;
 using PluginCommon;
-using PluginHVA.Exceptions;
 using Tag = PluginCommon.Tag;
 
 #endregion

@@ -12,12 +12,8 @@ using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using System.ServiceProcess;
 using System.Text;
-using PluginHVA.Infrastructure;
 using Melretro.CoreServices.Common;
-using Melretro.CoreServices.Common.Context;
 using Melretro.CoreServices.Common.Extensions;
-using Melretro.CoreServices.Common.Utility;
-using Melretro.CoreServices.Common.Web;
 using Melretro.CoreServices.Repository;
 using Melretro.CoreServices.Repository.Helpers;
 using PluginCommon;
@@ -43,7 +39,7 @@ namespace Melretro.CoreServices.Helpers
             {
                 var builderstr = SqlServerHelper.BuildConnectionString(RepositoryManager.ConnectionInfo);
                 var builder = new SqlConnectionStringBuilder(builderstr);
-                if (authType == AuthType.SQL)
+                if (authType == AuthType.Sql)
                 {
                     builder.IntegratedSecurity = false;
                     builder.UserID = user;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Melretro.CoreServices.Repository;
+using Melretro.CoreServices.Repository.Helpers;
 using System.Data.SqlClient;
 using PluginCommon.Repository.Helpers;
 

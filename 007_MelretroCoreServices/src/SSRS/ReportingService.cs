@@ -5,6 +5,7 @@ using System.Net;
 using System.Web.Services.Protocols;
 using Microsoft.SqlServer.ReportingServices2010;
 using Microsoft.SqlServer.ReportingExecutionServices2005;
+using Role = Microsoft.SqlServer.ReportingServices2010.Role;
 using Melretro.CoreServices.Common;
 using PluginCommon;
 using TracerX;
