@@ -1,9 +1,12 @@
 #!/usr/bin/env bash
-# Builds the solution and runs the xunit tests (net48, through Mono); ends with the line "N passed, N failed".
+# Builds the solution, starts the SQL Server stand-in that holds the repository (stubs/SqlServer/start.sh), runs the
+# xunit tests (net48, through Mono), stops the stand-in; ends with the line "N passed, N failed".
 set -uo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 dotnet build Melretro.slnx -nologo -v q -clp:ErrorsOnly || { echo "0 passed, 1 failed"; exit 1; }
+bash stubs/SqlServer/start.sh >/dev/null || { echo "0 passed, 1 failed"; exit 1; }
+trap 'bash stubs/SqlServer/start.sh stop >/dev/null' EXIT
 out=$(mktemp)
 dotnet test tests/Tests.csproj --no-build -nologo 2>&1 | tee "$out"
 status=${PIPESTATUS[0]}
