@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests reach the internal repository helpers.
+[assembly: InternalsVisibleTo("Melretro.Tests")]
