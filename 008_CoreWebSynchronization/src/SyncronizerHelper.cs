@@ -104,8 +104,7 @@ namespace CoreWebSynchronization
                Status = GetLicenseStatus(licToken)
             };
             // DateTime.MaxValue is past the range a SQL datetime can hold, so it is clamped to
-            // SqlDateTime.MaxValue, 9999-12-31 23:59:59.997. A token with no expiry date, however,
-            // gets DateTime.MaxValue unclamped.
+            // SqlDateTime.MaxValue, 9999-12-31 23:59:59.997, as is a token with no expiry date.
             if (licToken.ExpirationDate.HasValue)
             {
                 licenseCoreInfo.Expiration = (licToken.ExpirationDate == DateTime.MaxValue) ?
@@ -114,7 +113,7 @@ namespace CoreWebSynchronization
             }
             else
             {
-                licenseCoreInfo.Expiration = DateTime.MaxValue;
+                licenseCoreInfo.Expiration = System.Data.SqlTypes.SqlDateTime.MaxValue.Value;
             }
             return licenseCoreInfo;
         }

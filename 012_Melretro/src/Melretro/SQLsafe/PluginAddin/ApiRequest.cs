@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
-using SQLInventoryManagerAddIn;
 
 namespace Melretro.SQLsafe.PluginAddin
 {

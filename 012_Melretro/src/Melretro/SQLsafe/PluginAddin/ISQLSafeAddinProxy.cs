@@ -12,7 +12,7 @@ namespace Melretro.SQLsafe.PluginAddin
         /// Only GET takes no body; WebInvoke with Method "GET" is accepted in place of WebGet.
         /// </summary>
         [Description("Proxy API to all SQLSafe API's")]
-        [OperationContract(AsyncPattern = false), WebInvoke(Method = "GET", UriTemplate = "/*", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
+        [OperationContract(AsyncPattern = false), WebInvoke(Method = "GET", UriTemplate = "*", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         Stream GETAPI();
 
         /// <summary>
@@ -20,15 +20,15 @@ namespace Melretro.SQLsafe.PluginAddin
         /// RequestFormat is Json.
         /// </summary>
         [Description("Proxy API to all SQLSafe API's")]
-        [OperationContract(AsyncPattern = false), WebInvoke(Method = "POST", UriTemplate = "/*", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
+        [OperationContract(AsyncPattern = false), WebInvoke(Method = "POST", UriTemplate = "*", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         Stream POSTAPI(Stream streamdata);
 
         [Description("Proxy API to all SQLSafe API's")]
-        [OperationContract(AsyncPattern = false), WebInvoke(Method = "PUT", UriTemplate = "/*", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
+        [OperationContract(AsyncPattern = false), WebInvoke(Method = "PUT", UriTemplate = "*", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         Stream PUTAPI(Stream streamdata);
 
         [Description("Proxy API to all SQLSafe API's")]
-        [OperationContract(AsyncPattern = false), WebInvoke(Method = "DELETE", UriTemplate = "/*", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
+        [OperationContract(AsyncPattern = false), WebInvoke(Method = "DELETE", UriTemplate = "*", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         Stream DELETEAPI(Stream streamdata);
     }
 }
