@@ -402,7 +402,7 @@ namespace Melretro.CoreServices
                     var policyList = new List<IAuthorizationPolicy>();
                     policyList.Add(new CustomAuthorizationPolicy());
 
-                    _authHost.Authentication.ServiceAuthenticationManager = new CustomAuthenticationManager();
+                    HostAuthentication.SetServiceAuthenticationManager(_authHost, new CustomAuthenticationManager());
                     _authHost.Authorization.ServiceAuthorizationManager = new CustomAuthorizationManager();
                     _authHost.Authorization.ExternalAuthorizationPolicies = policyList.AsReadOnly();
 
@@ -444,7 +444,7 @@ namespace Melretro.CoreServices
                     // is on. The authentication host always gets them.
                     if (Melretro.CoreServices.Properties.Settings.Default.EnableSecurity)
                     {
-                        _busHost.Authentication.ServiceAuthenticationManager = new CustomAuthenticationManager();
+                        HostAuthentication.SetServiceAuthenticationManager(_busHost, new CustomAuthenticationManager());
                         _busHost.Authorization.ServiceAuthorizationManager = new CustomAuthorizationManager();
                         _busHost.Authorization.ExternalAuthorizationPolicies = policyList.AsReadOnly();
                     }
@@ -465,7 +465,7 @@ namespace Melretro.CoreServices
                     });
                     if (Melretro.CoreServices.Properties.Settings.Default.EnableSecurity)
                     {
-                        _dashboardHost.Authentication.ServiceAuthenticationManager = new CustomAuthenticationManager();
+                        HostAuthentication.SetServiceAuthenticationManager(_dashboardHost, new CustomAuthenticationManager());
                         _dashboardHost.Authorization.ServiceAuthorizationManager = new CustomAuthorizationManager();
                         _dashboardHost.Authorization.ExternalAuthorizationPolicies = policyList.AsReadOnly();
                     }

@@ -21,7 +21,7 @@ using TracerX;
 
 namespace Melretro.CoreServices.Authentication
 {
-    public class CustomAuthenticationManager : ServiceAuthenticationManager
+    public class CustomAuthenticationManager : AuthenticationManagerBase
     {
         private static readonly Logger LogX = Logger.GetLogger("CustomAuthenticationManager");
         private static Dictionary<string, CachedCredential> cache = new Dictionary<string, CachedCredential>();
@@ -654,7 +654,7 @@ namespace Melretro.CoreServices.Authentication
                         stopWatch.Restart();
                         impersonationContext.RunAs(() =>
                                                        {
-                                                           nativeGroups = GetGroups(WindowsIdentity.GetCurrent().Token).ToArray();
+                                                           nativeGroups = WebHelper.getGroups(domain + "\\" + userName).ToArray();
                                                        });
 
                         LogX.DebugFormat("Time taken to get native groups of the user : {0}", stopWatch.Elapsed.Milliseconds);

@@ -74,7 +74,7 @@ namespace Melretro.CoreServices.Authentication
         {
             WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.Forbidden;
             WebOperationContext.Current.OutgoingResponse.StatusDescription = "User is not authorized.";
-            throw new WebFaultException(HttpStatusCode.Forbidden);
+            throw new Common.CoreWebFaultException(HttpStatusCode.Forbidden, "User is not authorized.");
         }
 
         private List<Claim> GetRoleClaims(UserPrincipal principal)

@@ -360,7 +360,7 @@ namespace Melretro.CoreServices.Helpers
                     LogX.DebugFormat("Copying PluginCommon From {0} To {1}", AppDomain.CurrentDomain.BaseDirectory, folder);
 
                     //don't overwrite if already exists. Throw exception in that case
-                    File.Copy(AppDomain.CurrentDomain.BaseDirectory + "PluginCommon.dll", folder + @"\PluginCommon.dll", false);
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginCommon.dll"), folder + @"\PluginCommon.dll", false);
                 }
                 catch (IOException ex)
                 {

@@ -9,7 +9,7 @@ using Melretro.CoreServices.Common;
 using PluginCommon;
 using PluginCommon.Authentication;
 using TracerX;
-using AccountManagement = System.DirectoryServices.AccountManagement;
+using WindowsAccounts;
 
 namespace Melretro.CoreServices.Helpers
 {
@@ -92,9 +92,8 @@ namespace Melretro.CoreServices.Helpers
         }
 
         /// <summary>
-        /// The Windows groups (DOMAIN\group, sorted) the account belongs to, looked up in its domain, or
-        /// in this machine's accounts when the domain is the machine name. A failed lookup is logged
-        /// and gives no groups.
+        /// The Windows groups (DOMAIN\group, sorted) the account belongs to, from the stand-in account
+        /// store that takes the place of Windows accounts here. A failed lookup is logged and gives no groups.
         /// </summary>
         internal static List<string> getGroups(string account)
         {
@@ -103,7 +102,7 @@ namespace Melretro.CoreServices.Helpers
                 var groups = new List<string>();
                 try
                 {
-                    groups.AddRange(GetAuthorizationGroups(account));
+                    groups.AddRange(AccountStore.GetGroups(account));
                 }
                 catch (Exception ex)
                 {
@@ -112,22 +111,6 @@ namespace Melretro.CoreServices.Helpers
                 }
                 groups.Sort();
                 return groups;
-            }
-        }
-
-        private static List<string> GetAuthorizationGroups(string account)
-        {
-            var parts = account.Split('\\');
-            var local = parts.Length != 2 || string.Equals(parts[0], Environment.MachineName, StringComparison.OrdinalIgnoreCase);
-            using (var context = local ? new AccountManagement.PrincipalContext(AccountManagement.ContextType.Machine)
-                                       : new AccountManagement.PrincipalContext(AccountManagement.ContextType.Domain, parts[0]))
-            using (var principal = AccountManagement.UserPrincipal.FindByIdentity(context, account))
-            {
-                if (principal == null)
-                    return new List<string>();
-                return principal.GetAuthorizationGroups()
-                    .Select(g => g.Sid.Translate(typeof(NTAccount)).ToString())
-                    .ToList();
             }
         }
 

@@ -80,10 +80,10 @@ namespace Melretro.CoreServices.Common.Diagnostics
 
         public bool HandleError(Exception error)
         {
-            // Returns before any work when debug logging is off; true still tells WCF the error
-            // has been handled.
+            // Returns before any work when debug logging is off; false, as below, lets the fault
+            // be sent (Mono drops the reply of an error outside an operation on true).
             if (!LogX.IsDebugEnabled)
-                return true;
+                return false;
 
             DateTime endTime = DateTime.Now;
             string operationName = null;
@@ -116,7 +116,7 @@ namespace Melretro.CoreServices.Common.Diagnostics
                     LogX.DebugFormat("{0} - Exited with an Exception at {1}. Exception: {2}", operationName, endTime.ToString("yyyy-MM-dd HH:mm:ss.fff"), error.Message);
                 }
             }
-            return true;
+            return false;
         }
 
         /// <summary>

@@ -24,7 +24,8 @@ namespace Melretro.CoreServices.Common.Diagnostics.Web
       private static Logger _logX = Logger.GetLogger("ErrorHandler");
 
       /// <summary>
-      /// Logs the exception then returns true indicating that the error has been handled.
+      /// Logs the exception then returns false: the fault ProvideFault makes is still sent. Mono writes no
+      /// reply at all for an error outside an operation once a handler returns true.
       /// </summary>
       /// <param name="x">The exception thrown by the WCF method called.</param>
       public bool HandleError(Exception x)
@@ -33,7 +34,7 @@ namespace Melretro.CoreServices.Common.Diagnostics.Web
          {
             ExceptionLogger.Log(_logX, "Exception:", x);
 
-            return true;
+            return false;
          }
       }
 
@@ -69,11 +70,12 @@ namespace Melretro.CoreServices.Common.Diagnostics.Web
 
                fault.Properties.Add(WebBodyFormatMessageProperty.Name, jsonFormat);
 
-               if (error is WebFaultException)
+               var statusCode = error.GetType().GetProperty("StatusCode");
+               if (statusCode != null)
                {
-                  // We know this is safe because of the condition in the if statement
+                  // A WebFaultException<T>: its StatusCode, read like Detail above
 
-                  httpResponseMessage = new HttpResponseMessageProperty { StatusCode = ((WebFaultException)error).StatusCode };
+                  httpResponseMessage = new HttpResponseMessageProperty { StatusCode = (HttpStatusCode)statusCode.GetValue(error, null) };
                }
                else
                {
@@ -126,11 +128,17 @@ namespace Melretro.CoreServices.Common.Diagnostics.Web
 
          // Standard server error
 
-         if (error is WebFaultException)
+         if (error is CoreWebFaultException)
          {
             // We know this is safe because of the condition in the if statement
 
-            httpResponseMessage.StatusCode = ((WebFaultException)error).StatusCode;
+            httpResponseMessage.StatusCode = ((CoreWebFaultException)error).StatusCode;
+         }
+         else if (error is EndpointNotFoundException)
+         {
+            // Mono's answer to a URL that no operation matches; .NET answers it 404 before any error handler.
+
+            httpResponseMessage.StatusCode = HttpStatusCode.NotFound;
          }
          else
          {
