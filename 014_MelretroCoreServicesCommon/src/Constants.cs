@@ -66,10 +66,11 @@ namespace Melretro.CoreServices.Common
             get { return BaseUrl + "/Dashboard"; }
         }
 
-        /// <summary>An add-in serves its product under ProductBaseUrl + the product's RestURL (e.g. "/SqlSafeRestService").</summary>
+        /// <summary>An add-in serves its product under ProductBaseUrl + the product's RestURL (e.g. "/SqlSafeRestService"),
+        /// and reads the product id from the path segment after it, so the base has no path.</summary>
         public static string ProductBaseUrl
         {
-            get { return BaseUrl + "/Products"; }
+            get { return string.Format("http://{0}:{1}", CWFHostName, ServicePort); }
         }
 
         public static string ProductMinCwfConfigFile
