@@ -19,7 +19,7 @@ namespace Melretro.Tests.CoreServicesCommon
                 string baseUrl = "http://" + Environment.MachineName + ":9393/MelretroCoreServices/v1";
                 Assert.Equal(baseUrl, Constants.BaseUrl);
                 Assert.Equal(baseUrl + "/Dashboard", Constants.DashboardUrl);
-                Assert.Equal(baseUrl + "/Products", Constants.ProductBaseUrl);
+                Assert.Equal("http://" + Environment.MachineName + ":9393", Constants.ProductBaseUrl);
             }
             finally
             {
