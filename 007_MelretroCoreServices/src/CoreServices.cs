@@ -159,13 +159,6 @@ namespace Melretro.CoreServices
                         InitializeRepository();
                         CleanUpBeforeStart();
 
-                        // Not awaited. The cache refresh runs alongside startup and keeps looping
-                        // on its own.
-                        Task.Factory.StartNew(() => 
-                            {
-                                UpdateGroupCache();
-                            });
-
                         var sw = new Stopwatch();
                         sw.Start();
                         StartWebServices();                                                
@@ -186,6 +179,12 @@ namespace Melretro.CoreServices
                         using (Task task = Task.Factory.StartNew(Initialize, cancellationToken))
                         {
                             _workTask = task;
+                            // Not awaited. The cache refresh waits for this Initialize and keeps
+                            // looping on its own.
+                            Task.Factory.StartNew(() => 
+                                {
+                                    UpdateGroupCache();
+                                });
                             task.Wait(cancellationToken);
                         }
 
@@ -260,6 +259,13 @@ namespace Melretro.CoreServices
             // Passes the service token so repository setup can be abandoned when the service
             // stops.
             RepositoryManager.Initialize(Constants.RepositoryHost, Constants.RepositoryDatabase, _serviceCancellationToken.Token, true);
+
+            // The report server (SSRS) settings are kept in the repository's configuration, one key each.
+            Constants.SSRSEnabled = Convert.ToBoolean(RepositoryHelper.GetProductConfig("SSRSEnabled"));
+            Constants.SSRSWebserviceUrl = RepositoryHelper.GetProductConfig("SSRSWebserviceUrl");
+            Constants.SSRSReportManagerUrl = RepositoryHelper.GetProductConfig("SSRSReportManagerUrl");
+            Constants.SSRSUsername = RepositoryHelper.GetProductConfig("SSRSUsername");
+            Constants.SSRSPassword = RepositoryHelper.GetProductConfig("SSRSPassword");
         }
         internal void Initialize()
         {
@@ -541,9 +547,8 @@ namespace Melretro.CoreServices
             {
                 var token = new CancellationTokenSource();
                 var cancellationToken = token.Token;
-                // The first cache load waits for Initialize to finish.
-                using (var task = Task.Factory.StartNew(Initialize, cancellationToken))
-                    task.Wait(cancellationToken);
+                // The first cache load waits for Run's Initialize to finish.
+                _workTask.Wait(cancellationToken);
                 
                 var waitHandle = cancellationToken.WaitHandle;
                 while (true)

@@ -371,6 +371,7 @@ namespace Melretro.CoreServices
                     Constants.EmailUserName = Properties.Settings.Default.EmailUserName;
                     Constants.EmailPassword = Properties.Settings.Default.EmailPassword;
                     Constants.GroomingPeriod = Properties.Settings.Default.GroomingPeriod;
+                    Constants.InstanceDeletionInterval = Properties.Settings.Default.InstanceDeletionInterval;
                     Constants.InitialUsers = Properties.Settings.Default.InitialUsers;
                     Constants.CacheExpiryInMinutes = Properties.Settings.Default.CacheExpiryInMinutes;
                     Constants.WebApplicationRestartPort = Properties.Settings.Default.WebApplicationRestartPort;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -22,7 +23,15 @@ namespace Melretro.Tests.CoreServicesHosts
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "coreservices-test-" + Guid.NewGuid().ToString("N"));
 
-        public CoreServicesProcess()
+        public CoreServicesProcess() : this(null)
+        {
+        }
+
+        /// <summary>
+        /// With these settings (name to value) replaced in the service's exe.config; without waitUntilUp it returns
+        /// as soon as the process is started.
+        /// </summary>
+        internal CoreServicesProcess(IDictionary<string, string> settings, bool waitUntilUp = true)
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "007_MelretroCoreServices")))
@@ -35,7 +44,10 @@ namespace Melretro.Tests.CoreServicesHosts
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var config = Path.Combine(app, "Melretro.CoreServices.exe.config");
-            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "(name=\"ServicePort\"[^>]*>\\s*<value>)\\d+", "${1}" + port));
+            var text = Regex.Replace(File.ReadAllText(config), "(name=\"ServicePort\"[^>]*>\\s*<value>)\\d+", "${1}" + port);
+            foreach (var setting in settings ?? new Dictionary<string, string>())
+                text = Regex.Replace(text, "(name=\"" + setting.Key + "\"[^>]*>\\s*<value>)[^<]*", "${1}" + setting.Value);
+            File.WriteAllText(config, text);
             BaseUrl = "http://127.0.0.1:" + port + "/MelretroCoreServices/v1";
 
             var sqlPort = Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_PORT") ?? "14330";
@@ -48,7 +60,7 @@ namespace Melretro.Tests.CoreServicesHosts
             Process = Process.Start(start);
 
             // Up once the bus answers at all (403 without an Authorization header).
-            for (var i = 0; Get("/Version", null) == 0; i++)
+            for (var i = 0; waitUntilUp && Get("/Version", null) == 0; i++)
             {
                 if (Process.HasExited || i == 120)
                 {
@@ -96,6 +108,13 @@ namespace Melretro.Tests.CoreServicesHosts
                 body = null;
                 return 0;
             }
+        }
+
+        /// <summary>What the service has written to its log (Logs/*.log in its folder) so far.</summary>
+        public string ReadLog()
+        {
+            var logs = Path.Combine(_dir, "app", "Logs");
+            return Directory.Exists(logs) ? string.Concat(Directory.GetFiles(logs, "*.log").Select(File.ReadAllText)) : "";
         }
 
         /// <summary>Sends SIGTERM, as a service manager stops it; true when it has exited within the time.</summary>

@@ -49,10 +49,10 @@ namespace Melretro.Tests.CoreServicesHosts
             int id = Inventory.IdOf(_service.Call(_token, HttpMethod.Post, "/Instances?productId=" + product, "[{\"Name\":\"" + name + "\",\"Status\":2}]"), name);
             _service.Call(_token, HttpMethod.Delete, "/Instances/" + id, null, 500);
 
-            // The status operation takes no body, but Mono's WCF ends the process on a POST with an empty one.
+            // The status operation takes no body.
             string status = "/Products/" + product + "/Instances/" + id + "/Status/";
-            _service.Call(_token, HttpMethod.Post, status + "Bogus", "{}", 400);
-            _service.Call(_token, HttpMethod.Post, status + "Unmanaged", "{}");
+            _service.Call(_token, HttpMethod.Post, status + "Bogus", "", 400);
+            _service.Call(_token, HttpMethod.Post, status + "Unmanaged", "");
             Assert.Contains(name, _service.Call(_token, HttpMethod.Post, "/Instances/Search", "{\"ProductID\":" + product + ",\"InstanceStatus\":\"1\"}"));
 
             _service.Call(_token, HttpMethod.Delete, "/Instances/" + id);

@@ -13,7 +13,8 @@ namespace Melretro.CoreServices.Common.Diagnostics.Web
    {
       #region IEndpointBehavior
 
-      public void Validate(ServiceEndpoint endpoint) { }
+      // On Mono, requests are read so that the error handlers answer what goes wrong (MonoRequestReading).
+      public void Validate(ServiceEndpoint endpoint) { MonoRequestReading.Apply(endpoint); }
 
       public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
 
