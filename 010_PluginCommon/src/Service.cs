@@ -4,7 +4,8 @@ using System.Runtime.Serialization;
 namespace PluginCommon
 {
     /// <summary>
-    /// An invitation mail: recipients (comma list), subject and body.
+    /// An invitation mail: recipients (comma or semicolon list) and the console address that the
+    /// EmailMessage setting names ({0}); subject and text come from the settings.
     /// </summary>
     [Serializable]
     [DataContract(Namespace = Constants.ContractURI)]
@@ -13,11 +14,13 @@ namespace PluginCommon
         [DataMember(Order = 1)]
         public string To { get; set; }
         [DataMember(Order = 2)]
-        public string Subject { get; set; }
-        [DataMember(Order = 3)]
-        public string Body { get; set; }
+        public string ConsoleUrl { get; set; }
     }
 
+    /// <summary>
+    /// Status "Running" when the repository answers, otherwise why it does not; Version of the
+    /// service, RepositoryVersion from the repository (null when it does not answer).
+    /// </summary>
     [Serializable]
     [DataContract(Namespace = Constants.ContractURI)]
     public class GetServiceStatusResponse
@@ -26,5 +29,7 @@ namespace PluginCommon
         public string Status { get; set; }
         [DataMember(Order = 2)]
         public string Version { get; set; }
+        [DataMember(Order = 3)]
+        public string RepositoryVersion { get; set; }
     }
 }

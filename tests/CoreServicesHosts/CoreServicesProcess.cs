@@ -46,7 +46,7 @@ namespace Melretro.Tests.CoreServicesHosts
             var config = Path.Combine(app, "Melretro.CoreServices.exe.config");
             var text = Regex.Replace(File.ReadAllText(config), "(name=\"ServicePort\"[^>]*>\\s*<value>)\\d+", "${1}" + port);
             foreach (var setting in settings ?? new Dictionary<string, string>())
-                text = Regex.Replace(text, "(name=\"" + setting.Key + "\"[^>]*>\\s*<value>)[^<]*", "${1}" + setting.Value);
+                text = Regex.Replace(text, "(name=\"" + setting.Key + "\"[^>]*>\\s*<value)(?: />|>[^<]*</value>)", "${1}>" + setting.Value + "</value>");
             File.WriteAllText(config, text);
             BaseUrl = "http://127.0.0.1:" + port + "/MelretroCoreServices/v1";
 

@@ -7,9 +7,8 @@ namespace Melretro.Tests.CoreServicesHosts
 {
     /// <summary>
     /// Shared by the alert, instance, database and licence tests: the administrator's bus token, a product of the
-    /// test's own, and requests that must succeed. The product upload operations are not implemented yet, so the
-    /// product is registered the way the Repository tests do it, through RepositoryHelper.CreateProduct in the
-    /// repository that the service runs on.
+    /// test's own, and requests that must succeed. The product needs no add-in, so it is registered the way the
+    /// Repository tests do it, through RepositoryHelper.CreateProduct in the repository that the service runs on.
     /// </summary>
     internal static class Inventory
     {

@@ -5,8 +5,11 @@ using System.Net;
 using System.Reflection;
 using System.Security.Principal;
 using System.ServiceModel;
+using System.Text;
+using System.Text.RegularExpressions;
 using Melretro.CoreServices.Common;
 using Melretro.CoreServices.Common.Core;
+using Melretro.CoreServices.Common.Helpers;
 using Melretro.CoreServices.Helpers;
 using Melretro.CoreServices.Helpers.Interfaces;
 using PluginCommon;
@@ -224,28 +227,162 @@ namespace Melretro.CoreServices.Bus
             return Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
 
+        /// <summary>
+        /// The hosts answer if this does; Status tells whether the repository does too.
+        /// </summary>
         public GetServiceStatusResponse GetServiceStatus()
         {
-            throw NotImplemented("GetServiceStatus");
+            var status = new GetServiceStatusResponse { Version = GetVersion() };
+            try
+            {
+                status.RepositoryVersion = RepositoryHelper.GetCWFVersion();
+                status.Status = "Running";
+            }
+            catch (Exception ex)
+            {
+                LogX.Error("The repository does not answer.", ex);
+                status.Status = "Repository unavailable: " + ex.Message;
+            }
+            return status;
         }
         #endregion
 
-        #region Product upload, registration, migration and discovery (not implemented yet)
+        #region Product upload and registration
+        /// <summary>
+        /// Registers the product uploaded as 005 HttpWrapper.MultipartFormDataPost sends it (ReadUpload):
+        /// its bundle is deployed and its add-in started.
+        /// </summary>
         public Product CreateProduct(Stream data, string displayName = null)
         {
-            throw NotImplemented("CreateProduct");
+            return Register(data, displayName, false);
         }
 
+        /// <summary>
+        /// A loosely registered product is a redirectable one: it has no add-in, so the bundle is optional.
+        /// </summary>
         public Product RegisterProductLoosely(Stream data, string displayName = null)
         {
-            throw NotImplemented("RegisterProductLoosely");
+            return Register(data, displayName, true);
         }
 
+        /// <summary>
+        /// Deploys the new bundle and moves the product's endpoint from the add-in of its old version to
+        /// the add-in of the new one.
+        /// </summary>
         public Product UpgradeProduct(Stream data, string productId)
         {
-            throw NotImplemented("UpgradeProduct");
+            var current = GetProduct(productId);
+            string zipName;
+            var upgrade = ReadUpload<UpgradeProduct>(data, true, out zipName);
+            try
+            {
+                upgrade.JarFile = Deployed("Jars", upgrade.JarFile);
+                upgrade.WarFilePath = Deployed("War", upgrade.WarFilePath);
+                DirectoryOperations.ProductExtracter(zipName, upgrade.IsWarEnabled, upgrade.IsSelfHosted);
+                // As ProductCleanupHelper does: the old version's add-in is shut down unless it serves other products.
+                if (!current.IsSelfHosted && RepositoryHelper.GetCountOfProductsByNameAndVersion(current.Name, current.Version) > 1)
+                    Productplugins.Instance.StopProductWebServices(productId, current.Name, current.Version);
+                else if (!current.IsSelfHosted)
+                    Productplugins.Instance.DeactivateToken(productId, current.Name, current.Version);
+                return Started(RepositoryHelper.UpgradeProduct(upgrade, current.Id));
+            }
+            finally
+            {
+                DirectoryOperations.DeleteZipDirectory(zipName);
+            }
         }
 
+        private static Product Register(Stream data, string displayName, bool loosely)
+        {
+            string zipName;
+            var product = ReadUpload<CreateProduct>(data, !loosely, out zipName);
+            try
+            {
+                if (displayName != null)
+                    product.InstanceName = displayName;
+                if (loosely)
+                    product.IsRedirectable = 1;
+                product.RegisteringUser = CurrentUser.Account;
+                product.RegistrationDateTime = DateTime.UtcNow;
+                product.JarFile = Deployed("Jars", product.JarFile);
+                product.WarFilePath = Deployed("War", product.WarFilePath);
+                if (zipName != null)
+                    DirectoryOperations.ProductExtracter(zipName, product.IsWarEnabled, product.IsSelfHosted);
+                return Started(RepositoryHelper.CreateProduct(product));
+            }
+            finally
+            {
+                if (zipName != null)
+                    DirectoryOperations.DeleteZipDirectory(zipName);
+            }
+        }
+
+        /// <summary>
+        /// The product with its auth token; its add-in is started unless it is self-hosted or redirectable.
+        /// </summary>
+        private static Product Started(Product product)
+        {
+            ProductInfoProvider.SetProductAuthToken(product);
+            if (!product.IsSelfHosted && !product.IsRedirectable)
+                Productplugins.Instance.StartAddIns(product);
+            return product;
+        }
+
+        /// <summary>
+        /// Where ProductExtracter copies the bundle's jar or war file (folder "Jars" or "War"); the
+        /// product keeps that path (ProductCleanupHelper, CreateProductZip read the file there).
+        /// </summary>
+        private static string Deployed(string folder, string file)
+        {
+            return string.IsNullOrEmpty(file) ? file
+                : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProductPlugins", folder, DirectoryOperations.GetJarFileName(file));
+        }
+
+        /// <summary>
+        /// Reads the multipart/form-data body that 005 HttpWrapper.MultipartFormDataPost writes. The part
+        /// with a file name is the bundle, {MELRETRO_NAME}_{PRODUCT_NAME}-{PRODUCT_VERSION}.zip holding
+        /// that folder with AddIns, Jars (and War): it is saved in the base directory, where
+        /// DirectoryOperations takes it by that name (zipName, null without one). The other part is the
+        /// product's JSON.
+        /// </summary>
+        private static T ReadUpload<T>(Stream data, bool bundleRequired, out string zipName) where T : class
+        {
+            byte[] body = Misc.ToByteArray(data), crlf = Encoding.UTF8.GetBytes("\r\n"), headersEnd = Encoding.UTF8.GetBytes("\r\n\r\n");
+            int end = body.Length == 0 ? -1 : Misc.IndexOf(body, crlf, 0), zipAt = 0, zipLength = 0;
+            T value = null;
+            zipName = null;
+            if (end > 0)
+            {
+                byte[] delimiter = Encoding.UTF8.GetBytes("\r\n" + Encoding.UTF8.GetString(body, 0, end));
+                for (int start = end + 2, next; start < body.Length && (next = Misc.IndexOf(body, delimiter, start)) != -1; start = next + delimiter.Length + 2)
+                {
+                    int content = Misc.IndexOf(body, headersEnd, start) + headersEnd.Length;
+                    if (content < headersEnd.Length || content > next)
+                        break;
+                    var file = Regex.Match(Encoding.UTF8.GetString(body, start, content - start), "filename=\"([^\"]+)\"");
+                    if (file.Success)
+                    {
+                        zipName = Path.GetFileName(file.Groups[1].Value);
+                        zipAt = content;
+                        zipLength = next - content;
+                    }
+                    else
+                        value = JsonHelper.FromJSON<T>(Encoding.UTF8.GetString(body, content, next - content)) ?? value;
+                }
+            }
+            if (value == null || (bundleRequired && zipName == null))
+            {
+                LogX.ErrorFormat("Product upload without {0}", value == null ? "the product" : "the bundle");
+                throw new CoreWebFaultException(HttpStatusCode.BadRequest, "The upload should hold the product as JSON" + (bundleRequired ? " and its bundle (zip file)" : ""));
+            }
+            if (zipName != null)
+                using (var zip = File.Create(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, zipName)))
+                    zip.Write(body, zipAt, zipLength);
+            return value;
+        }
+        #endregion
+
+        #region Product migration and discovery (not implemented yet)
         public Product AddProduct(AddProduct product)
         {
             throw NotImplemented("AddProduct");
@@ -270,10 +407,18 @@ namespace Melretro.CoreServices.Bus
         {
             throw NotImplemented("MigrateProductData");
         }
+        #endregion
 
+        #region Roles
+        /// <summary>
+        /// Mails the EmailSubject / EmailMessage settings (console address as {0}) to EmailDetail.To,
+        /// from the mail account of the settings; EmailSettings decrypts its stored password.
+        /// </summary>
         public void InviteUser(EmailDetail EmailDetail)
         {
-            throw NotImplemented("InviteUser");
+            var mail = new EMailHelper(new EmailSettings(Constants.SmtpServerName, Constants.SmtpServerPort, Constants.UseSSL,
+                Constants.EmailUserName, Constants.EmailPassword, Constants.EmailUserName, null, EmailDetail.To, null, null));
+            mail.SendEMail(Properties.Settings.Default.EmailSubject, string.Format(Properties.Settings.Default.EmailMessage, EmailDetail.ConsoleUrl));
         }
         #endregion
 

@@ -240,6 +240,7 @@ namespace Melretro.SQLsafe.PluginAddin
                 if (hosts.TryGetValue(productId, out hosttoStop))
                 {
                     StopHost(hosttoStop.SQLSafeHost);
+                    hosts.Remove(productId);
                 }
                 else
                 {
