@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Security.Principal;
@@ -9,7 +10,9 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Melretro.CoreServices.Common;
 using Melretro.CoreServices.Common.Core;
+using Melretro.CoreServices.Common.Extensions;
 using Melretro.CoreServices.Common.Helpers;
+using Melretro.CoreServices.Common.Rest;
 using Melretro.CoreServices.Helpers;
 using Melretro.CoreServices.Helpers.Interfaces;
 using PluginCommon;
@@ -382,30 +385,147 @@ namespace Melretro.CoreServices.Bus
         }
         #endregion
 
-        #region Product migration and discovery (not implemented yet)
+        #region Product migration and discovery
+        /// <summary>
+        /// The product's own services (IProduct GET /Product at Host:Port) give its registration; it is
+        /// registered here with that location and account, and told this dashboard.
+        /// </summary>
         public Product AddProduct(AddProduct product)
         {
-            throw NotImplemented("AddProduct");
+            var create = Found(Remote<CreateProduct>(string.Format("http://{0}:{1}/Product", product.Host, product.Port), product.User, product.Password, HttpVerb.GET, null), "Product at", product.Host + ":" + product.Port);
+            create.ProductServicesHost = product.Host;
+            create.ProductServicesPort = product.Port;
+            create.ConnectionUser = product.User;
+            create.ConnectionPassword = product.Password;
+            create.RegisteringUser = CurrentUser.Account;
+            create.RegistrationDateTime = DateTime.UtcNow;
+            var added = Started(RepositoryHelper.CreateProduct(create));
+            NotificationHelper.ProductRegistration(added, product);
+            return added;
         }
 
+        /// <summary>
+        /// Moves the product to the dashboard given: that dashboard registers it (AddProduct) and takes its
+        /// users, instances, licence, databases and tags (MigrateProductData); the product is then told its
+        /// new dashboard and attempt. A dry run registers nothing and sends the data for product -1, so the
+        /// result only shows the mappings and conflicts.
+        /// </summary>
         public MigrateProductResult MigrateProduct(string productId, Dashboard dashboard, string dryRun)
         {
-            throw NotImplemented("MigrateProduct");
+            var source = GetProduct(productId);
+            var dry = ToBool(dryRun, "dryRun", false);
+            var remote = string.Format("http://{0}:{1}/MelretroCoreServices/v1", dashboard.Host, dashboard.Port);
+            string minCwf;
+            if (Constants.ProductsMinCwfMigrationConfig != null && Constants.ProductsMinCwfMigrationConfig.TryGetValue(source.Name, out minCwf))
+            {
+                var version = Remote<string>(remote + "/Version", dashboard.User, dashboard.Password, HttpVerb.GET, null);
+                if (new Version(version) < new Version(minCwf))
+                    throw new CoreWebFaultException(HttpStatusCode.PreconditionFailed, string.Format("{0} migrates to dashboard version {1} or later; the dashboard is {2}", source.Name, minCwf, version));
+            }
+            var attemptID = RepositoryHelper.AddProductMigration(source.Id, MigrationStatus.InProgress, dashboard, true);
+            try
+            {
+                var destination = dry ? new Product { Id = -1 } : Remote<Product>(remote + "/Products/Register", dashboard.User, dashboard.Password, HttpVerb.POST,
+                    new AddProduct { Host = source.ProductServicesHost, Port = source.ProductServicesPort, User = source.ConnectionUser, Password = EncryptionHelper.QuickDecrypt(source.ConnectionPassword) }.ToJSON());
+                var result = Remote<MigrateProductResult>(remote + "/Products/" + destination.Id + "/Migrate/Data?dryRun=" + dry, dashboard.User, dashboard.Password, HttpVerb.POST, Export(source.Id).ToJSON());
+                RepositoryHelper.UpdateProductWithMigrationDetails(attemptID, result.Status, result.MigratedData.ToJSON(), false);
+                if (!dry)
+                    NotificationHelper.ProductMigration(source, destination, dashboard, result.AttemptID, true);
+                return result;
+            }
+            catch
+            {
+                RepositoryHelper.UpdateProductWithMigrationDetails(attemptID, MigrationStatus.Failed, "{}", false);
+                throw;
+            }
         }
 
+        /// <summary>
+        /// The products registered with this dashboard and where their services run: what another
+        /// dashboard can take (GetRemoteProducts, then AddProduct with Host and Port).
+        /// </summary>
         public List<LocalProduct> GetLocalProducts()
         {
-            throw NotImplemented("GetLocalProducts");
+            return RepositoryHelper.GetProducts(false).Where(p => p.Id != CwfId).Select(p => new LocalProduct
+            {
+                Name = p.Name, Version = p.Version, InstanceName = p.InstanceName, Host = p.ProductServicesHost, Port = p.ProductServicesPort
+            }).ToList();
         }
 
+        /// <summary>
+        /// The local products of the dashboard at credentials.Location (host[:port]) that are not registered here.
+        /// </summary>
         public List<LocalProduct> GetRemoteProducts(UpdateProduct credentials)
         {
-            throw NotImplemented("GetRemoteProducts");
+            var location = credentials.Location.Contains(":") ? credentials.Location : credentials.Location + ":" + Constants.ServicePort;
+            var registered = RepositoryHelper.GetProducts(false);
+            return Remote<List<LocalProduct>>("http://" + location + "/MelretroCoreServices/v1/Products/Local", credentials.ConnectionUser, credentials.ConnectionPassword, HttpVerb.GET, null)
+                .Where(r => !registered.Any(p => p.Name == r.Name && p.InstanceName == r.InstanceName)).ToList();
         }
 
+        /// <summary>
+        /// The receiving side of MigrateProduct: the data goes into the product (a dry run is undone) and its
+        /// add-in is told the result. A dry run (or product -1) records no attempt (AttemptID -1).
+        /// </summary>
         public MigrateProductResult MigrateProductData(string productID, MigrateProduct product, string dryRun = "false")
         {
-            throw NotImplemented("MigrateProductData");
+            var id = ToInt(productID, "productID");
+            var dry = ToBool(dryRun, "dryRun", false);
+            var attemptID = dry || id == -1 ? -1 : RepositoryHelper.AddProductMigration(id, MigrationStatus.InProgress,
+                new Dashboard { Host = Constants.CWFHostName, Port = Constants.ServicePort, User = CurrentUser.Account }, true);
+            try
+            {
+                var result = new MigrateProductResult { AttemptID = attemptID, Status = MigrationStatus.MigratedSuccesfully, MigratedData = RepositoryHelper.MigrateProduct(id, product, dry, attemptID) };
+                var migrated = dry ? null : RepositoryHelper.GetProduct(id);
+                if (migrated != null)
+                    Productplugins.Instance.UpdateProductWithMigrationDetails(migrated, result);
+                return result;
+            }
+            catch
+            {
+                if (attemptID != -1)
+                    RepositoryHelper.UpdateProductWithMigrationDetails(attemptID, MigrationStatus.Failed, "{}", false);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// What MigrateProduct sends: the product's users (with their first role), instances, licence, databases
+        /// (with their status for the product) and tags.
+        /// </summary>
+        private static MigrateProduct Export(int productID)
+        {
+            return new MigrateProduct
+            {
+                users = new MigrateUsers(RepositoryHelper.GetUsersAssociatedWithProduct(productID).Select(u => new MigrateUser(u))),
+                instances = RepositoryHelper.GetInstancesManagedByProduct(productID),
+                license = RepositoryHelper.GetLicenseForProduct(productID),
+                databases = new MigrateDatabases(RepositoryHelper.GetDatabasesManagedByProduct(productID).Select(d => new MigrateDatabase
+                {
+                    Id = d.Id, Name = d.Name, UtcFirstSeen = d.UtcFirstSeen, Owner = d.Owner, InstanceID = d.Instance.Id,
+                    Status = d.Products.Where(p => p.Id == productID).Select(p => p.Status).FirstOrDefault()
+                })),
+                tags = RepositoryHelper.GetTagsManagedByProduct(productID)
+            };
+        }
+
+        /// <summary>
+        /// One JSON call, with Basic authentication, to another dashboard or to a product's services; a call
+        /// that fails is a BadGateway fault.
+        /// </summary>
+        private static T Remote<T>(string url, string user, string password, HttpVerb method, string body) where T : class
+        {
+            var rest = new RestClient { EndPoint = url, Method = method, PostData = body };
+            rest.SetAuthenticationHeader(user, password);
+            try
+            {
+                return JsonHelper.FromJSON<T>(rest.MakeRequest());
+            }
+            catch (WebException ex)
+            {
+                LogX.ErrorFormat("{0} {1} failed: {2}", method, url, ex);
+                throw new CoreWebFaultException(HttpStatusCode.BadGateway, string.Format("{0} {1} failed: {2}", method, url, ex.Message));
+            }
         }
         #endregion
 

@@ -75,6 +75,7 @@ namespace Melretro.SQLsafe.PluginAddin
                 binding.MaxBufferSize = Int32.MaxValue;
                 binding.MaxReceivedMessageSize = 2147483647;
                 webServiceHost.AddServiceEndpoint(typeof(ISQLSafeAddinProxy), binding, urlAuthority ?? "");
+                if (Type.GetType("Mono.Runtime") != null) webServiceHost.Description.Endpoints[0].Behaviors.Add(new ForbiddenOnMono());
                 var debugBehavior = new ServiceDebugBehavior();
                 debugBehavior.IncludeExceptionDetailInFaults = true;
                 webServiceHost.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;

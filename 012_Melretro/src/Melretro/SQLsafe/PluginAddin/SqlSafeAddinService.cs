@@ -73,9 +73,16 @@ namespace Melretro.SQLsafe.PluginAddin
 			IPrincipal userPrincipal = dashboardHost.GetPrincipal(authorization);
 			if (userPrincipal == null)
 			{
-				throw new WebFaultException(HttpStatusCode.Forbidden);
+				if (Type.GetType("Mono.Runtime") != null) throw new UnauthorizedAccessException("Forbidden"); // 403 by ForbiddenOnMono
+				Forbidden();
 			}
 			return userPrincipal;
+		}
+
+		/// <summary>Apart, as Mono lacks WebFaultException and fails any method that names it as a whole.</summary>
+		private static void Forbidden()
+		{
+			throw new WebFaultException(HttpStatusCode.Forbidden);
 		}
 
 		public string getInstances()
