@@ -69,8 +69,13 @@ namespace Melretro.Tests.CoreServicesHosts
             }
         }
 
-        /// <summary>The answer to the upload (a Product) of the product JSON and the bundle.</summary>
         private string Upload(string path, string json)
+        {
+            return Upload(_service, path, json);
+        }
+
+        /// <summary>The answer to the upload (a Product) of the product JSON and the bundle, as 005's client sends it.</summary>
+        internal static string Upload(CoreServicesProcess service, string path, string json)
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "007_MelretroCoreServices")))
@@ -86,26 +91,34 @@ namespace Melretro.Tests.CoreServicesHosts
                 zip = stream.ToArray();
             }
             var form = new Dictionary<string, object> { { "product", json }, { "file", new FileParameter(zip, Bundle + ".zip", "application/zip") } };
-            using (var response = HttpWrapper.MultipartFormDataPost(_service.BaseUrl + path, "tests", form, @"MELRETRO\Administrator", "Admin#Passw0rd"))
+            using (var response = HttpWrapper.MultipartFormDataPost(service.BaseUrl + path, "tests", form, @"MELRETRO\Administrator", "Admin#Passw0rd"))
                 return new StreamReader(response.GetResponseStream()).ReadToEnd();
         }
 
-        private static int Id(string product)
+        internal static int Id(string product)
         {
             return int.Parse(Regex.Match(product, "^\\{\"Id\":(\\d+),").Groups[1].Value);
         }
 
-        /// <summary>The status of a request to the product's add-in (0 when nothing answers).</summary>
         private int AddIn(int id)
         {
             string body;
-            var authority = new Uri(_service.BaseUrl).GetLeftPart(UriPartial.Authority);
-            var request = new HttpRequestMessage(HttpMethod.Get, authority + "/SqlSafeRestService/" + id + "/Instances");
-            request.Headers.TryAddWithoutValidation("Authorization", _token);
+            return AddIn(_service, _token, "/SqlSafeRestService/" + id + "/Instances", out body);
+        }
+
+        /// <summary>The status of a GET of that path on the products' address, where add-ins serve (0 when nothing answers).</summary>
+        internal static int AddIn(CoreServicesProcess service, string authorization, string path, out string body)
+        {
+            body = null;
+            var request = new HttpRequestMessage(HttpMethod.Get, new Uri(service.BaseUrl).GetLeftPart(UriPartial.Authority) + path);
+            request.Headers.TryAddWithoutValidation("Authorization", authorization);
             try
             {
                 using (var response = CoreServicesProcess.Http.SendAsync(request).Result)
+                {
+                    body = response.Content.ReadAsStringAsync().Result;
                     return (int)response.StatusCode;
+                }
             }
             catch (AggregateException)
             {

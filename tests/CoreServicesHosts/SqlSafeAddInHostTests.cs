@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using System.Threading;
-using Ionic.Zip;
-using Melretro.SQLsafe.CWFPlugin.Common;
 using Xunit;
 
 namespace Melretro.Tests.CoreServicesHosts
@@ -20,7 +16,6 @@ namespace Melretro.Tests.CoreServicesHosts
     [Collection("CoreServicesHosts")]
     public class SqlSafeAddInHostTests : IClassFixture<CoreServicesProcess>
     {
-        private const string Bundle = "Melretro_SQLSafe-9.1.0.65";
         private readonly CoreServicesProcess _service;
         private readonly string _root;
 
@@ -72,43 +67,15 @@ namespace Melretro.Tests.CoreServicesHosts
         /// <summary>Uploads the SQL safe product (as 005's client does) with that Location; its id.</summary>
         private int Register(string location)
         {
-            byte[] zip;
-            using (var file = new ZipFile())
-            using (var stream = new MemoryStream())
-            {
-                file.AddDirectory(Path.Combine(_root, "007_MelretroCoreServices", "bin", "Debug", "ProductPlugins", "AddIns", "SQLSafe-9.1.0.65"),
-                    Bundle + "/AddIns/SQLSafe-9.1.0.65");
-                file.AddEntry(Bundle + "/Jars/SQLSafe.jar", new byte[] { 1 });
-                file.Save(stream);
-                zip = stream.ToArray();
-            }
             string json = "{\"Name\":\"SQLSafe\",\"ShortName\":\"SQLsafe\",\"Version\":\"9.1.0.65\",\"Location\":\"" + location + "\","
                 + "\"ConnectionUser\":\"MELRETRO\\\\Administrator\",\"ConnectionPassword\":\"Admin#Passw0rd\",\"RestURL\":\"/SqlSafeRestService\",\"WebURL\":\"/sqlsafe\",\"JarFile\":\"SQLSafe.jar\",\"IsTaggable\":1}";
-            var form = new Dictionary<string, object> { { "product", json }, { "file", new FileParameter(zip, Bundle + ".zip", "application/zip") } };
-            using (var response = HttpWrapper.MultipartFormDataPost(_service.BaseUrl + "/RegisterProduct/?displayName=" + Inventory.Name("safe"), "tests",
-                form, @"MELRETRO\Administrator", "Admin#Passw0rd"))
-                return int.Parse(Regex.Match(new StreamReader(response.GetResponseStream()).ReadToEnd(), "^\\{\"Id\":(\\d+),").Groups[1].Value);
+            return ProductRegistrationTests.Id(ProductRegistrationTests.Upload(_service, "/RegisterProduct/?displayName=" + Inventory.Name("safe"), json));
         }
 
         /// <summary>The status of GET GetManagedInstances through the product's proxy (0 when nothing answers).</summary>
         private int Proxy(int id, string authorization, out string body)
         {
-            body = null;
-            var request = new HttpRequestMessage(HttpMethod.Get, new Uri(_service.BaseUrl).GetLeftPart(UriPartial.Authority)
-                + "/SqlSafeRestService/" + id + "/IInstanceService/GetManagedInstances");
-            request.Headers.TryAddWithoutValidation("Authorization", authorization);
-            try
-            {
-                using (var response = CoreServicesProcess.Http.SendAsync(request).Result)
-                {
-                    body = response.Content.ReadAsStringAsync().Result;
-                    return (int)response.StatusCode;
-                }
-            }
-            catch (AggregateException)
-            {
-                return 0;
-            }
+            return ProductRegistrationTests.AddIn(_service, authorization, "/SqlSafeRestService/" + id + "/IInstanceService/GetManagedInstances", out body);
         }
     }
 }
