@@ -2,7 +2,9 @@
 # Starts the core services as they run here: builds them (dotnet build), starts the SQL Server stand-in that holds
 # their repository (stubs/SqlServer/start.sh), then runs Melretro.CoreServices.exe as a service under Mono
 # (mono-service) in the background, with the repository given on its command line.
-#   start.sh [start]   start both; the core services answer at http://<host>:9292/MelretroCoreServices/v1
+#   start.sh [start]   start both; the core services answer at http://<host>:9292/MelretroCoreServices/v1; the
+#                      repository that a previous start loaded is kept with its data (loaded when there is none)
+#   start.sh reset     start both over a repository loaded anew (what was registered is gone)
 #   start.sh stop      stop the core services (SIGTERM, which runs the service's OnStop) and the stand-in
 # Settings (environment, with defaults): SQLSERVER_STANDIN_PORT=14330 (and the stand-in's other settings, see its
 # start.sh), CORESERVICES_STATE=/tmp/coreservices (lock file with the process id, console output, the event log and
@@ -26,11 +28,16 @@ stop() {
   bash "$here/stubs/SqlServer/start.sh" stop
 }
 
-if [ "${1:-start}" = stop ]; then stop; exit 0; fi
+case "${1:-start}" in
+  stop) stop; exit 0 ;;
+  start) sqlmode=keep ;;
+  reset) sqlmode=start ;;
+  *) echo "usage: $0 [start|reset|stop]" >&2; exit 2 ;;
+esac
 
 [ -f "$LOCK" ] && { echo "The core services run already (process $(head -n 1 "$LOCK")); stop them with: $0 stop" >&2; exit 1; }
 dotnet build "$here/007_MelretroCoreServices/Melretro.CoreServices.csproj" -nologo -v q "-clp:ErrorsOnly;NoSummary"
-bash "$here/stubs/SqlServer/start.sh"
+bash "$here/stubs/SqlServer/start.sh" "$sqlmode"
 # The registry key that the installer makes on Windows (HKLM\Software\Melretro\CWF) and a local event log.
 mkdir -p "$STATE/registry/LocalMachine/software/melretro/cwf" "$STATE/eventlog"
 MONO_IOMAP=all MONO_REGISTRY_PATH=$STATE/registry MONO_EVENTLOG_TYPE=local:$STATE/eventlog \

@@ -259,13 +259,6 @@ namespace Melretro.CoreServices
             // Passes the service token so repository setup can be abandoned when the service
             // stops.
             RepositoryManager.Initialize(Constants.RepositoryHost, Constants.RepositoryDatabase, _serviceCancellationToken.Token, true);
-
-            // The report server (SSRS) settings are kept in the repository's configuration, one key each.
-            Constants.SSRSEnabled = Convert.ToBoolean(RepositoryHelper.GetProductConfig("SSRSEnabled"));
-            Constants.SSRSWebserviceUrl = RepositoryHelper.GetProductConfig("SSRSWebserviceUrl");
-            Constants.SSRSReportManagerUrl = RepositoryHelper.GetProductConfig("SSRSReportManagerUrl");
-            Constants.SSRSUsername = RepositoryHelper.GetProductConfig("SSRSUsername");
-            Constants.SSRSPassword = RepositoryHelper.GetProductConfig("SSRSPassword");
         }
         internal void Initialize()
         {

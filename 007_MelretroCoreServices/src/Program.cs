@@ -379,6 +379,11 @@ namespace Melretro.CoreServices
                     // gives false and 1 gives true.
                     Constants.SqlSaEnabled = Convert.ToBoolean(Properties.Settings.Default.SqlSaEnabled);
                     Constants.SqlSaUsername = Properties.Settings.Default.SqlSaUserName;
+                    Constants.SSRSEnabled = Properties.Settings.Default.SSRSEnabled;
+                    Constants.SSRSWebserviceUrl = Properties.Settings.Default.SSRSWebserviceUrl;
+                    Constants.SSRSReportManagerUrl = Properties.Settings.Default.SSRSReportManagerUrl;
+                    Constants.SSRSUsername = Properties.Settings.Default.SSRSUsername;
+                    Constants.SSRSPassword = Properties.Settings.Default.SSRSPassword;
 
                     // This must follow the copies above. In console mode the stored passwords are
                     // used as plain text, and in service mode they are decrypted.

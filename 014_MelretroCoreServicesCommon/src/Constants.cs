@@ -95,7 +95,6 @@ namespace Melretro.CoreServices.Common
 
         #region Report server
 
-        /// <summary>Read with the other SSRS* values from the repository's configuration (keys of the same names) at start.</summary>
         public static bool SSRSEnabled;
         public static string SSRSWebserviceUrl;
         public static string SSRSReportManagerUrl;

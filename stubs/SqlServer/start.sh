@@ -2,6 +2,7 @@
 # Starts the SQL Server stand-in: a private PostgreSQL cluster holding the repository database (sql/*.sql) and the
 # TDS listener (SqlServerStandIn.csproj) that System.Data.SqlClient connects to on 127.0.0.1.
 #   start.sh [start]   (re)load the repository and (re)start the listener; a second run starts over cleanly
+#   start.sh keep      the same, but a repository that a previous start loaded is kept with its data
 #   start.sh stop      stop the listener and the PostgreSQL cluster
 # Settings (environment, with defaults):
 #   SQLSERVER_STANDIN_PORT=14330  SQLSERVER_STANDIN_DATABASE=MelretroCWFRepository
@@ -57,8 +58,8 @@ case "${1:-start}" in
     echo "SQL Server stand-in on port $PORT stopped."
     exit 0
     ;;
-  start) ;;
-  *) echo "usage: $0 [start|stop]" >&2; exit 2 ;;
+  start|keep) ;;
+  *) echo "usage: $0 [start|keep|stop]" >&2; exit 2 ;;
 esac
 
 # 1. PostgreSQL (Debian package), installed only when missing.
@@ -80,12 +81,15 @@ if ! as_pg "$BIN/pg_ctl" -D "$PGDATA" status >/dev/null 2>&1; then
     -o "-p $PGPORT -k $SOCK -c listen_addresses=''" start >/dev/null
 fi
 
-# 3. The repository database, dropped and loaded anew: schema first, then the procedures.
+# 3. The repository database, dropped and loaded anew (kept when it exists and "keep" is asked): schema first, then
+#    the procedures.
 psql() { as_pg env PGOPTIONS="-c client_min_messages=warning" "$BIN/psql" -h "$SOCK" -p "$PGPORT" -U postgres -X -q -v ON_ERROR_STOP=1 "$@"; }
-psql -d postgres -c "DROP DATABASE IF EXISTS \"$DB\" WITH (FORCE)" -c "CREATE DATABASE \"$DB\""
-sqlfiles=("$here/sql/schema.sql")
-for f in "$here"/sql/*.sql; do [ "$f" = "$here/sql/schema.sql" ] || sqlfiles+=("$f"); done
-cat "${sqlfiles[@]}" | psql -d "$DB" -1 >"$STATE/load.log"
+if [ "${1:-start}" != keep ] || [ -z "$(psql -d postgres -tAc "SELECT 1 FROM pg_database WHERE datname = '$DB'")" ]; then
+  psql -d postgres -c "DROP DATABASE IF EXISTS \"$DB\" WITH (FORCE)" -c "CREATE DATABASE \"$DB\""
+  sqlfiles=("$here/sql/schema.sql")
+  for f in "$here"/sql/*.sql; do [ "$f" = "$here/sql/schema.sql" ] || sqlfiles+=("$f"); done
+  cat "${sqlfiles[@]}" | psql -d "$DB" -1 >"$STATE/load.log"
+fi
 
 # 4. The listener, built and started in the background.
 dotnet build "$here/SqlServerStandIn.csproj" -c Release -nologo -v q -clp:ErrorsOnly >"$STATE/build.log" 2>&1 \

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -8,7 +7,6 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Melretro.CoreServices.Helpers;
-using Melretro.CoreServices.Repository;
 using Melretro.Tests.Repository;
 using PluginCommon;
 using Xunit;
@@ -114,35 +112,19 @@ namespace Melretro.Tests.CoreServicesHosts
         [Fact]
         public void InitializeCreatesTheReportFoldersWhenSsrsIsEnabled()
         {
-            // The report server settings are read from the repository's configuration. The start is not waited for:
-            // a registered product without an instance name (other tests leave such) gets no folder from the report
-            // server, which ends Initialize and closes the hosts after the dashboard's folders are made.
-            Configure("INSERT INTO Common.Configuration ([Key], Value) VALUES (@key, @value)", "SSRSEnabled", "True");
-            try
+            // The start is not waited for: a registered product without an instance name (other tests leave such) gets
+            // no folder from the report server, which ends Initialize and closes the hosts after the dashboard's
+            // folders are made.
+            using (var service = new CoreServicesProcess(new Dictionary<string, string>
             {
-                using (var service = new CoreServicesProcess(null, false))
-                {
-                    // /Melretro, /Melretro/<host>, then the dashboard's /Melretro/<host>/Dashboard/<host>.
-                    var host = Regex.Escape(Environment.MachineName);
-                    var folders = new Regex("Creating folder:Melretro\\s.*Creating folder:" + host + "\\s.*Creating folder:Dashboard\\s.*Creating folder:" + host + "\\s", RegexOptions.Singleline);
-                    Assert.True(Until(30, () => folders.IsMatch(service.ReadLog())), "report folders not created within 30 s");
-                }
-            }
-            finally
+                { "SSRSEnabled", "True" }, { "SSRSWebserviceUrl", "http://127.0.0.1/ReportServer" },
+                { "SSRSReportManagerUrl", "http://127.0.0.1/Reports" }, { "SSRSUsername", @"MELRETRO\Administrator" }
+            }, false))
             {
-                Configure("DELETE FROM Common.Configuration WHERE [Key] = @key", "SSRSEnabled", null);
-            }
-        }
-
-        private static void Configure(string sql, string key, string value)
-        {
-            using (var connection = RepositoryManager.OpenConnection())
-            using (var command = new SqlCommand(sql, connection))
-            {
-                command.Parameters.AddWithValue("@key", key);
-                if (value != null)
-                    command.Parameters.AddWithValue("@value", value);
-                command.ExecuteNonQuery();
+                // /Melretro, /Melretro/<host>, then the dashboard's /Melretro/<host>/Dashboard/<host>.
+                var host = Regex.Escape(Environment.MachineName);
+                var folders = new Regex("Creating folder:Melretro\\s.*Creating folder:" + host + "\\s.*Creating folder:Dashboard\\s.*Creating folder:" + host + "\\s", RegexOptions.Singleline);
+                Assert.True(Until(30, () => folders.IsMatch(service.ReadLog())), "report folders not created within 30 s");
             }
         }
 

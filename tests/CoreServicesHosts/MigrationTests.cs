@@ -105,6 +105,11 @@ namespace Melretro.Tests.CoreServicesHosts
                 });
                 string instance = Inventory.Name("MV");
                 _service.Call(_token, HttpMethod.Post, "/Instances?productId=" + source.Id, "[{\"Name\":\"" + instance + "\"}]");
+                _service.Call(_token, HttpMethod.Post, "/Products/" + source.Id + "/Licenses?dryRun=false", "{\"KeyString\":\"" + Inventory.Name("key") + "\",\"Expiration\":\"/Date(1800000000000)/\"}");
+
+                string dry = _service.Call(_token, HttpMethod.Post, "/Products/" + source.Id + "/Migrate?dryRun=true",
+                    "{\"Host\":\"127.0.0.1\",\"Port\":" + new Uri(destination.BaseUrl).Port + "," + Admin + "}");
+                Assert.Matches("\"AttemptID\":-1,\"Status\":1,.*\"instances\":\\[\\{\"SourceID\":\\d+,\"DestID\":\\d+,\"Name\":\"" + instance + "\"\\}\\]", dry);
 
                 string result = _service.Call(_token, HttpMethod.Post, "/Products/" + source.Id + "/Migrate",
                     "{\"Host\":\"127.0.0.1\",\"Port\":" + new Uri(destination.BaseUrl).Port + "," + Admin + "}");

@@ -56,5 +56,13 @@ namespace Melretro.Tests.CoreServicesHosts
             string name = Inventory.Name("G");
             Assert.Contains("\"Name\":\"" + name + "\"", _service.Call(_token, HttpMethod.Post, "/Instances", "[{\"Name\":\"" + name + "\"}]"));
         }
+
+        [Fact]
+        public void AMethodWithNoOperationAtTheAddressIsNotAllowed()
+        {
+            _service.Call(_token, HttpMethod.Get, "/Instances/7", null, 405);
+            _service.Call(_token, HttpMethod.Delete, "/Version", null, 405);
+            _service.Call(_token, HttpMethod.Get, "/Dashboard/TabOrder", null, 405);
+        }
     }
 }

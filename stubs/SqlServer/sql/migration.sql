@@ -79,6 +79,11 @@ DECLARE
 BEGIN
     dashboardid := coalesce(dashboardid, common.f_dashboardid());
     BEGIN
+        IF coalesce(dryrun, false) THEN   -- a dry run's product (-1) is not registered yet: a row for it, undone below
+            INSERT INTO common.registeredproducts (id, name)
+                SELECT productid, '' WHERE NOT EXISTS (SELECT 1 FROM common.registeredproducts p WHERE p.id = productid);
+        END IF;
+
         FOR r IN SELECT lower(btrim(t.name)) AS account, btrim(t.rolename) AS rolename, common.f_int(t.sourceid) AS sid
                  FROM XMLTABLE('/Users/User' PASSING common.f_xml(usersxml) COLUMNS
                      name text PATH 'Name', rolename text PATH 'RoleName', sourceid text PATH 'SourceID') t LOOP

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
@@ -29,6 +30,7 @@ namespace Melretro.CoreServices.Common.Diagnostics.Web
    /// /Views/DbaDashboardVisibility, /Widgets takes /Widgets?View=1. This picks among the operations of the request's
    /// method whose templates match: a literal segment before a variable (as .NET's UriTemplateTable does), then the
    /// template whose query variables the request sends, then the one with fewer query variables.
+   /// When none of them matches, 405, as .NET answers.
    /// </summary>
    class MostSpecificOperationSelector : WebHttpDispatchOperationSelector
    {
@@ -66,7 +68,7 @@ namespace Melretro.CoreServices.Common.Diagnostics.Web
                bestMatch = match;
             }
          }
-         return best != null ? best.Item3 : selected;
+         return best != null ? best.Item3 : throw new CoreWebFaultException(HttpStatusCode.MethodNotAllowed, "Method not allowed");
       }
 
       private static int Compare(UriTemplate a, UriTemplateMatch aMatch, UriTemplate b, UriTemplateMatch bMatch)
