@@ -2,6 +2,10 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using Xunit;
 
+// Mono's configuration system fails when two threads read it for the first time at once (a DataContract serializer
+// reads its section): the test collections run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Melretro.Tests.CoreServicesHosts
 {
     /// <summary>
