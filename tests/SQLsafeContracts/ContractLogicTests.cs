@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Json;
+using System.Text;
 using Melretro.SQLsafe.Application.ManagementCommands;
 using Melretro.SQLsafe.Application.ManagementConsole;
 using Melretro.SQLsafe.Services.Contracts.DataContracts.v1;
@@ -136,6 +139,10 @@ namespace Melretro.Tests.SQLsafeContracts
 
             Assert.Equal("container=bk|account=acme|bad=a=b|flag", action.StorageOptions);
             Assert.Equal(new Dictionary<string, string> { { "container", "bk" }, { "account", "acme" } }, action.StorageOptionsDictionary);
+
+            // Read off the wire, where field initializers don't run.
+            var read = (ActionInfo)new DataContractJsonSerializer(typeof(ActionInfo)).ReadObject(new MemoryStream(Encoding.UTF8.GetBytes("{\"StorageOptions\":\"container=bk\"}")));
+            Assert.Equal("bk", read.StorageOptionsDictionary["container"]);
         }
 
         [Fact]

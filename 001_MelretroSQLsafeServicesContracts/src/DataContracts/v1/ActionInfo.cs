@@ -15,7 +15,13 @@ namespace Melretro.SQLsafe.Services.Contracts.DataContracts.v1
         private const char StorageOptionsDelimiter = '|';
         private const char StorageOptionsPairsDelimiter = '=';
 
-        private readonly Dictionary<string, string> _storageOptionsDictionary = new Dictionary<string, string>();
+        private Dictionary<string, string> _storageOptionsDictionary = new Dictionary<string, string>();
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            _storageOptionsDictionary = new Dictionary<string, string>();
+        }
 
         private string _storageOptions;
 
