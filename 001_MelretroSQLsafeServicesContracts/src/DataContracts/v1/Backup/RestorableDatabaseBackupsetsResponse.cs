@@ -25,8 +25,12 @@ namespace Melretro.SQLsafe.Services.Contracts.DataContracts.v1.Backup
 
         private IEnumerable<OrderedBackupInfo> ToRestBackupInfo()
         {
-            // Throws when RestorableDatabaseBackupset is null. Index is the zero-based position in
+            // Gives an empty list when RestorableDatabaseBackupset is null. Index is the zero-based position in
             // the source list, e.g. the third set gets 2.
+            if (RestorableDatabaseBackupset == null)
+            {
+                return new List<OrderedBackupInfo>();
+            }
             return RestorableDatabaseBackupset.Select((b, i) =>
                 new OrderedBackupInfo
                 {
