@@ -193,8 +193,8 @@ namespace Melretro.SQLsafe.CWFPlugin.Common
 
             try
             {
-                var Response = (HttpWebResponse)request.GetResponse();
-                return Response.StatusCode == HttpStatusCode.OK;
+                using (var Response = (HttpWebResponse)request.GetResponse())
+                    return Response.StatusCode == HttpStatusCode.OK;
             }
             catch (WebException e)
             {
@@ -232,7 +232,7 @@ namespace Melretro.SQLsafe.CWFPlugin.Common
                         var message = String.Format("Request failed. Received HTTP {0}", webResponse.StatusCode);
                         throw new ApplicationException(message);
                     }
-                    if (webResponse.ContentLength > 0)
+                    if (webResponse.ContentLength != 0)
                     {
                         using (var stream = webResponse.GetResponseStream())
                         {
