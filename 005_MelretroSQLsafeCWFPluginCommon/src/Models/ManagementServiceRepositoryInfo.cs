@@ -17,7 +17,7 @@ namespace Melretro.SQLsafe.CWFPlugin.Common.Models
         public string DatabaseServerInstance { get; set; }
         public SecurityModel SecurityModel { get; set; }
         public string SqlPassword { get; set; }
-        public string SqlUsername { get { return _sqlUsername; } set { _sqlUsername = value.Replace(".", Environment.UserDomainName); } }
+        public string SqlUsername { get { return _sqlUsername; } set { _sqlUsername = value.StartsWith(@".\") ? Environment.UserDomainName + value.Substring(1) : value; } }
 
         public ManagementServiceRepositoryInfo()
         {
