@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -89,12 +90,12 @@ namespace Melretro.SQLsafe.Common.Extensions
 
             public int GetHashCode(string obj)
             {
-                // Null hashes to 0.
-                if (obj == null)
+                // Null and empty hash to 0.
+                if (string.IsNullOrEmpty(obj))
                 {
                     return 0;
                 }
-                return obj.GetHashCode();
+                return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj);
             }
         }
     }
