@@ -167,9 +167,12 @@ namespace Melretro.SQLsafe.Common.Helpers
                 step = "Sender";
                 message.From = new MailAddress(_emailSettings.FromAddr);
                 step = "Reply To";
-                // An empty or missing reply-to address fails here and is reported as a 'Reply To'
-                // problem.
-                message.ReplyToList.Add(_emailSettings.ReplyToAddr);
+                // An empty or missing reply-to address is skipped. An invalid one fails here and is
+                // reported as a 'Reply To' problem.
+                if (!string.IsNullOrEmpty(_emailSettings.ReplyToAddr))
+                {
+                    message.ReplyToList.Add(_emailSettings.ReplyToAddr);
+                }
                 step = "Sender";
                 message.Sender = message.From;
                 step = "Subject";
