@@ -1415,6 +1415,11 @@ namespace Melretro.SQLsafe.Common.Helpers
                 // The search goes through the non-generic IList, so the list must also implement
                 // IList or the cast throws InvalidCastException. A null item matches only null
                 // elements; anything else compares with item.Equals.
+                if (length == 0)
+                {
+                    return -1;
+                }
+
                 int index = ListHelper.FindIndex<T>((IList)list, startIndex, length, x => (item != null) ? item.Equals(x) : x == null);
                 if (index <= -1)
                 {
