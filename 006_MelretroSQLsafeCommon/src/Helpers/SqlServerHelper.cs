@@ -1097,8 +1097,24 @@ namespace Melretro.SQLsafe.Common.Helpers
 			ArgumentHelper.AssertNotNull(connectionInfo, "connectionInfo");
 			ArgumentHelper.AssertNotNullOrEmpty(procName, "procName");
 
-			using (ISqlConnection conn = OpenConnection(connectionInfo)) {
-				return ExecuteStoredProcedureQueryR(conn, procName, parameters);
+			// The reader closes the connection when the caller disposes it.
+			ISqlConnection conn = OpenConnection(connectionInfo);
+			try {
+				using (SqlCommand cmd = conn.CreateCommand()) {
+					cmd.CommandTimeout = defaultCommandTimeout;
+					cmd.CommandType = CommandType.StoredProcedure;
+					cmd.CommandText = procName;
+					if (parameters != null) {
+						cmd.Parameters.AddRange(parameters);
+					}
+					SqlDataReader reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+					cmd.Parameters.Clear();
+					return reader;
+				}
+			}
+			catch (Exception) {
+				conn.Dispose();
+				throw;
 			}
 		}
 
@@ -1344,9 +1360,8 @@ namespace Melretro.SQLsafe.Common.Helpers
 			}
 			catch (IndexOutOfRangeException)
 			{
-				// An unknown column name returns default(T), not defaultValue. Only DBNull falls
-				// back to defaultValue.
-				return default(T);
+				// An unknown column name also falls back to defaultValue, as DBNull does.
+				return defaultValue;
 			}
 		}
 
@@ -2093,7 +2108,7 @@ namespace Melretro.SQLsafe.Common.Helpers
 		/// <returns><c>true</c> if the exception is timeout related; <c>false</c> if not.</returns>
 		public static bool IsTimeoutError(int errorNumber) {
 			// Only these error numbers count as timeout-related. The -1 entry is included.
-			int[] errCodes = new int[]{-1, 2, 53, 10061};
+			int[] errCodes = new int[]{-2, -1, 2, 53, 10061};
 			return Array.IndexOf(errCodes, errorNumber) > -1;
 		}
 
@@ -2891,7 +2906,7 @@ namespace Melretro.SQLsafe.Common.Helpers
 			ArgumentHelper.AssertNotNull(connection, "connection");
 			List<string> dbNames = new List<string>();
 
-			string sql = "SELECT db.name, cast(db.category & 16 as bit) as IsDistribution FROM [master].[dbo].[sysdatabases] db WITH (NOLOCK) WHERE source_database_id IS NULL ORDER BY db.name";
+			string sql = "SELECT db.name, cast(db.category & 16 as bit) as IsDistribution FROM [master].[dbo].[sysdatabases] db WITH (NOLOCK) WHERE db.dbid NOT IN (SELECT sd.database_id FROM [master].[sys].[databases] sd WITH (NOLOCK) WHERE sd.source_database_id IS NOT NULL) ORDER BY db.name";
 			using (SqlCommand cmd = connection.CreateCommand(sql)) {
 				cmd.CommandTimeout = DefaultCommandTimeout;
 				using (SqlDataReader reader = cmd.ExecuteReader()) {
