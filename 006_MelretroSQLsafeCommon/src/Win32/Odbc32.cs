@@ -53,6 +53,9 @@ namespace Melretro.SQLsafe.Common.Win32
             StringBuilder outConnection,
             short bufferLength,
             out short stringLength2Ptr);
+
+        [DllImport("odbc32.dll")]
+        private static extern short SQLDisconnect(IntPtr handleConnection);
         #endregion // private constants
 
         /// <summary>
@@ -101,6 +104,7 @@ namespace Melretro.SQLsafe.Common.Win32
 
                 // Make the call
                 SQLBrowseConnect(lpdbDriverHandle, lpInConnectionString, lpInConnectionLength, lpOutConnectionString, short.MaxValue, out lpOutConnectionLength);
+                SQLDisconnect(lpdbDriverHandle);
             }
             catch (Exception ex)
             {
@@ -113,7 +117,8 @@ namespace Melretro.SQLsafe.Common.Win32
             {
                 // The connection handle is freed before the environment it was allocated from.
                 FreeConnection(lpdbDriverHandle);
-                FreeConnection(lpenvironmentHandle);
+                if (IntPtr.Zero != lpenvironmentHandle)
+                    SQLFreeHandle(SQL_HANDLE_ENV, lpenvironmentHandle);
             }
 
             // Parse results
