@@ -209,6 +209,7 @@ namespace Melretro.CoreServices.Authentication
                 }
                 CachedCredential cachedCredentials = null;
 
+                lock (cache)
                 if (cache.TryGetValue(userName.ToLower(), out cachedCredentials))
                 {
                     LogX.DebugFormat("Found credentials for account: {0} in cache. Checking expiry", Users.Account);
@@ -265,6 +266,7 @@ namespace Melretro.CoreServices.Authentication
                     //Cached User information
                     var userPrincipal = new UserPrincipal(Users, cardPricipal, roles.ToArray());
                     cachedCredentials = new CachedCredential { Expires = DateTime.UtcNow.AddMinutes(Common.Constants.CacheExpiryInMinutes), Principal = userPrincipal };
+                    lock (cache)
                     if (!cache.ContainsKey(userName.ToLower()))
                     {
 
@@ -352,6 +354,7 @@ namespace Melretro.CoreServices.Authentication
 
                 var credentialCacheKey = usernamePassword[0].ToLower();
                 LogX.DebugFormat("Checking credential in cache using cache key: {0}", credentialCacheKey);
+                lock (cache)
                 if (cache.TryGetValue(credentialCacheKey, out cachedCredentials))
                 {
                     if (cachedCredentials.Expires > DateTime.UtcNow)
@@ -410,7 +413,8 @@ namespace Melretro.CoreServices.Authentication
 
                     cachedCredentials = new CachedCredential { Expires = DateTime.UtcNow.AddMinutes(Common.Constants.CacheExpiryInMinutes), Principal = userPrincipal };
                     // Just use Name {userName} as cache key
-                    cache.Add(credentialCacheKey, cachedCredentials);
+                    lock (cache)
+                        cache[credentialCacheKey] = cachedCredentials;
                     LogX.DebugFormat("Updated cache with new Credential and expiry time: {0}", cachedCredentials.Expires);
 
                 }
@@ -783,6 +787,7 @@ namespace Melretro.CoreServices.Authentication
         public static void removeCachedCredential(string account)
         {
             CachedCredential cachedCredentials = null;
+            lock (cache)
             if (cache.TryGetValue(account.ToLower(), out cachedCredentials))
             {
                 cache.Remove(account.ToLower());
@@ -795,6 +800,7 @@ namespace Melretro.CoreServices.Authentication
             var removeUser = new List<string>();
             CachedCredential cachedCredentials = null;
             UserPrincipal userPrincipal = null;
+            lock (cache)
             foreach (var cacheKeyValue in cache)
             {
                 cachedCredentials = cacheKeyValue.Value;
