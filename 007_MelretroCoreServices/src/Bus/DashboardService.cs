@@ -111,7 +111,22 @@ namespace Melretro.CoreServices.Bus
             catch (System.Exception ex)
             {
                 LogX.ErrorFormat("Error Updating View Configuration. Exception {0} ", ex);
-                UpdateView(viewname, oldview.Columns);
+                if (oldview != null && oldview.Columns != null)
+                {
+                    try
+                    {
+                        RepositoryHelper.deleteViewConfigurationOfView(viewname);
+                        foreach (Column column in oldview.Columns)
+                        {
+                            RepositoryHelper.updateViewConfiguration(viewname, column);
+                        }
+                    }
+                    catch (System.Exception restoreEx)
+                    {
+                        LogX.ErrorFormat("Error Restoring View Configuration. Exception {0} ", restoreEx);
+                        throw;
+                    }
+                }
             }
         }
 
