@@ -37,8 +37,8 @@ namespace Melretro.CoreServices.Helpers
 
 		public static void ProductRegistration(Product product, AddProduct add)
 		{
-			LogX.DebugFormat("ProductRegistration notification\nproduct = {0}\nAddProduct = {1}", product.ToJSON(),
-				add.ToJSON());
+			LogX.DebugFormat("ProductRegistration notification\nproduct = {0}\nAddProduct user = {1}", product.ToJSON(),
+				add.User);
 
 			// Unknown host or port only logs a warning and returns without raising a fault.
 			if (!canNotify(product, "Registration"))
@@ -52,8 +52,8 @@ namespace Melretro.CoreServices.Helpers
 
 		public static void ProductMigration(Product source, Product destination, Dashboard dashboard, int attemptID = -1, bool isMigrated=false)
 		{
-			LogX.DebugFormat("ProductMigration notification\nsource = {0}\ndestination = {1}\ndashboard = {2}" +
-			                 "\nattemptID = {3}, isMigrated = {4}", source.ToJSON(), destination.ToJSON(), dashboard.ToJSON(),attemptID.ToString(),isMigrated.ToString());
+			LogX.DebugFormat("ProductMigration notification\nsource = {0}\ndestination = {1}\ndashboard user = {2}" +
+			                 "\nattemptID = {3}, isMigrated = {4}", source.ToJSON(), destination.ToJSON(), dashboard.User,attemptID.ToString(),isMigrated.ToString());
 
 			// The request goes to the source product, so the source's host and port are checked.
 			// The payload describes the destination.
