@@ -148,7 +148,10 @@ namespace Melretro.CoreServices.Helpers
             }
 
             // Nothing is deleted here. The path is recorded in the repository for later removal.
-            DeleteLater(_product.JarFile);
+            if (NeedToRemoveJar())
+            {
+                DeleteLater(_product.JarFile);
+            }
 
             // We need to check for the WEB flag. If this flag is on, then we need to remove the zip file too.
             if (_product.IsWarEnabled)
