@@ -605,7 +605,7 @@ namespace Melretro.CoreServices.Helpers
                         {
                             param5 = SqlServerHelper.NewParameter("@Settings", SqlDbType.Text, DBNull.Value);
                         }
-                        SqlServerHelper.ExecuteStoredProcedureQueryR(cnn, cmd, param3, param1, param2, param5, param4);
+                        SqlServerHelper.ExecuteStoredProcedureQueryR(cnn, cmd, param3, param1, param2, param5, param4).Close();
                         // @ColumnID is an output parameter holding the new column's ID; each
                         // widget row is attached to that ID.
                         cnn.Close();
