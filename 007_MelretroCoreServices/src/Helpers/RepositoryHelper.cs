@@ -313,7 +313,7 @@ namespace Melretro.CoreServices.Helpers
                 var perm = new UserPermission();
                 perm.Id = (int)reader["PermissionID"];
                 perm.ProductID = (int)reader["ProductID"];
-                perm.InstanceName = (string)reader["InstanceName"] ?? null;
+                perm.InstanceName = reader["InstanceName"] as string;
                 perm.RoleID = (int)reader["RoleID"];
                 perm.ProductName = (string)reader["ProductName"];
                 perm.RoleName = (string) reader["RoleName"] ;
