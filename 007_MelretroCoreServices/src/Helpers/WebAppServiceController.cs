@@ -42,11 +42,14 @@ namespace Melretro.CoreServices.Helpers
         public WebAppServiceController(Logger logger)
         {
             _logger = logger;
-            // If the constructor throws, the field stays null and every public call returns after
+            // If the lookup throws, the field stays null and every public call returns after
             // IsServiceAvailable logs an error.
             try
             {
-                _webAppService = new ServiceController(WebAppServiceName);
+                var webAppService = new ServiceController(WebAppServiceName);
+                // Reading Status throws InvalidOperationException when the service is not installed.
+                _logger.InfoFormat("{0} service found. Current status: {1}", WebAppServiceName, webAppService.Status);
+                _webAppService = webAppService;
             }
             catch (Exception e)
             {
