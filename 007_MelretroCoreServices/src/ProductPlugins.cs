@@ -152,8 +152,8 @@ namespace Melretro.CoreServices
             {
 
                 // There is no try/catch here, so a failed activation propagates to the caller.
-                // Every token reached before the match is also activated, initialized and kept,
-                // and if none matches, all of them are.
+                // Tokens that do not match the installed product are skipped and never activated.
+                if (token.Name != installedProduct.Name || token.Version != installedProduct.Version) continue;
                 IPlugin plugin = token.Activate<IPlugin>(AddInSecurityLevel.Host);
                 _activatedPlugins.Add(plugin);
 
