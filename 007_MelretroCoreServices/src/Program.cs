@@ -82,6 +82,11 @@ namespace Melretro.CoreServices
 
                     var _ = Task.Factory.StartNew(() => { EnvironmentInfoLogger.Log(); });
 
+                    if (args != null && args.Any(a => { var c = a.Split(':')[0].ToUpper(); return c == "CONSOLE" || c == "-CONSOLE"; }))
+                    {
+                        Constants.runInteractive = Environment.UserInteractive;
+                    }
+
                     if (!LoadProperties())
                     {
                         return;
@@ -98,8 +103,8 @@ namespace Melretro.CoreServices
                     var ServicesToRun = new ServiceBase[] { new CoreServices() };
 
                     // Arguments are applied after LoadProperties, so a host or database given here
-                    // replaces the configured value. runInteractive is set here only after
-                    // DecryptPasswords and the registry step above have already read it.
+                    // replaces the configured value. runInteractive is also set before
+                    // LoadProperties, so DecryptPasswords and the registry step above see it.
                     if (args != null)
                     {
                         Log.InfoFormat("Processing {0} command line arguments", args.Count<string>());
