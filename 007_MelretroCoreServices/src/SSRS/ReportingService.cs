@@ -253,12 +253,12 @@ namespace Melretro.CoreServices.SSRS
 
             var parentFolder = Constants.SSRSBasePath + "/" + addReportPermission.Product.Name + "/" + addReportPermission.Product.InstanceName;
             // Non-recursive listing, so a report counts only if it sits directly in the instance
-            // folder. Only names are compared, not the caller's paths.
+            // folder. Both the name and the caller's path must match a child item.
             var childReports = webService.ListChildren(parentFolder, false);
             var childReportsNameList = childReports.Select(x => x.Name).ToList();
             foreach (var report in addReportPermission.Reports)
             {
-               if(!childReportsNameList.Contains(report.Name))
+               if(!childReportsNameList.Contains(report.Name) || !childReports.Any(x => x.Name == report.Name && string.Equals(x.Path, report.Path, StringComparison.OrdinalIgnoreCase)))
                {
                     var errorMessage=string.Format("The report: {0} doesnot exist in the folder: {1}", report.Name, addReportPermission.Product.Name);
                     logger.Error(errorMessage);
