@@ -117,9 +117,9 @@ namespace PluginCommon
 
         public string GetAuthorizationHeader()
         {
-            // ExpiryTime is formatted with the current culture here, but the signature covers the
-            // base64 JSON form used by GetAuthorizationHeaderWithDateSerialized.
-            return string.Format("{0} {1}:{2}:{3}", "ICSToken", GetSerializedClaims(), ExpiryTime, HeaderSignature);
+            // ExpiryTime is written in the base64 JSON form that the signature covers, as in
+            // GetAuthorizationHeaderWithDateSerialized.
+            return string.Format("{0} {1}:{2}:{3}", "ICSToken", GetSerializedClaims(), getSerializedJsonDate(ExpiryTime), HeaderSignature);
         }
 
         /// <summary>
