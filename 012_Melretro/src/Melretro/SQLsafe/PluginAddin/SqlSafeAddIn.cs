@@ -78,7 +78,7 @@ namespace Melretro.SQLsafe.PluginAddin
                 if (Type.GetType("Mono.Runtime") != null) webServiceHost.Description.Endpoints[0].Behaviors.Add(new ForbiddenOnMono());
                 var debugBehavior = new ServiceDebugBehavior();
                 debugBehavior.IncludeExceptionDetailInFaults = true;
-                webServiceHost.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
+                webServiceHost.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = false;
                 webServiceHost.Open();
 
                 testhost.SQLSafeHost = webServiceHost;
