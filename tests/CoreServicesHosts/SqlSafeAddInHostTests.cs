@@ -49,6 +49,8 @@ namespace Melretro.Tests.CoreServicesHosts
                     Assert.Equal(200, Proxy(id, token, out body));
                     Assert.Contains("\"InstanceName\":\"SRV1\\\\INST\"", body);
                     Assert.Contains("\"SQLServerVersion\":\"13.0.5026.0\"", body);
+                    // Once the product's address is cached, a request still needs the caller's own token.
+                    Assert.Equal(403, Proxy(id, "Bearer none", out body));
                 }
                 finally
                 {

@@ -110,6 +110,7 @@ namespace Melretro.SQLsafe.PluginAddin
 			}
 			else
 			{
+				GetPrincipalFromRequest();
 				uri = _redirectCache[prodId];
 			}
 			UpdatePrincipal(prodId);
