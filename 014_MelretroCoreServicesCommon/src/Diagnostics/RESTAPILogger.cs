@@ -43,11 +43,14 @@ namespace Melretro.CoreServices.Common.Diagnostics
 
             // A leftover entry for the same thread and operation is dropped first because
             // Dictionary.Add throws on a duplicate key.
-            if (methodStartTimeDict.ContainsKey(key))
+            lock (methodStartTimeDict)
             {
-                methodStartTimeDict.Remove(key);
+                if (methodStartTimeDict.ContainsKey(key))
+                {
+                    methodStartTimeDict.Remove(key);
+                }
+                methodStartTimeDict.Add(key, startTime);
             }
-            methodStartTimeDict.Add(key, startTime);
             // No correlation state is used; the start time is carried in the field and the
             // dictionary instead.
             return null;
@@ -72,9 +75,12 @@ namespace Melretro.CoreServices.Common.Diagnostics
             LogX.Debug(messageToLog.ToString());
             // Removing the entry on normal exit keeps HandleError from reporting a stale start
             // time for a later failure on the same thread.
-            if (methodStartTimeDict.ContainsKey(key))
+            lock (methodStartTimeDict)
             {
-                methodStartTimeDict.Remove(key);
+                if (methodStartTimeDict.ContainsKey(key))
+                {
+                    methodStartTimeDict.Remove(key);
+                }
             }
         }
 
@@ -106,10 +112,18 @@ namespace Melretro.CoreServices.Common.Diagnostics
             {
                 // When BeforeCall ran on another thread the key differs and the shorter message
                 // without a duration is written instead.
-                if (methodStartTimeDict.TryGetValue(key, out startTime))
+                bool found;
+                lock (methodStartTimeDict)
+                {
+                    found = methodStartTimeDict.TryGetValue(key, out startTime);
+                    if (found)
+                    {
+                        methodStartTimeDict.Remove(key);
+                    }
+                }
+                if (found)
                 {
                     LogX.DebugFormat("{0} - Exited with an Exception at {1}. Time duration: {2} ms. Exception: {3}", operationName, endTime.ToString("yyyy-MM-dd HH:mm:ss.fff"), GetElapsedTime(startTime, endTime), error.Message);
-                    methodStartTimeDict.Remove(key);
                 }
                 else
                 {
