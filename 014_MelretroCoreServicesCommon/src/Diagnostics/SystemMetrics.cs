@@ -361,12 +361,12 @@ namespace Melretro.CoreServices.Common.Diagnostics
                         {
                             try
                             {
-                                // Only subkeys starting with a digit are tried; a leading 'v'
-                                // would fail that test, so TrimStart only matters for forms that
-                                // pass it.
-                                if (currVersion.Length > 0 && Char.IsNumber(currVersion[0]))
+                                // Only subkeys starting with a digit after any leading 'v' are
+                                // tried.
+                                string trimmedVersion = currVersion.TrimStart('v');
+                                if (trimmedVersion.Length > 0 && Char.IsNumber(trimmedVersion[0]))
                                 {
-                                    Version v = new Version(currVersion.TrimStart('v'));
+                                    Version v = new Version(trimmedVersion);
                                     if (v > maxNetFxVersion)
                                         maxNetFxVersion = v;
                                 }
