@@ -27,12 +27,14 @@ namespace Melretro.CoreServices.Common.Diagnostics.Web
                 return;
 
             Message = ex.Message;
+#if DEBUG
             Source = ex.Source;
             StackTrace = ex.StackTrace;
             if (ex.InnerException != null)
             {
                 InnerException = new JsonExceptionWrapper(ex.InnerException);
             }
+#endif
         }
     }
 }
