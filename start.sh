@@ -9,13 +9,13 @@
 # Settings (environment, with defaults): SQLSERVER_STANDIN_PORT=14330 (and the stand-in's other settings, see its
 # start.sh), CORESERVICES_STATE=/tmp/coreservices (lock file with the process id, console output, the event log and
 # the registry key the service writes its port and account to). The service's own settings are in
-# 007_MelretroCoreServices/App.config (Melretro.CoreServices.exe.config); its log is in bin/Debug/Logs.
+# Melretro.CoreServices/App.config (Melretro.CoreServices.exe.config); its log is in bin/Debug/Logs.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 STATE=${CORESERVICES_STATE:-/tmp/coreservices}
 SQLPORT=${SQLSERVER_STANDIN_PORT:-14330}
 DB=${SQLSERVER_STANDIN_DATABASE:-MelretroCWFRepository}
-APP=$here/007_MelretroCoreServices/bin/Debug
+APP=$here/Melretro.CoreServices/bin/Debug
 LOCK=$STATE/coreservices.lock
 
 stop() {
@@ -36,7 +36,7 @@ case "${1:-start}" in
 esac
 
 [ -f "$LOCK" ] && { echo "The core services run already (process $(head -n 1 "$LOCK")); stop them with: $0 stop" >&2; exit 1; }
-dotnet build "$here/007_MelretroCoreServices/Melretro.CoreServices.csproj" -nologo -v q "-clp:ErrorsOnly;NoSummary"
+dotnet build "$here/Melretro.CoreServices/Melretro.CoreServices.csproj" -nologo -v q "-clp:ErrorsOnly;NoSummary"
 bash "$here/stubs/SqlServer/start.sh" "$sqlmode"
 # The registry key that the installer makes on Windows (HKLM\Software\Melretro\CWF) and a local event log.
 mkdir -p "$STATE/registry/LocalMachine/software/melretro/cwf" "$STATE/eventlog"

@@ -1,6 +1,6 @@
 // Stands in for the SQL safe management service's REST API, as far as the SQL safe add-in calls it: the three
 // routes its synchronisation reads (alerts, managed instances, the centralized licence) answered in WCF's JSON
-// (DataContractJsonSerializer over 001's contracts) from a data file, and the dashboard's CWF/Properties
+// (DataContractJsonSerializer over Melretro.SQLsafe.Services.Contracts's contracts) from a data file, and the dashboard's CWF/Properties
 // notification, which is only logged. Any other route answers 404.
 //   mono SqlSafeManagementService.exe <port> [data.json]     (listens on http://127.0.0.1:<port>/)
 using System;

@@ -13,7 +13,7 @@ namespace Melretro.Tests.AddInPipeline
     /// <summary>
     /// Lays out a pipeline root from the segments the build copied under the core services' output
     /// (ProductPlugins/Contracts, AddInViews, AddInSideAdapters, HostSideAdapters) plus AddIns/ holding this
-    /// test assembly, whose TestAddIn stands for a V2 add-in, then discovers and activates it as 007 does.
+    /// test assembly, whose TestAddIn stands for a V2 add-in, then discovers and activates it as Melretro.CoreServices does.
     /// </summary>
     public class PipelineTests : IDisposable
     {
@@ -22,7 +22,7 @@ namespace Melretro.Tests.AddInPipeline
         private PluginHVA.IPlugin Activate()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
-            string built = Path.Combine(bin, "..", "..", "..", "007_MelretroCoreServices", "bin", Path.GetFileName(bin), "ProductPlugins");
+            string built = Path.Combine(bin, "..", "..", "..", "Melretro.CoreServices", "bin", Path.GetFileName(bin), "ProductPlugins");
             foreach (string segment in new[] { "Contracts", "AddInViews", "AddInSideAdapters", "HostSideAdapters" })
             {
                 Directory.CreateDirectory(Path.Combine(_root, segment));

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Melretro.Tests.CWFPluginCommon
 {
-    /// <summary>005: dashboard URLs, the Basic authorization header and saving the plugin's details.</summary>
+    /// <summary>Melretro.SQLsafe.CWFPlugin.Common: dashboard URLs, the Basic authorization header and saving the plugin's details.</summary>
     public class CwfPluginCommonTests
     {
         private readonly CwfUrlHelper _urls = new CwfUrlHelper(new HostUrlData { HostName = "dash", PortNumber = "9292" });

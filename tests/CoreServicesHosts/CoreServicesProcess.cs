@@ -34,10 +34,10 @@ namespace Melretro.Tests.CoreServicesHosts
         internal CoreServicesProcess(IDictionary<string, string> settings, bool waitUntilUp = true)
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "007_MelretroCoreServices")))
+            while (!Directory.Exists(Path.Combine(root, "Melretro.CoreServices")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
             var app = Path.Combine(_dir, "app");
-            Copy(Path.Combine(root, "007_MelretroCoreServices", "bin", "Debug"), app);
+            Copy(Path.Combine(root, "Melretro.CoreServices", "bin", "Debug"), app);
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -11,7 +11,7 @@ using Xunit;
 namespace Melretro.Tests.CoreServicesHosts
 {
     /// <summary>
-    /// Product upload through a running core services process, sent as 005's client sends it
+    /// Product upload through a running core services process, sent as Melretro.SQLsafe.CWFPlugin.Common's client sends it
     /// (HttpWrapper.MultipartFormDataPost): the product's JSON and its bundle, the SQL safe add-in as the build lays it
     /// out, zipped as DirectoryOperations.ProductExtracter takes it. The add-in answers at ProductBaseUrl + RestURL
     /// with a server error, as no SQL safe management service runs. Each test unregisters its product: the add-in
@@ -74,17 +74,17 @@ namespace Melretro.Tests.CoreServicesHosts
             return Upload(_service, path, json);
         }
 
-        /// <summary>The answer to the upload (a Product) of the product JSON and the bundle, as 005's client sends it.</summary>
+        /// <summary>The answer to the upload (a Product) of the product JSON and the bundle, as Melretro.SQLsafe.CWFPlugin.Common's client sends it.</summary>
         internal static string Upload(CoreServicesProcess service, string path, string json)
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "007_MelretroCoreServices")))
+            while (!Directory.Exists(Path.Combine(root, "Melretro.CoreServices")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
             byte[] zip;
             using (var file = new ZipFile())
             using (var stream = new MemoryStream())
             {
-                file.AddDirectory(Path.Combine(root, "007_MelretroCoreServices", "bin", "Debug", "ProductPlugins", "AddIns", "SQLSafe-9.1.0.65"),
+                file.AddDirectory(Path.Combine(root, "Melretro.CoreServices", "bin", "Debug", "ProductPlugins", "AddIns", "SQLSafe-9.1.0.65"),
                     Bundle + "/AddIns/SQLSafe-9.1.0.65");
                 file.AddEntry(Bundle + "/Jars/SQLSafe.jar", new byte[] { 1 });
                 file.Save(stream);

@@ -23,7 +23,7 @@ namespace Melretro.Tests.CoreServicesHosts
         {
             _service = service;
             _root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(_root, "007_MelretroCoreServices")))
+            while (!Directory.Exists(Path.Combine(_root, "Melretro.CoreServices")))
                 _root = Path.GetDirectoryName(_root.TrimEnd('/'));
         }
 
@@ -66,7 +66,7 @@ namespace Melretro.Tests.CoreServicesHosts
             }
         }
 
-        /// <summary>Uploads the SQL safe product (as 005's client does) with that Location; its id.</summary>
+        /// <summary>Uploads the SQL safe product (as Melretro.SQLsafe.CWFPlugin.Common's client does) with that Location; its id.</summary>
         private int Register(string location)
         {
             string json = "{\"Name\":\"SQLSafe\",\"ShortName\":\"SQLsafe\",\"Version\":\"9.1.0.65\",\"Location\":\"" + location + "\","

@@ -16,7 +16,7 @@ using DayOfWeek = Melretro.SQLsafe.Shared.Application.Policy.DayOfWeek;
 
 namespace Melretro.Tests.SQLsafeContracts
 {
-    /// <summary>The logic inside 001's data contracts and request validators.</summary>
+    /// <summary>The logic inside Melretro.SQLsafe.Services.Contracts's data contracts and request validators.</summary>
     public class ContractLogicTests
     {
         [Fact]

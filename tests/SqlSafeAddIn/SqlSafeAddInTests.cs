@@ -20,7 +20,7 @@ using Xunit;
 namespace Melretro.Tests.SqlSafeAddIn
 {
     /// <summary>
-    /// The SQL safe add-in (012 + 008): found in the ProductPlugins layout the build made, started through the
+    /// The SQL safe add-in (Melretro.SQLsafe.PluginAddin + CoreWebSynchronization): found in the ProductPlugins layout the build made, started through the
     /// pipeline, and its synchronisation reading the management service's WCF JSON into the dashboard's types.
     /// </summary>
     public class SqlSafeAddInTests : IDisposable
@@ -40,7 +40,7 @@ namespace Melretro.Tests.SqlSafeAddIn
         private AddInToken FindSqlSafe()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
-            string built = Path.Combine(bin, "..", "..", "..", "007_MelretroCoreServices", "bin", Path.GetFileName(bin), "ProductPlugins");
+            string built = Path.Combine(bin, "..", "..", "..", "Melretro.CoreServices", "bin", Path.GetFileName(bin), "ProductPlugins");
             foreach (string folder in new[] { "Contracts", "AddInViews", "AddInSideAdapters", "HostSideAdapters", Path.Combine("AddIns", "SQLSafe-9.1.0.65") })
             {
                 Directory.CreateDirectory(Path.Combine(_root, folder));

@@ -11,8 +11,8 @@ using PluginCommon;
 namespace RegisterSqlSafeProduct
 {
     /// <summary>
-    /// Registers the SQL safe add-in that the build laid out (007's ProductPlugins/AddIns/SQLSafe-9.1.0.65) as a product
-    /// of a running dashboard through 005's calls, and prints the registered product.
+    /// Registers the SQL safe add-in that the build laid out (the core services' ProductPlugins/AddIns/SQLSafe-9.1.0.65) as a product
+    /// of a running dashboard through Melretro.SQLsafe.CWFPlugin.Common's calls, and prints the registered product.
     /// </summary>
     internal static class Program
     {
@@ -38,7 +38,7 @@ namespace RegisterSqlSafeProduct
             var zip = new MemoryStream();
             using (var file = new ZipFile())
             {
-                file.AddDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "007_MelretroCoreServices", "bin", "Debug",
+                file.AddDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "Melretro.CoreServices", "bin", "Debug",
                     "ProductPlugins", "AddIns", "SQLSafe-9.1.0.65"), Bundle + "/AddIns/SQLSafe-9.1.0.65");
                 file.AddDirectoryByName(Bundle + "/Jars");
                 file.Save(zip);
