@@ -463,7 +463,7 @@ namespace Melretro.SQLsafe.Common.SqlServer
                                     string versionLine = strReader.ReadLine().TrimStart(new char[] { '\t' });
                                     strReader.ReadLine();
                                     strReader.ReadLine();
-                                    string assembly = strReader.ReadLine().TrimStart(new char[] { '\t' });
+                                    string editionLine = strReader.ReadLine().TrimStart(new char[] { '\t' });
 
                                     int dashIndex = versionLine.IndexOf('-');
                                     int bracketIndex = versionLine.IndexOf('(');
@@ -483,30 +483,30 @@ namespace Melretro.SQLsafe.Common.SqlServer
                                     // Takes the text after the last '(' and drops the final two
                                     // characters, which are expected to be ")" and one trailing
                                     // character of the line.
-                                    string platform = versionLine.Substring(lastBracketIndex + 1, versionLine.Length - lastBracketIndex - 3);
+                                    string processor = versionLine.Substring(lastBracketIndex + 1, versionLine.Length - lastBracketIndex - 3);
                                     SqlServerEditionType editionType = reader.IsDBNull(2) ?
                                         // Try to infer the edition the hard way
-                                        (((assembly.StartsWith("MSDE", StringComparison.InvariantCultureIgnoreCase)) ||
-                                        (assembly.StartsWith("Desktop", StringComparison.InvariantCultureIgnoreCase)) ||
-                                        (assembly.StartsWith("Express", StringComparison.InvariantCultureIgnoreCase))) ?
+                                        (((editionLine.StartsWith("MSDE", StringComparison.InvariantCultureIgnoreCase)) ||
+                                        (editionLine.StartsWith("Desktop", StringComparison.InvariantCultureIgnoreCase)) ||
+                                        (editionLine.StartsWith("Express", StringComparison.InvariantCultureIgnoreCase))) ?
                                         SqlServerEditionType.Desktop : SqlServerEditionType.Enterprise) :
                                         (SqlServerEditionType)(reader.GetInt32(2));
                                     // IndexOf returns -1 when " on" is missing, so Substring
                                     // throws; like every parse error here, this ends as a false
                                     // return.
-                                    int onIndex = assembly.IndexOf(" on");
+                                    int onIndex = editionLine.IndexOf(" on");
 
-                                    string edition = assembly.Substring(0, onIndex).Trim();
-                                    int processorIndex = assembly.IndexOf(" on ");
-                                    string processor = processorIndex > -1 ? assembly.Substring(processorIndex + 4).Trim() : string.Empty;
+                                    string edition = editionLine.Substring(0, onIndex).Trim();
+                                    int platformIndex = editionLine.IndexOf(" on ");
+                                    string platform = platformIndex > -1 ? editionLine.Substring(platformIndex + 4).Trim() : string.Empty;
                                     // The last two constructor arguments are edition platform then
-                                    // processor, and they are passed here in processor then
-                                    // platform order.
+                                    // processor, and they are passed here in platform then
+                                    // processor order.
                                     v = new SqlServerVersion(name.ToString(), servicelevel,
                                         version.Major > 0 ? version.Major : 0,
                                         version.Minor > 0 ? version.Minor : 0,
                                         version.Build > 0 ? version.Build : 0,
-                                        version.Revision > 0 ? version.Revision : 0, editionType, edition, processor, platform);
+                                        version.Revision > 0 ? version.Revision : 0, editionType, edition, platform, processor);
                                 }
                                 // Returns after the first row; the query produces a single row.
                                 return true;
@@ -630,9 +630,9 @@ namespace Melretro.SQLsafe.Common.SqlServer
         /// The name is set on both paths, so realName is only meaningful when the result is true,
         /// that is when the build reaches the threshold.
         /// </summary>
-        private static bool TryGetServiceLevelName(int build, int test, string baseName, out string realName)
+        private static bool TryGetServiceLevelName(int minBuild, int build, string baseName, out string realName)
         {
-            if (test >= build)
+            if (build >= minBuild)
             {
                 realName = baseName;
                 return true;
