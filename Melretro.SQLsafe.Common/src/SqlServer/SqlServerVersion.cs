@@ -502,7 +502,7 @@ namespace Melretro.SQLsafe.Common.SqlServer
                                     // The last two constructor arguments are edition platform then
                                     // processor, and they are passed here in platform then
                                     // processor order.
-                                    v = new SqlServerVersion(name.ToString(), servicelevel,
+                                    v = new SqlServerVersion(name, servicelevel,
                                         version.Major > 0 ? version.Major : 0,
                                         version.Minor > 0 ? version.Minor : 0,
                                         version.Build > 0 ? version.Build : 0,
