@@ -124,8 +124,8 @@ namespace Melretro.SQLsafe.Common.Helpers
 		/// </summary>
 		public static string GetComputerNamePhysicalNetBIOS(ISqlConnection conn)
 		{
-			string sqlVersion = "select SERVERPROPERTY('ComputerNamePhysicalNetBIOS')";
-			using (SqlCommand cmd = conn.CreateCommand(sqlVersion))
+			string tsql = "select SERVERPROPERTY('ComputerNamePhysicalNetBIOS')";
+			using (SqlCommand cmd = conn.CreateCommand(tsql))
 			{
 				cmd.CommandType = CommandType.Text;
 				cmd.CommandTimeout = DefaultCommandTimeout;
@@ -169,8 +169,8 @@ namespace Melretro.SQLsafe.Common.Helpers
 		/// </summary>
 		public static string GetMachineName(ISqlConnection conn)
 		{
-			string sqlVersion = "select SERVERPROPERTY('MachineName')";
-			using (SqlCommand cmd = conn.CreateCommand(sqlVersion))
+			string tsql = "select SERVERPROPERTY('MachineName')";
+			using (SqlCommand cmd = conn.CreateCommand(tsql))
 			{
 				cmd.CommandType = CommandType.Text;
 				cmd.CommandTimeout = DefaultCommandTimeout;
@@ -183,8 +183,8 @@ namespace Melretro.SQLsafe.Common.Helpers
 		/// </summary>
 		public static int GetProcessID(ISqlConnection conn)
         {
-            string sqlVersion = "select SERVERPROPERTY('ProcessID')";
-            using (SqlCommand cmd = conn.CreateCommand(sqlVersion))
+            string tsql = "select SERVERPROPERTY('ProcessID')";
+            using (SqlCommand cmd = conn.CreateCommand(tsql))
             {
                 cmd.CommandType = CommandType.Text;
                 cmd.CommandTimeout = DefaultCommandTimeout;
@@ -1700,8 +1700,8 @@ namespace Melretro.SQLsafe.Common.Helpers
 			}
 
 
-			List<SqlServerInstanceInfo> instances1 = new List<SqlServerInstanceInfo>();
-			instances1.AddRange(ListHelper.Map(instanceNames, delegate(string instance)
+			List<SqlServerInstanceInfo> instanceInfos = new List<SqlServerInstanceInfo>();
+			instanceInfos.AddRange(ListHelper.Map(instanceNames, delegate(string instance)
 			{
 				// The MSSQLSERVER entry becomes the default instance, which has an empty instance
 				// name. The comparison ignores case.
@@ -1711,7 +1711,7 @@ namespace Melretro.SQLsafe.Common.Helpers
 					return new SqlServerInstanceInfo(hostname, string.Empty, false, SqlServerVersion.Unknown);
 			}));
 
-			return instances1.ToArray();
+			return instanceInfos.ToArray();
 		}
 		/// <summary>Gets the name of the host from the server name.</summary>
 		/// <param name="sqlServerName">
@@ -1744,9 +1744,9 @@ namespace Melretro.SQLsafe.Common.Helpers
 			ArgumentHelper.AssertNotNullOrEmpty(sqlServerName, "sqlServerName");
 
 			// Everything after the first '\' is the instance name. No '\' gives an empty string.
-			string i = sqlServerName.IndexOf('\\') > -1 ? sqlServerName.Substring(sqlServerName.IndexOf('\\') + 1).Trim() : string.Empty;
+			string instance = sqlServerName.IndexOf('\\') > -1 ? sqlServerName.Substring(sqlServerName.IndexOf('\\') + 1).Trim() : string.Empty;
 
-			return i.Length > 0 ? i : string.Empty;
+			return instance.Length > 0 ? instance : string.Empty;
 		}
 
 		/// <summary>
@@ -1952,13 +1952,13 @@ namespace Melretro.SQLsafe.Common.Helpers
 		/// </summary>
 		public static IEnumerable<string> NormalizeSqlServerInstanceNames(IEnumerable<string> names, bool resolveIPAddress) {
 			List<string> list = new List<string>();
-			string test = string.Empty;
+			string normalizedName = string.Empty;
 			foreach(string name in names) {
 				// Names are upper-cased before the duplicate check, so entries differing only in
 				// case appear once. First-seen order is kept.
-				test = NormalizeSqlServerInstanceName(name, resolveIPAddress).ToUpper();
-				if(!list.Contains(test))
-					list.Add(test);
+				normalizedName = NormalizeSqlServerInstanceName(name, resolveIPAddress).ToUpper();
+				if(!list.Contains(normalizedName))
+					list.Add(normalizedName);
 			}
 			return list;
 		}
@@ -2435,8 +2435,8 @@ namespace Melretro.SQLsafe.Common.Helpers
 				return !string.IsNullOrEmpty(result) && result.Trim().ToLower().Equals("simple");
 			}
 
-			int result2 = (int) ExecuteScalar(connection, string.Format("SELECT DATABASEPROPERTY('{0}', 'IsTruncLog')", EscapeQuotes(databaseName)));
-			return (result2 == 1);
+			int isTruncLog = (int) ExecuteScalar(connection, string.Format("SELECT DATABASEPROPERTY('{0}', 'IsTruncLog')", EscapeQuotes(databaseName)));
+			return (isTruncLog == 1);
 		}
 		/// <summary>
 		/// Determines if the given database is in simple recovery mode.
