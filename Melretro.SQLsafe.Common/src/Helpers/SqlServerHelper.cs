@@ -109,8 +109,7 @@ namespace Melretro.SQLsafe.Common.Helpers
 				{
 					// A non-string result or any failure produces an empty string, never an
 					// exception.
-					string sqlVerion = (cmd.ExecuteScalar() as string);
-					return sqlVerion;
+					return (cmd.ExecuteScalar() as string);
 				}
 			}
 			catch
@@ -1727,9 +1726,7 @@ namespace Melretro.SQLsafe.Common.Helpers
 			int i = sqlServerName.IndexOf('\\');
 			// Text before the first '\' is trimmed. A name without '\' is returned whole and
 			// untrimmed.
-			string hostName = i > -1 ? sqlServerName.Substring(0, i).Trim() : sqlServerName;
-
-			return hostName;
+			return i > -1 ? sqlServerName.Substring(0, i).Trim() : sqlServerName;
 		}
 
 		/// <summary>Gets the name of the instance from the server name.</summary>
