@@ -7,8 +7,8 @@ namespace Melretro.SQLsafe.Common.Helpers
         public static double PageCountToMB(long count)
         {
             // A page is 8 KB, so 256 pages give 2048 KB, which divides to 2.0 MB.
-            long pages = count * 8;
-            return Math.Round(pages / 1024d, 2);
+            long kilobytes = count * 8;
+            return Math.Round(kilobytes / 1024d, 2);
         }
 
         public static double BytesToMB(long count)
