@@ -15,20 +15,20 @@ namespace Melretro.SQLsafe.Common.Extensions
         /// then the return value will be null.  If the Nullable type is non-nullable IConvertible then the return value for DBNull is 
         /// default(Type).
         /// </summary>
-        /// <typeparam name="T">Value type for reader[col].</typeparam>
-        /// <param name="reader">DataRow</param>
+        /// <typeparam name="T">Value type for row[col].</typeparam>
+        /// <param name="row">DataRow</param>
         /// <param name="col">column index</param>
         /// <returns>Returns null (if DBNull and Nullable) or a strong-type value for the specified column.</returns>
-        public static T ReadColumn<T>(this DataRow reader, int col) where T : IConvertible
+        public static T ReadColumn<T>(this DataRow row, int col) where T : IConvertible
         {
             // Stays default when the cell is null or both conversions fail; errors are swallowed.
             T returnValue = default(T);
 
             try
             {
-                if (!IsDBNull(reader, col))
+                if (!IsDBNull(row, col))
                 {
-                    returnValue = (T)Convert.ChangeType(reader[col], typeof(T));
+                    returnValue = (T)Convert.ChangeType(row[col], typeof(T));
                 }
             }
             catch  // in case conversion is invalid ...
@@ -37,7 +37,7 @@ namespace Melretro.SQLsafe.Common.Extensions
                 {
                     // Fallback direct cast for targets ChangeType cannot produce, such as an enum
                     // from its stored integer.
-                    returnValue = (T)reader[col];
+                    returnValue = (T)row[col];
                 }
                 catch (Exception)
                 {
@@ -55,26 +55,26 @@ namespace Melretro.SQLsafe.Common.Extensions
         /// then the return value will be null.  If the Nullable type is non-nullable IConvertible then the return value for DBNull is 
         /// default(Type).
         /// </summary>
-        /// <typeparam name="T">Value type for reader[col].</typeparam>
-        /// <param name="reader">DataRow</param>
+        /// <typeparam name="T">Value type for row[col].</typeparam>
+        /// <param name="row">DataRow</param>
         /// <param name="colName">column name</param>
         /// <returns>Returns null (if DBNull and Nullable) or a strong-type value for the specified column.</returns>
-        public static T ReadColumn<T>(this DataRow reader, string colName) where T : IConvertible
+        public static T ReadColumn<T>(this DataRow row, string colName) where T : IConvertible
         {
             T returnValue = default(T);
 
             try
             {
-                if (!IsDBNull(reader, colName))
+                if (!IsDBNull(row, colName))
                 {
-                    returnValue = (T)Convert.ChangeType(reader[colName], typeof(T));
+                    returnValue = (T)Convert.ChangeType(row[colName], typeof(T));
                 }
             }
             catch  // in case conversion is invalid ...
             {
                 try
                 {
-                    returnValue = (T)reader[colName];
+                    returnValue = (T)row[colName];
                 }
                 catch (Exception)
                 {
@@ -85,16 +85,16 @@ namespace Melretro.SQLsafe.Common.Extensions
             return DateTimeHelper.SpecifyKind(returnValue, DateTimeKind.Utc);
         }
 
-        public static bool IsDBNull(this DataRow reader, string colName)
+        public static bool IsDBNull(this DataRow row, string colName)
         {
             try
             {
-                if (reader == null) return true;
+                if (row == null) return true;
                 // A missing column throws and is caught below, so an unknown column reads as null.
-                if (reader[colName] == null) return true;
-                if (reader[colName] is DBNull) return true;
+                if (row[colName] == null) return true;
+                if (row[colName] is DBNull) return true;
 
-                return reader.IsNull(colName);
+                return row.IsNull(colName);
             }
             catch (Exception)
             {
@@ -102,16 +102,16 @@ namespace Melretro.SQLsafe.Common.Extensions
             }
         }
 
-        public static bool IsDBNull(this DataRow reader, int col)
+        public static bool IsDBNull(this DataRow row, int col)
         {
             try
             {
-                if (reader == null) return true;
+                if (row == null) return true;
                 // A bad index throws and is caught below, so it reads as null.
-                if (reader[col] == null) return true;
-                if (reader[col] is DBNull) return true;
+                if (row[col] == null) return true;
+                if (row[col] is DBNull) return true;
 
-                return reader.IsNull(col);
+                return row.IsNull(col);
             }
             catch (Exception)
             {
