@@ -68,8 +68,8 @@ namespace Melretro.SQLsafe.Common.Extensions
         /// <returns>array of flugs</returns>
         public static TEnum[] GetSeparatedSelectedValues<TEnum>(this TEnum objEnum) where TEnum : struct, IConvertible, IComparable, IFormattable
         {
-            Type g = objEnum.GetType();
-            if (!g.IsEnum)
+            Type enumType = objEnum.GetType();
+            if (!enumType.IsEnum)
             {
                 throw new ArgumentException("TEnum must be an enum.");
             }
@@ -83,7 +83,7 @@ namespace Melretro.SQLsafe.Common.Extensions
 
             // Keeps every nonzero member whose bits are all set in value, including composite
             // members. With A=1, B=2, AB=3 and value 3 the result is A, B, AB.
-            return Enum.GetValues(g).Cast<int>().Where(e => (e & value) == e && e != 0).Cast<TEnum>().ToArray();
+            return Enum.GetValues(enumType).Cast<int>().Where(e => (e & value) == e && e != 0).Cast<TEnum>().ToArray();
         }
 
         /// <summary>
