@@ -117,10 +117,10 @@ namespace Melretro.SQLsafe.Common.Helpers
             ArgumentHelper.AssertNotNull(enumerable, "enumerable");
             ArgumentHelper.AssertNotNull(converter, "converter");
 
-            var enumerator = enumerable as IEnumerable<TInput>;
-            if (enumerator != null)
+            var elements = enumerable as IEnumerable<TInput>;
+            if (elements != null)
             {
-                foreach (TInput item in enumerator)
+                foreach (TInput item in elements)
                 {
                     yield return converter(item);
                 }
@@ -168,10 +168,10 @@ namespace Melretro.SQLsafe.Common.Helpers
             ArgumentHelper.AssertNotNull(enumerable, "enumerable");
             ArgumentHelper.AssertNotNull(converter, "converter");
 
-            var enumerator = enumerable as IEnumerable<TInput>;
-            if (enumerator != null)
+            var elements = enumerable as IEnumerable<TInput>;
+            if (elements != null)
             {
-                foreach (TInput item in enumerator)
+                foreach (TInput item in elements)
                 {
                     yield return converter(item);
                 }
@@ -444,10 +444,10 @@ namespace Melretro.SQLsafe.Common.Helpers
             ArgumentHelper.AssertNotNull(enumerable, "enumerable");
             ArgumentHelper.AssertNotNull(match, "match");
 
-            var enumerator = enumerable as IEnumerable<TElement>;
-            if (enumerator != null)
+            var elements = enumerable as IEnumerable<TElement>;
+            if (elements != null)
             {
-                foreach (TElement item in enumerator)
+                foreach (TElement item in elements)
                 {
                     if (match(item))
                     {
@@ -478,12 +478,12 @@ namespace Melretro.SQLsafe.Common.Helpers
 
             int index;
             int count = list.Count;
-            var enumerator = list as IList<TElement>;
-            if (enumerator != null)
+            var elements = list as IList<TElement>;
+            if (elements != null)
             {
                 for (index = 0; index < count; index++)
                 {
-                    TElement item = enumerator[index];
+                    TElement item = elements[index];
                     if (match(item))
                     {
                         yield return item;
@@ -508,10 +508,10 @@ namespace Melretro.SQLsafe.Common.Helpers
             ArgumentHelper.AssertNotNull(enumerable, "enumerable");
             ArgumentHelper.AssertNotNull(match, "match");
 
-            var enumerator = enumerable as IEnumerable<TElement>;
-            if (enumerator != null)
+            var elements = enumerable as IEnumerable<TElement>;
+            if (elements != null)
             {
-                foreach (TElement item in enumerator)
+                foreach (TElement item in elements)
                 {
                     if (match(item))
                     {
@@ -540,12 +540,12 @@ namespace Melretro.SQLsafe.Common.Helpers
             int count = list.Count;
             // The list is already IList<TElement> and was checked for null above, so the second
             // branch below never runs.
-            var enumerator = list;
-            if (enumerator != null)
+            var elements = list;
+            if (elements != null)
             {
                 for (index = 0; index < count; index++)
                 {
-                    TElement item = enumerator[index];
+                    TElement item = elements[index];
                     if (match(item))
                     {
                         yield return item;
@@ -1005,17 +1005,17 @@ namespace Melretro.SQLsafe.Common.Helpers
             }
 
             int count = smaller.Count;
-            var element1 = smaller as IList<TElement>;
-            var element2 = larger as IList<TElement>;
-            if (element1 != null)
+            var typedSmaller = smaller as IList<TElement>;
+            var typedLarger = larger as IList<TElement>;
+            if (typedSmaller != null)
             {
-                if (element2 != null)
+                if (typedLarger != null)
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        if (element2.Contains(element1[i]))
+                        if (typedLarger.Contains(typedSmaller[i]))
                         {
-                            yield return element1[i];
+                            yield return typedSmaller[i];
                         }
                     }
                 }
@@ -1023,7 +1023,7 @@ namespace Melretro.SQLsafe.Common.Helpers
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        TElement value = element1[i];
+                        TElement value = typedSmaller[i];
                         if (larger.Contains(value))
                         {
                             yield return value;
@@ -1031,12 +1031,12 @@ namespace Melretro.SQLsafe.Common.Helpers
                     }
                 }
             }
-            else if (element2 != null)
+            else if (typedLarger != null)
             {
                 for (int i = 0; i < count; i++)
                 {
                     var value = (TElement)smaller[i];
-                    if (element2.Contains(value))
+                    if (typedLarger.Contains(value))
                     {
                         yield return value;
                     }
@@ -1078,15 +1078,15 @@ namespace Melretro.SQLsafe.Common.Helpers
                 larger = b;
             }
 
-            var element1 = smaller;
-            var element2 = larger;
-            if (element1 != null)
+            var typedSmaller = smaller;
+            var typedLarger = larger;
+            if (typedSmaller != null)
             {
-                if (element2 != null)
+                if (typedLarger != null)
                 {
-                    foreach (TElement value in element1)
+                    foreach (TElement value in typedSmaller)
                     {
-                        if (element2.Contains(value))
+                        if (typedLarger.Contains(value))
                         {
                             yield return value;
                         }
@@ -1094,7 +1094,7 @@ namespace Melretro.SQLsafe.Common.Helpers
                 }
                 else
                 {
-                    foreach (TElement value in element1)
+                    foreach (TElement value in typedSmaller)
                     {
                         if (larger.Contains(value))
                         {
@@ -1107,7 +1107,7 @@ namespace Melretro.SQLsafe.Common.Helpers
             {
                 foreach (TElement value in smaller)
                 {
-                    if (element2.Contains(value))
+                    if (typedLarger.Contains(value))
                     {
                         yield return value;
                     }
@@ -1151,15 +1151,15 @@ namespace Melretro.SQLsafe.Common.Helpers
             ArgumentHelper.AssertNotNull(a, "a");
             ArgumentHelper.AssertNotNull(b, "b");
 
-            var element1 = a as IList<TElement>;
-            var element2 = b as IList<TElement>;
-            if (element1 != null)
+            var typedA = a as IList<TElement>;
+            var typedB = b as IList<TElement>;
+            if (typedA != null)
             {
-                if (element2 != null)
+                if (typedB != null)
                 {
-                    foreach (TElement value in element1)
+                    foreach (TElement value in typedA)
                     {
-                        if (!element2.Contains(value))
+                        if (!typedB.Contains(value))
                         {
                             yield return value;
                         }
@@ -1167,7 +1167,7 @@ namespace Melretro.SQLsafe.Common.Helpers
                 }
                 else
                 {
-                    foreach (TElement value in element1)
+                    foreach (TElement value in typedA)
                     {
                         if (!b.Contains(value))
                         {
@@ -1178,11 +1178,11 @@ namespace Melretro.SQLsafe.Common.Helpers
             }
             else
             {
-                if (element2 != null)
+                if (typedB != null)
                 {
                     foreach (TElement value in a)
                     {
-                        if (!element2.Contains(value))
+                        if (!typedB.Contains(value))
                         {
                             yield return value;
                         }
@@ -1226,19 +1226,19 @@ namespace Melretro.SQLsafe.Common.Helpers
                 larger = b;
             }
 
-            var item1 = smaller as IList<TElement>;
-            var item2 = larger as IList<TElement>;
-            if (item1 != null)
+            var typedSmaller = smaller as IList<TElement>;
+            var typedLarger = larger as IList<TElement>;
+            if (typedSmaller != null)
             {
-                if (item2 != null)
+                if (typedLarger != null)
                 {
-                    foreach (TElement value in item1)
+                    foreach (TElement value in typedSmaller)
                     {
                         yield return value;
                     }
-                    foreach (TElement value in item2)
+                    foreach (TElement value in typedLarger)
                     {
-                        if (!item1.Contains(value))
+                        if (!typedSmaller.Contains(value))
                         {
                             yield return value;
                         }
@@ -1246,13 +1246,13 @@ namespace Melretro.SQLsafe.Common.Helpers
                 }
                 else
                 {
-                    foreach (TElement value in item1)
+                    foreach (TElement value in typedSmaller)
                     {
                         yield return value;
                     }
                     foreach (TElement value in larger)
                     {
-                        if (!item1.Contains(value))
+                        if (!typedSmaller.Contains(value))
                         {
                             yield return value;
                         }
@@ -1261,13 +1261,13 @@ namespace Melretro.SQLsafe.Common.Helpers
             }
             else
             {
-                if (item2 != null)
+                if (typedLarger != null)
                 {
                     foreach (TElement value in smaller)
                     {
                         yield return value;
                     }
-                    foreach (TElement value in item2)
+                    foreach (TElement value in typedLarger)
                     {
                         if (!smaller.Contains(value))
                         {
@@ -1307,15 +1307,15 @@ namespace Melretro.SQLsafe.Common.Helpers
                 return false;
             }
 
-            var element1 = set as IList<TElement>;
-            var element2 = subset as IList<TElement>;
-            if (element1 != null)
+            var typedSet = set as IList<TElement>;
+            var typedSubset = subset as IList<TElement>;
+            if (typedSet != null)
             {
-                if (element2 != null)
+                if (typedSubset != null)
                 {
-                    foreach (TElement value in element2)
+                    foreach (TElement value in typedSubset)
                     {
-                        if (!element1.Contains(value))
+                        if (!typedSet.Contains(value))
                         {
                             return false;
                         }
@@ -1325,7 +1325,7 @@ namespace Melretro.SQLsafe.Common.Helpers
                 {
                     foreach (TElement value in subset)
                     {
-                        if (!element1.Contains(value))
+                        if (!typedSet.Contains(value))
                         {
                             return false;
                         }
@@ -1334,9 +1334,9 @@ namespace Melretro.SQLsafe.Common.Helpers
             }
             else
             {
-                if (element2 != null)
+                if (typedSubset != null)
                 {
-                    foreach (TElement value in element2)
+                    foreach (TElement value in typedSubset)
                     {
                         if (!set.Contains(value))
                         {
@@ -1518,13 +1518,13 @@ namespace Melretro.SQLsafe.Common.Helpers
         /// Yields each child sequence in parent order; the converter runs lazily, once per parent,
         /// as enumeration reaches that parent.
         /// </summary>
-        public static IEnumerable<ChildType> Expand<ParentType, ChildType>(IEnumerable<ParentType> list, Converter<ParentType, IEnumerable<ChildType>> enumerator)
+        public static IEnumerable<ChildType> Expand<ParentType, ChildType>(IEnumerable<ParentType> list, Converter<ParentType, IEnumerable<ChildType>> getChildren)
         {
-            foreach (var GUID in list)
+            foreach (var parent in list)
             {
-                foreach (var column in enumerator(GUID))
+                foreach (var child in getChildren(parent))
                 {
-                    yield return column;
+                    yield return child;
                 }
             }
         }
