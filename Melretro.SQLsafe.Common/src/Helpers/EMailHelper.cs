@@ -241,12 +241,12 @@ namespace Melretro.SQLsafe.Common.Helpers
                 //you must ask your SMTP server administrator.
 
                 // Username must be provided
-                string[] userDomain = _emailSettings.UserName.Split('\\');
+                string[] userNameParts = _emailSettings.UserName.Split('\\');
                 // "CORP\backup" gives user "backup" and domain "CORP". Anything after a second
                 // backslash is ignored.
-                if (userDomain.Length > 1)
+                if (userNameParts.Length > 1)
                 {
-                    smtpClient.Credentials = new NetworkCredential(userDomain[1], _emailSettings.PlainTextPassword, userDomain[0]);
+                    smtpClient.Credentials = new NetworkCredential(userNameParts[1], _emailSettings.PlainTextPassword, userNameParts[0]);
                 }
                 else
                 {
