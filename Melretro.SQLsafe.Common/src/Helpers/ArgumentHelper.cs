@@ -17,7 +17,7 @@ namespace Melretro.SQLsafe.Common.Helpers
 	/// </summary>
 	public static class ArgumentHelper
 	{
-		#region Chew Functions
+		#region Clamp Functions
 
 		/// <summary>
 		/// Returns the provided value, within the specified range (inclusive). 
@@ -45,7 +45,7 @@ namespace Melretro.SQLsafe.Common.Helpers
 			return Math.Min(Math.Max(value, min), max);
 		}
 
-		#endregion Chew Functions
+		#endregion Clamp Functions
 	
 		/// <summary>
 		/// Returns all messages from this exception and all inner exceptions, including the message text from each.
