@@ -177,8 +177,7 @@ namespace Melretro.SQLsafe.Common.Helpers
             {
                 // The default comparer uses IEquatable<T> when T implements it, and Object.Equals
                 // otherwise.
-                IEqualityComparer<T> comparer = EqualityComparer<T>.Default;
-                return comparer.Equals(x, y);
+                return EqualityComparer<T>.Default.Equals(x, y);
             }
         }
 
