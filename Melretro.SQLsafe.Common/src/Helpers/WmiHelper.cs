@@ -945,9 +945,9 @@ namespace Melretro.SQLsafe.Common.Helpers
                             // returnValue is 0 on success; any other value is a
                             // Win32_Process.Create error code.
                             var retVal = (uint) outParams["returnValue"];
-                            processId = (uint) (outParams["processId"] != null
+                            processId = outParams["processId"] != null
                                 ? (uint) outParams["processId"]
-                                : 0);
+                                : 0;
 
                             // Success needs both a zero return code and a reported process id.
                             return retVal == 0 && outParams["processId"] != null;
