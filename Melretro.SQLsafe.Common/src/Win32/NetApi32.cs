@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Collections;
 using System.Security;
+using Melretro.SQLsafe.Common.Security;
 
 namespace Melretro.SQLsafe.Common.Win32
 {
@@ -98,7 +99,7 @@ namespace Melretro.SQLsafe.Common.Win32
                 // to allocate as much as is needed in one call. A nonzero return yields an empty
                 // list.
                 int ret = NetServerEnum(null, 100, ref pBuf, -1, out entriesRead, out totalEntries, (int)serverType, null, out resumeHandle);
-                if (ret == 0)
+                if (ret == NativeMethods.ERROR_SUCCESS)
                 {
                     // Loops to totalEntries rather than entriesRead, relying on the single call
                     // returning every entry.
