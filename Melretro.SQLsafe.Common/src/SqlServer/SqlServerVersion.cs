@@ -456,8 +456,8 @@ namespace Melretro.SQLsafe.Common.SqlServer
                                 using (System.IO.StringReader strReader = new System.IO.StringReader(reader.GetString(0)))
                                 {
                                     // Reads the @@version text line by line: line 1 holds the
-                                    // name, the version number and the platform in parentheses,
-                                    // and line 4 holds the edition and the "on" processor text.
+                                    // name, the version number and the processor in parentheses,
+                                    // and line 4 holds the edition and the "on" platform text.
                                     // Fewer than four lines make ReadLine return null, which
                                     // throws and is caught below, giving false.
                                     string versionLine = strReader.ReadLine().TrimStart(new char[] { '\t' });
@@ -499,9 +499,6 @@ namespace Melretro.SQLsafe.Common.SqlServer
                                     string edition = editionLine.Substring(0, onIndex).Trim();
                                     int platformIndex = editionLine.IndexOf(" on ");
                                     string platform = platformIndex > -1 ? editionLine.Substring(platformIndex + 4).Trim() : string.Empty;
-                                    // The last two constructor arguments are edition platform then
-                                    // processor, and they are passed here in platform then
-                                    // processor order.
                                     v = new SqlServerVersion(name, servicelevel,
                                         version.Major > 0 ? version.Major : 0,
                                         version.Minor > 0 ? version.Minor : 0,
