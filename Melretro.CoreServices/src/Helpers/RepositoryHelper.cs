@@ -307,8 +307,8 @@ namespace Melretro.CoreServices.Helpers
         {
             // Rows with a null or empty RoleName add nothing, so a user row with no role produces
             // no permission. Permissions is appended to, never cleared, and must already exist.
-            var desc = reader.SafeString("RoleName");
-            if (!string.IsNullOrEmpty(desc))
+            var roleName = reader.SafeString("RoleName");
+            if (!string.IsNullOrEmpty(roleName))
             {
                 var perm = new UserPermission();
                 perm.Id = (int)reader["PermissionID"];
