@@ -198,12 +198,11 @@ namespace Melretro.CoreServices.Helpers
 
         internal static Resource CreateResource(SqlDataReader rdr)
         {
-            var resource = new Resource()                
+            return new Resource()                
             {
                 ResourceID = rdr.ReadColumn<int>("ResourceID"),
                 ResourceType = (ResourceType) rdr.ReadColumn<int>("ResourceType"), 
             };
-            return resource;
         }
         
         private static DataContractSerializer tagSerializer = null;
@@ -632,7 +631,7 @@ namespace Melretro.CoreServices.Helpers
 
         internal static License CreateLicense(SqlDataReader rdr)
         {
-            var license = new License
+            return new License
             {
                 Id = rdr.GetInt32(0),
                 ProductId = rdr.ReadColumn<int>("ProductID"),
@@ -649,7 +648,6 @@ namespace Melretro.CoreServices.Helpers
                 WebURL = rdr.SafeString("WebURL"),
                 RestURL = rdr.SafeString("RestURL")               
             };
-            return license;
         }
         
         /// <summary>
