@@ -530,10 +530,10 @@ namespace Melretro.CoreServices.Helpers
                         var pUserId = SqlServerHelper.NewParameter("@UserID", SqlDbType.Int, userId);
                         // The returned count is passed straight to the caller and logged as the
                         // number of objects deleted for the user.
-                        var id = SqlServerHelper.ExecuteNonQueryStoredProc(connection, "Common.p_DeleteUser", pUserId);
+                        var deletedCount = SqlServerHelper.ExecuteNonQueryStoredProc(connection, "Common.p_DeleteUser", pUserId);
 
-                        LogX.InfoFormat("Locally deleted {0} objects associated with user", id);
-                        return id;
+                        LogX.InfoFormat("Locally deleted {0} objects associated with user", deletedCount);
+                        return deletedCount;
                     }
                 }
                 catch (Exception ex)
@@ -632,11 +632,11 @@ namespace Melretro.CoreServices.Helpers
                         var pUserId = SqlServerHelper.NewParameter("@UserID", SqlDbType.Int,
                             (object) user.Id ?? DBNull.Value);
                         // Despite the variable name, this parameter carries the permissions XML.
-                        var pInstanceId = SqlServerHelper.NewParameter("@PermissionsXML", SqlDbType.NVarChar,
+                        var pPermissionsXml = SqlServerHelper.NewParameter("@PermissionsXML", SqlDbType.NVarChar,
                             xmlPermissions.ToString());
 
                         SqlServerHelper.ExecuteStoredProcedureQueryR(conn, "Common.p_CreateUserWithGroupPermissions",
-                            pUserId, pInstanceId);
+                            pUserId, pPermissionsXml);
                     }
                 }
                 catch (Exception ex)
@@ -647,19 +647,19 @@ namespace Melretro.CoreServices.Helpers
             }
         }
 
-        internal static void ClearPermissionsForUsersOfGroup(int guid)
+        internal static void ClearPermissionsForUsersOfGroup(int groupId)
         {
             try
             {
                 using (var connection = RepositoryManager.OpenConnection())
                 {
-                    // guid is the integer group id and is sent as @GroupID.
-                    var groupId = SqlServerHelper.NewParameter("@GroupID", SqlDbType.Int, guid);
+                    // groupId is the integer group id and is sent as @GroupID.
+                    var pGroupId = SqlServerHelper.NewParameter("@GroupID", SqlDbType.Int, groupId);
 
 
                     // Remove all Product Permissions for the users of the group
                     SqlServerHelper.ExecuteStoredProcedureQueryR(connection, "Common.p_ClearPermissionsForUsersOfGroup",
-                        groupId);
+                        pGroupId);
                 }
             }
             catch (Exception ex)
