@@ -630,7 +630,7 @@ namespace Melretro.CoreServices.Helpers
                     using (var conn = RepositoryManager.OpenConnection())
                     {
                         var pUserId = SqlServerHelper.NewParameter("@UserID", SqlDbType.Int,
-                            (object) user.Id ?? DBNull.Value);
+                            user.Id);
                         // Despite the variable name, this parameter carries the permissions XML.
                         var pPermissionsXml = SqlServerHelper.NewParameter("@PermissionsXML", SqlDbType.NVarChar,
                             xmlPermissions.ToString());
