@@ -127,8 +127,7 @@ namespace Melretro.CoreServices.Helpers
 
                     // Dictionary does not guarantee the order of Values, so callers should not
                     // rely on the procedure's row order.
-                    var retVal = new ProductInstances(instances.Values);
-                    return retVal;
+                    return new ProductInstances(instances.Values);
                 }
                 catch (Exception ex)
                 {
@@ -173,8 +172,7 @@ namespace Melretro.CoreServices.Helpers
                             }
                         }
 
-                        var retVal = new ProductInstances(instances.Values);
-                        return retVal;
+                        return new ProductInstances(instances.Values);
                     }
                 }
                 catch (Exception ex)
@@ -238,8 +236,7 @@ namespace Melretro.CoreServices.Helpers
                         // The instance is re-read through GetInstance while this connection is
                         // still open, so the caller gets the full stored record rather than the
                         // input.
-                        var retVal = retId == -1 ? null : GetInstance(retId);
-                        return retVal;
+                        return retId == -1 ? null : GetInstance(retId);
                     }
                 }
                 catch (Exception ex)
@@ -317,8 +314,7 @@ namespace Melretro.CoreServices.Helpers
                         }
                     }
 
-                    var retVal = new Users(users.Values);
-                    return retVal;
+                    return new Users(users.Values);
                 }
                 catch (Exception ex)
                 {
@@ -365,8 +361,7 @@ namespace Melretro.CoreServices.Helpers
                                 }
                             }
 
-                            var retVal = retUser;
-                            return retVal;
+                            return retUser;
                         }
                     }
                 }
@@ -414,8 +409,7 @@ namespace Melretro.CoreServices.Helpers
                                 }
                             }
 
-                            var retVal = retUser;
-                            return retVal;
+                            return retUser;
                         }
                     }
                 }
@@ -467,8 +461,7 @@ namespace Melretro.CoreServices.Helpers
                         }
                     }
 
-                    var retVal = new Users(users.Values);
-                    return retVal;
+                    return new Users(users.Values);
                 }
                 catch (Exception ex)
                 {
@@ -746,8 +739,7 @@ namespace Melretro.CoreServices.Helpers
                         }
                     }
 
-                    var retVal = new Users(users.Values);
-                    return retVal;
+                    return new Users(users.Values);
                 }
                 catch (Exception ex)
                 {
