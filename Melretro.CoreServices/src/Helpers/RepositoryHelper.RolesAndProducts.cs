@@ -31,16 +31,16 @@ namespace Melretro.CoreServices.Helpers
                  // administrators can be returned alongside those of productId.
                  Product cwf = WebHelper.GetCWFProduct();
                  var dashboardId = SqlServerHelper.NewParameter("@DashboardID", SqlDbType.Int, cwf.Id);
-                 using (var indexReader = SqlServerHelper.ExecuteStoredProcedureQueryR(connection, "Common.p_GetCWFandProductAdministratorsForProduct", productIdParameter,dashboardId))
+                 using (var reader = SqlServerHelper.ExecuteStoredProcedureQueryR(connection, "Common.p_GetCWFandProductAdministratorsForProduct", productIdParameter,dashboardId))
                  {
                      
-                     while (indexReader.Read())
+                     while (reader.Read())
                      {
                          User user;
-                         int userId = indexReader.ReadColumn<int>("UserID");
+                         int userId = reader.ReadColumn<int>("UserID");
                          if (!users.TryGetValue(userId, out user))
                          {
-                             user = CreateUserObject(indexReader);
+                             user = CreateUserObject(reader);
 
                              // When CreateUserObject returns null, the ID is not recorded. A later
                              // row for the same UserID therefore calls CreateUserObject again
@@ -51,12 +51,12 @@ namespace Melretro.CoreServices.Helpers
                                  // The first row of a user carries a permission too, so it is
                                  // added here as well as in the else branch; skipping it would
                                  // lose one permission per user.
-                                 AddUserPermission(user, indexReader);
+                                 AddUserPermission(user, reader);
                              }
                          }
                          else
                          {
-                             AddUserPermission(user, indexReader);
+                             AddUserPermission(user, reader);
                          }
                      }
                  }   
@@ -87,13 +87,13 @@ namespace Melretro.CoreServices.Helpers
                  var roles = new Roles();
                  //Get all the roles that exist
                  using (var connection = RepositoryManager.OpenConnection())
-                 using (var guestPermission = SqlServerHelper.ExecuteStoredProcedureQueryR(connection, "Common.p_GetRoles"))
-                     while (guestPermission.Read())
+                 using (var reader = SqlServerHelper.ExecuteStoredProcedureQueryR(connection, "Common.p_GetRoles"))
+                     while (reader.Read())
                      {
                          var role = new Role();
-                         role.RoleID = guestPermission.GetInt32(0);
-                         role.RoleName = guestPermission.GetString(1);
-                         role.ProductID = guestPermission.GetInt32(2);
+                         role.RoleID = reader.GetInt32(0);
+                         role.RoleName = reader.GetString(1);
+                         role.ProductID = reader.GetInt32(2);
                          roles.Add(role);
                      }
                  return roles;
