@@ -275,9 +275,9 @@ namespace Melretro.CoreServices.Helpers
 							instancesString.AppendFormat("<Instance><ID>{0}</ID></Instance>", instance.Id);
 						}
 						instancesString.Append("</Instances>");
-						var instanceIdParam = SqlServerHelper.NewParameter("@InstanceXML", SqlDbType.NVarChar, instancesString.ToString());
+						var instancesXmlParam = SqlServerHelper.NewParameter("@InstanceXML", SqlDbType.NVarChar, instancesString.ToString());
 						var productIdParam = SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productId);
-						SqlServerHelper.ExecuteNonQueryStoredProc(sqlConnection, "Common.p_UnregisterProductInstances", instanceIdParam, productIdParam);
+						SqlServerHelper.ExecuteNonQueryStoredProc(sqlConnection, "Common.p_UnregisterProductInstances", instancesXmlParam, productIdParam);
 					}
 				}
 				catch (Exception e)
