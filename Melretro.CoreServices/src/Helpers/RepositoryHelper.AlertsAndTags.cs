@@ -161,17 +161,17 @@ namespace Melretro.CoreServices.Helpers
                             //We have to read the value on Database table to get the unique database information , since we have filtered by tagid. However we have to create unique products with a list of databases in each.
                             while (reader.Read())
                             {
-                                int productId = reader.GetInt32(0);
-                                ProductDatabase product;
-                                if (!databases.TryGetValue(productId, out product))
+                                int databaseId = reader.GetInt32(0);
+                                ProductDatabase database;
+                                if (!databases.TryGetValue(databaseId, out database))
                                 {
-                                    product = CreateProductDatabase(new ProductDatabase(), reader); ;
-                                    databases.Add(productId, product);
-                                    AddDatabaseInfo(product, reader);
+                                    database = CreateProductDatabase(new ProductDatabase(), reader); ;
+                                    databases.Add(databaseId, database);
+                                    AddDatabaseInfo(database, reader);
                                 }
                                 else
                                 {
-                                    AddDatabaseInfo(product, reader);
+                                    AddDatabaseInfo(database, reader);
                                 }
                             }
                         }
@@ -206,17 +206,17 @@ namespace Melretro.CoreServices.Helpers
                             //We have to read the value on Database table to get the unique database information , since we have filtered by tagid. However we have to create unique products with a list of databases in each.
                             while (reader.Read())
                             {
-                                int productId = reader.GetInt32(0);
-                                ProductInstance product;
-                                if (!instances.TryGetValue(productId, out product))
+                                int instanceId = reader.GetInt32(0);
+                                ProductInstance instance;
+                                if (!instances.TryGetValue(instanceId, out instance))
                                 {
-                                    product = CreateProductInstance(reader);
-                                    instances.Add(productId, product);
-                                    AddProductInfo(product, reader);
+                                    instance = CreateProductInstance(reader);
+                                    instances.Add(instanceId, instance);
+                                    AddProductInfo(instance, reader);
                                 }
                                 else
                                 {
-                                    AddProductInfo(product, reader);
+                                    AddProductInfo(instance, reader);
                                 }
                             }
                         }
@@ -277,10 +277,10 @@ namespace Melretro.CoreServices.Helpers
                     using (SqlConnection conn = RepositoryManager.OpenConnection())
                     {
                         string sProc = "Common.p_GetTagForID";
-                        SqlParameter paramProductId = SqlServerHelper.NewParameter("@ID", SqlDbType.Int, ID);
+                        SqlParameter paramTagId = SqlServerHelper.NewParameter("@ID", SqlDbType.Int, ID);
 
                         Tag tag = null;
-                        using (SqlDataReader reader = SqlServerHelper.ExecuteStoredProcedureQueryR(conn, sProc, paramProductId))
+                        using (SqlDataReader reader = SqlServerHelper.ExecuteStoredProcedureQueryR(conn, sProc, paramTagId))
                         {
                             while (reader.Read())
                             {
@@ -332,7 +332,7 @@ namespace Melretro.CoreServices.Helpers
         /// Deletes the given tags in one procedure call, then writes one audit entry per tag on the
         /// same connection.
         /// </summary>
-        internal static void DeleteTags(Tags newtags, int productId, bool isLocalTagRequest = false)
+        internal static void DeleteTags(Tags tags, int productId, bool isLocalTagRequest = false)
         {
             // Ids are collected before any SQL runs so the catch block can name the tags involved
             // even when the failure happens part-way through.
@@ -348,7 +348,7 @@ namespace Melretro.CoreServices.Helpers
                         StringBuilder auditXML = new StringBuilder();
                         tagsXML.Append("<Tags>");
                         auditXML.Append("<AuditLogs>");
-                        foreach (Tag tag in newtags)
+                        foreach (Tag tag in tags)
                         {
                             ids.Add(tag.ID);
                             tagsXML.AppendFormat("<Tag><ID>{0}</ID></Tag>", tag.ID);
