@@ -244,7 +244,6 @@ namespace Melretro.CoreServices.Helpers
                         {
                             while (reader.Read())
                             {
-                                int id = reader.ReadColumn<int>("TagID");
                                 // CreateTag can yield null for a row, and those rows are left out
                                 // of the result.
                                 Tag tag = CreateTag(reader);
