@@ -25,7 +25,7 @@ namespace Melretro.CoreServices.Helpers
         {
             using (TagLogX.InfoCall("RegisterProductTag"))
             {
-                var traceIds = new Tags();
+                var createdTags = new Tags();
                 try
                 {
                     using (var cnn = RepositoryManager.OpenConnection())
@@ -66,14 +66,14 @@ namespace Melretro.CoreServices.Helpers
 
                             while (rdr.Read())
                             {
-                                Tag traceId = CreateTag(rdr);
-                                traceIds.Add(traceId);
+                                Tag tag = CreateTag(rdr);
+                                createdTags.Add(tag);
 
-                                string auditDescription = traceId.Description == null ? null : EscapeXMLString(traceId.Description);
+                                string auditDescription = tag.Description == null ? null : EscapeXMLString(tag.Description);
                                 // Name and description are escaped again because the audit builder
                                 // does not escape. The tag's product ID fills both TagProductID
                                 // and SourceProductID.
-                                auditRequest.Append(AuditLogStringBuilder("Tag Created", traceId.ID.ToString(), EscapeXMLString(traceId.Name), auditDescription, traceId.Product.Id.ToString(), traceId.Product.Id.ToString()));
+                                auditRequest.Append(AuditLogStringBuilder("Tag Created", tag.ID.ToString(), EscapeXMLString(tag.Name), auditDescription, tag.Product.Id.ToString(), tag.Product.Id.ToString()));
                             }
                             auditRequest.Append("</AuditLogs>");
                             // The reader is closed before LogAudit runs because LogAudit sends
@@ -81,7 +81,7 @@ namespace Melretro.CoreServices.Helpers
                             // command while a reader is still open on that connection.
                             rdr.Close();
                             LogAudit(cnn, auditRequest);
-                            return traceIds;
+                            return createdTags;
                         }
                     }
                 }
@@ -227,10 +227,10 @@ namespace Melretro.CoreServices.Helpers
                             requestXML.Append("<TagID>").Append(id).Append("</TagID>");
                         }
                         requestXML.Append("</Tags>");
-                        SqlParameter tagXmlStr = SqlServerHelper.NewParameter("@TagsXML", SqlDbType.NVarChar, requestXML.ToString());
+                        SqlParameter tagsXmlParam = SqlServerHelper.NewParameter("@TagsXML", SqlDbType.NVarChar, requestXML.ToString());
                         #endregion
                         #region execute query and process the results
-                        using (SqlDataReader rdr = SqlServerHelper.ExecuteStoredProcedureQueryR(cnn, "Common.p_GetDatabasesForTagIDs", tagXmlStr))
+                        using (SqlDataReader rdr = SqlServerHelper.ExecuteStoredProcedureQueryR(cnn, "Common.p_GetDatabasesForTagIDs", tagsXmlParam))
                         {
                             while (rdr.Read())
                             {
@@ -301,10 +301,10 @@ namespace Melretro.CoreServices.Helpers
                             requestXML.Append("<TagID>").Append(id).Append("</TagID>");
                         }
                         requestXML.Append("</Tags>");
-                        SqlParameter tagXmlStr = SqlServerHelper.NewParameter("@TagsXML", SqlDbType.NVarChar, requestXML.ToString());
+                        SqlParameter tagsXmlParam = SqlServerHelper.NewParameter("@TagsXML", SqlDbType.NVarChar, requestXML.ToString());
                         #endregion
                         #region execute query and process the results
-                        using (SqlDataReader rdr = SqlServerHelper.ExecuteStoredProcedureQueryR(cnn, "Common.p_GetInstancesForTagIDs", tagXmlStr))
+                        using (SqlDataReader rdr = SqlServerHelper.ExecuteStoredProcedureQueryR(cnn, "Common.p_GetInstancesForTagIDs", tagsXmlParam))
                         {
                             while (rdr.Read())
                             {
@@ -413,11 +413,11 @@ namespace Melretro.CoreServices.Helpers
             {
                 return WidgetLevelSettings;
             }
-            foreach (KeyValuePair<string, string> kvpWID in WidgetLevelSettings)
+            foreach (KeyValuePair<string, string> widgetSetting in WidgetLevelSettings)
             {
-                if (!ColumnLevelSettings.ContainsKey(kvpWID.Key))
+                if (!ColumnLevelSettings.ContainsKey(widgetSetting.Key))
                 {
-                    ColumnLevelSettings.Add(kvpWID.Key, kvpWID.Value);
+                    ColumnLevelSettings.Add(widgetSetting.Key, widgetSetting.Value);
                 }
             }
             return ColumnLevelSettings;
@@ -428,10 +428,10 @@ namespace Melretro.CoreServices.Helpers
             while (rdr.Read())
             {
                 Column col;
-                ColumnConfiguration cCfg = new ColumnConfiguration();
+                ColumnConfiguration columnConfig = new ColumnConfiguration();
                 int ColId = rdr.ReadColumn<int>("ColumnID");
-                cCfg.WidgetId = rdr.ReadColumn<int>("WidgetID");
-                cCfg.WidgetOrder = rdr.ReadColumn<int>("WidgetOrder");
+                columnConfig.WidgetId = rdr.ReadColumn<int>("WidgetID");
+                columnConfig.WidgetOrder = rdr.ReadColumn<int>("WidgetOrder");
 
                 Dictionary<string, string> storedSettings = JsonHelper.FromJSON<Dictionary<string, string>>(rdr.ReadColumn<string>("Settings"));
 
@@ -440,13 +440,13 @@ namespace Melretro.CoreServices.Helpers
 
                 // The argument order matters: widget settings go first as the defaults and the
                 // stored column settings go second, so the stored values override them.
-                cCfg.Settings = MergeSettings(configSettings, storedSettings);
-                cCfg.Collapsed = rdr.ReadColumn<bool>("Collapsed");
+                columnConfig.Settings = MergeSettings(configSettings, storedSettings);
+                columnConfig.Collapsed = rdr.ReadColumn<bool>("Collapsed");
 
                 // Placements whose ColumnID is not among the loaded columns are dropped.
                 if (columnMap.TryGetValue(ColId, out col))
                 {
-                    col.Widgets.Add(cCfg);
+                    col.Widgets.Add(columnConfig);
                 }
 
             }
@@ -491,18 +491,18 @@ namespace Melretro.CoreServices.Helpers
                         StringBuilder permXML = new StringBuilder();
                         permXML.Append("<Permissions>");
 
-                        foreach (UserPermission prod in permissions)
+                        foreach (UserPermission permission in permissions)
                         {
 
-                            string roleId = prod.RoleID.ToString().Trim();
-                            string productId = prod.ProductID.ToString().Trim();
+                            string roleId = permission.RoleID.ToString().Trim();
+                            string productId = permission.ProductID.ToString().Trim();
                             string roleIdtag = string.Format("<RoleID>{0}</RoleID>", roleId);
                             string prodIdtag = string.Format("<ProductID>{0}</ProductID>", productId);
                             permXML.AppendFormat("<Permission>{0}{1}</Permission>", roleIdtag, prodIdtag);
 
                             // One admin or guest role in any permission is enough to mark the user
                             // as a core user.
-                            if (prod.RoleName == Constants.CWF_ADMIN_ROLE || prod.RoleName == Constants.CWF_GUEST_ROLE)
+                            if (permission.RoleName == Constants.CWF_ADMIN_ROLE || permission.RoleName == Constants.CWF_GUEST_ROLE)
                             {
                                 IsCoreUser = true;
                             }
