@@ -473,8 +473,7 @@ namespace Melretro.CoreServices.Helpers
             {
                 LoadColumnConfigurations(rdr, colmap);
             }
-            Columns cols = new Columns(colmap.Values);
-            return cols;
+            return new Columns(colmap.Values);
         }
 
         internal static View p_GetViewConfigurationById(int view_id, UserPermissions permissions, IEnumerable<int> productIds = null)
