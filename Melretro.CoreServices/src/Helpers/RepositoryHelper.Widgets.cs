@@ -87,21 +87,21 @@ namespace Melretro.CoreServices.Helpers
             // first column gets widgets 1, 3 and 5 with orders 1, 2 and 3, and the second gets
             // widgets 2 and 4 with orders 1 and 2.
             int widgetorder = 0;
-            DashboardWidgets tempWidgets = view.Widgets;
+            DashboardWidgets pendingWidgets = view.Widgets;
 
-            while (tempWidgets.Count > 0)
+            while (pendingWidgets.Count > 0)
             {
                 widgetorder++;
                 foreach (Column col in view.Columns)
                 {
                     // The last pass can end partway through the columns, so later columns may get
                     // one widget fewer.
-                    if (tempWidgets.Count < 1)
+                    if (pendingWidgets.Count < 1)
                         break;
 
                     // The front item is always taken and then removed, so widgets keep their
                     // loaded order as they are dealt out.
-                    DashboardWidget tempWidget = tempWidgets[0];
+                    DashboardWidget tempWidget = pendingWidgets[0];
                     ColumnConfiguration colConfig = new ColumnConfiguration();
 
                     colConfig.WidgetId = tempWidget.ID;
@@ -111,7 +111,7 @@ namespace Melretro.CoreServices.Helpers
                     // New entries are appended, so any widgets a column already holds stay ahead
                     // of the dealt ones.
                     col.Widgets.Add(colConfig);
-                    tempWidgets.Remove(tempWidget);
+                    pendingWidgets.Remove(tempWidget);
                 }
 
             }
