@@ -61,8 +61,7 @@ namespace Melretro.CoreServices.Helpers
                         }
                         // The reset widgets are dealt into the view's columns here, outside the
                         // reader, after both the widgets and the columns are loaded.
-                        view = assignResetConfigToWidgets(view);
-                        return view;
+                        return assignResetConfigToWidgets(view);
 
                     }
                 }
@@ -135,9 +134,7 @@ namespace Melretro.CoreServices.Helpers
                         {
                             if (rdr.Read())
                             {
-                                DashboardWidget widget = CreateDashboardWidget(rdr);
-
-                                return widget;
+                                return CreateDashboardWidget(rdr);
                             }
                         }
                     }
@@ -278,9 +275,7 @@ namespace Melretro.CoreServices.Helpers
 
                         // The widget is read back from the repository so that the returned copy
                         // has its placeholders filled and its product details attached.
-                        DashboardWidget dbw = p_GetWidgetById(widgetID);
-
-                        return dbw;
+                        return p_GetWidgetById(widgetID);
                     }
                 } 
                 catch (Exception ex)
