@@ -113,14 +113,14 @@ namespace Melretro.CoreServices.Helpers
                             xmlDatabases.AppendFormat("<Database><ID>{0}</ID></Database>", database.Id);
                         }
                         xmlDatabases.Append("</Databases>");
-                        SqlParameter propertyCategoryNameParameter =
+                        SqlParameter databasesXmlParameter =
                             SqlServerHelper.NewParameter("@DatabaseXML", SqlDbType.NVarChar, xmlDatabases.ToString());
                         SqlParameter productIdParameter =
                               SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, productId);
                         SqlServerHelper.ExecuteNonQueryStoredProc(
                             connection,
                             "Common.p_UnregisterProductDatabases",
-                            propertyCategoryNameParameter,
+                            databasesXmlParameter,
                             productIdParameter);
                     }
                 }
@@ -158,7 +158,7 @@ namespace Melretro.CoreServices.Helpers
                                 productIdParameter,
                                 statusParameter))
                         {
-                            ProductDatabase product = null;
+                            ProductDatabase database = null;
                             // Every row of the first result set must carry the requested database
                             // id; any other id throws, and the exception is logged and rethrown.
                             // With no rows at all, null is returned.
@@ -171,18 +171,18 @@ namespace Melretro.CoreServices.Helpers
                                 }
                                 // The ProductDatabase is built from the first row only; each row,
                                 // including the first, then adds its database info.
-                                if (product == null)
+                                if (database == null)
                                 {
-                                    product = CreateProductDatabase(reader);
+                                    database = CreateProductDatabase(reader);
                                 }
-                                AddDatabaseInfo(product, reader);
+                                AddDatabaseInfo(database, reader);
                             }
                             // The instance comes from the first row of the next result set.
-                            if (product != null && reader.NextResult() && reader.Read())
+                            if (database != null && reader.NextResult() && reader.Read())
                             {
-                                product.Instance = CreateProductInstance(reader);
+                                database.Instance = CreateProductInstance(reader);
                             }
-                            return product;
+                            return database;
                         }
                     }
                 }
@@ -204,8 +204,8 @@ namespace Melretro.CoreServices.Helpers
             ProductDatabases productdatabaes = new ProductDatabases();
             foreach (var productDatabase in registerproductDatabases)
             {
-                var product = RegisterProductDatabase(productId, productDatabase.DatabaseId, productDatabase.Status);
-                productdatabaes.Add(product);
+                var database = RegisterProductDatabase(productId, productDatabase.DatabaseId, productDatabase.Status);
+                productdatabaes.Add(database);
             }
             return productdatabaes;
         }
@@ -326,7 +326,7 @@ namespace Melretro.CoreServices.Helpers
                             SqlServerHelper.NewParameter("@IsPermanent", SqlDbType.Bit, createLicense.IsPermanent);
                         SqlParameter isEnterpriseParameter =
                              SqlServerHelper.NewParameter("@IsEnterprise", SqlDbType.Bit, createLicense.IsEnterprise);
-                        SqlParameter isExpirationParameter =
+                        SqlParameter aboutToExpireParameter =
                             SqlServerHelper.NewParameter("@LicenseAboutToExpire", SqlDbType.Bit, createLicense.LicenseAboutToExpire);
                         SqlParameter expirationParameter =
                            SqlServerHelper.NewParameter("@Expiration", SqlDbType.DateTime, createLicense.Expiration);
@@ -352,7 +352,7 @@ namespace Melretro.CoreServices.Helpers
                                 isTrialParameter,
                                 isPermanentParameter,
                                 isEnterpriseParameter,
-                                isExpirationParameter,
+                                aboutToExpireParameter,
                                 expirationParameter,
                                 keyStringParameter,
                                 daysParameter,
