@@ -661,7 +661,7 @@ namespace Melretro.CoreServices.Helpers
                            SqlServerHelper.NewParameter("@destinationHost", SqlDbType.NVarChar, (object)dashboard.Host ?? DBNull.Value);
 
                         SqlParameter destinationPortParameter =
-                           SqlServerHelper.NewParameter("@destinationPort", SqlDbType.Int, (object)dashboard.Port ?? DBNull.Value);
+                           SqlServerHelper.NewParameter("@destinationPort", SqlDbType.Int, dashboard.Port);
 
                         SqlParameter resultParameter =
                             SqlServerHelper.NewParameter("@result", SqlDbType.Text, result);
