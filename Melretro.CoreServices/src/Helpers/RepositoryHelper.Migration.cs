@@ -87,7 +87,7 @@ namespace Melretro.CoreServices.Helpers
             using (LogX.InfoCall("GetDatabasesAllowedForCurrentUser"))
                 try
                 {
-                    var instances = new List<int>();
+                    var databaseIds = new List<int>();
                     using (SqlConnection conn = RepositoryManager.OpenConnection())
                     {
                         // The viewer is resolved the same way as for instances, and a NULL
@@ -97,11 +97,11 @@ namespace Melretro.CoreServices.Helpers
                             while (reader.Read())
                             {
                                 int databaseId = (int) reader["DatabaseId"];
-                                instances.Add(databaseId);
+                                databaseIds.Add(databaseId);
                             }
                     }
 
-                    return instances;
+                    return databaseIds;
                 }
                 catch(Exception ex)
                 {
@@ -242,21 +242,21 @@ namespace Melretro.CoreServices.Helpers
                     // <Resources></Resources> to the procedure.
                     foreach (var entry in tags)
                     {
-                        // Despite its name, isGlobal holds a product id. Global tags go to the
+                        // Despite its name, tagProductId holds a product id. Global tags go to the
                         // dashboard product and others to the entry's own ProductID. For example,
                         // with dashboard id 1, a non-global tag with ProductID 7 writes 7.
-                        var isGlobal = (entry.IsGlobal ? cwfProdId.ToString() : entry.ProductID.ToString());
+                        var tagProductId = (entry.IsGlobal ? cwfProdId.ToString() : entry.ProductID.ToString());
                         // The escaped name is written back into the caller's MigrateTag, so
                         // passing the same objects in twice escapes them twice.
                         entry.Name = EscapeXMLString(entry.Name);
                         //<Tag><Name>MyTag</Name><Description>This is one of my tags</Description></Tag>
-                        tagsDoc.AppendFormat("<Tag><Name>{0}</Name><Description>{1}</Description><ProductID>{2}</ProductID></Tag>", entry.Name.ToLower(), EscapeXMLString(entry.Description), isGlobal);
+                        tagsDoc.AppendFormat("<Tag><Name>{0}</Name><Description>{1}</Description><ProductID>{2}</ProductID></Tag>", entry.Name.ToLower(), EscapeXMLString(entry.Description), tagProductId);
 
                         foreach (var res in entry.Resources)
                         {
                             //<Resources><Resource><Name></Name><ProductID>1</ProductID><ResourceType>1</ResourceType><ResourceID>2</ResourceID></Resource></Resources>
                             resourcesDoc.AppendFormat("<Resource><Name>{0}</Name><ProductID>{1}</ProductID><ResourceType>{2}</ResourceType><ResourceID>{3}</ResourceID></Resource>",
-                                entry.Name, isGlobal, (int)res.ResourceType, res.ResourceID);
+                                entry.Name, tagProductId, (int)res.ResourceType, res.ResourceID);
                         }
                     }
 
@@ -354,7 +354,7 @@ namespace Melretro.CoreServices.Helpers
         {
             // The collection is created outside the try so it can be returned after the block. A
             // failure still rethrows, so a partial list is never returned.
-            var tagz = new Tags();
+            var tags = new Tags();
             using (TracerX.CallEnder calll = LogX.InfoCall("p_GetTagsForProductID"))
                 try
                 {
@@ -369,7 +369,7 @@ namespace Melretro.CoreServices.Helpers
                                 var tag = CreateTag(reader);
                                 if (tag != null)
                                 {
-                                    tagz.Add(tag);
+                                    tags.Add(tag);
                                 }
                             }
                         }
@@ -381,7 +381,7 @@ namespace Melretro.CoreServices.Helpers
                     throw;
                 }
 
-            return tagz;
+            return tags;
         }
 
         private static void AddTagResource(MigrateTag tag, SqlDataReader rdr)
@@ -446,7 +446,7 @@ namespace Melretro.CoreServices.Helpers
                         #region Define Variables
                         var mapSet = new MapSet();
                         var dbMapSet = new DatabaseMapSet();
-                        var sqlxUserMapSet = new MapSet();
+                        var userMapSet = new MapSet();
                         var conflictedTags = new MapSet();
                         var conflictedTagNames = new List<string>();
                         #endregion
@@ -579,17 +579,17 @@ namespace Melretro.CoreServices.Helpers
 
                             // Here non-global tags are assigned to the target productID, not the
                             // tag's own ProductID as in AddTagsToProduct.
-                            var isGlobal = (entry.IsGlobal ? cwfProdId.ToString() : productID.ToString());
+                            var tagProductId = (entry.IsGlobal ? cwfProdId.ToString() : productID.ToString());
 
                             tagsDoc.AppendFormat("<Tag><Name>{0}</Name><Description>{1}</Description><ProductID>{2}</ProductID><SourceID>{3}</SourceID></Tag>",
-                                entry.Name, entry.Description, isGlobal, entry.SourceID);
+                                entry.Name, entry.Description, tagProductId, entry.SourceID);
 
                             foreach (var res in entry.Resources)
                             {
                                 // The resource's own name is escaped here, while Name reuses the
                                 // tag name already escaped above.
                                 resourcesDoc.AppendFormat("<Resource><Name>{0}</Name><ProductID>{1}</ProductID><ResourceType>{2}</ResourceType><ResourceName>{3}</ResourceName><ResourceID>{4}</ResourceID></Resource>",
-                                    entry.Name, isGlobal, (int)res.ResourceType, EscapeXMLString(res.ResourceName), res.ResourceID);
+                                    entry.Name, tagProductId, (int)res.ResourceType, EscapeXMLString(res.ResourceName), res.ResourceID);
                             }
                         }
                         auditLogsDoc.Append("</AuditLogs>");
@@ -629,7 +629,7 @@ namespace Melretro.CoreServices.Helpers
                             //User
                             while (reader.Read())
                             {
-                                sqlxUserMapSet.Add(CreateMapping(reader));
+                                userMapSet.Add(CreateMapping(reader));
                             }
 
                             // This set has to be stepped through even though its rows are not
@@ -646,8 +646,8 @@ namespace Melretro.CoreServices.Helpers
                             {
                                 while (reader.Read())
                                 {
-                                    var dbName = reader.SafeString("Name");
-                                    conflictedTagNames.Add(dbName);
+                                    var tagName = reader.SafeString("Name");
+                                    conflictedTagNames.Add(tagName);
                                 }
                             }
 
@@ -687,7 +687,7 @@ namespace Melretro.CoreServices.Helpers
                                 tagsrenamed = product.renamedTags,
                                 conflictedTags = conflictedTagNames,
                                 tags = conflictedTags,
-                                users = sqlxUserMapSet
+                                users = userMapSet
                             };
 
                             //update the product and put all the migrated data and status in it.
