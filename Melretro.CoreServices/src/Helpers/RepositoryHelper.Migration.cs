@@ -438,7 +438,6 @@ namespace Melretro.CoreServices.Helpers
         {
             using (LogX.InfoCall("MigrateProduct"))
             {
-                var users = new List<int>();
                 try
                 {
                     using (SqlConnection conn = RepositoryManager.OpenConnection())
