@@ -340,8 +340,7 @@ namespace Melretro.CoreServices.Helpers
 
                     // Dictionary enumeration order is not guaranteed, so tags may not come back in
                     // reader order.
-                    var migrateTags = new MigrateTags(tags.Values);
-                    return migrateTags;
+                    return new MigrateTags(tags.Values);
                 }
                 catch (Exception ex)
                 {
