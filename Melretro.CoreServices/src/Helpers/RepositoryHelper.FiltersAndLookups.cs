@@ -142,7 +142,7 @@ namespace Melretro.CoreServices.Helpers
                         var discoveredAfterParam = SqlServerHelper.NewParameter("@DiscoveredAfter", SqlDbType.DateTime, options.DiscoveredAfter.HasValue ? (object)options.DiscoveredAfter : DBNull.Value);
                         var discoveredBeforeParam = SqlServerHelper.NewParameter("@DiscoveredBefore", SqlDbType.DateTime, options.DiscoveredBefore.HasValue ? (object)options.DiscoveredBefore : DBNull.Value);
                         var lastSeenAfterParam = SqlServerHelper.NewParameter("@LastSeenAfter", SqlDbType.DateTime, options.LastSeenAfter.HasValue ? (object)options.LastSeenAfter : DBNull.Value);
-                        var lastSeenAfterBefore = SqlServerHelper.NewParameter("@LastSeenBefore", SqlDbType.DateTime, options.LastSeenBefore.HasValue ? (object)options.LastSeenBefore : DBNull.Value);
+                        var lastSeenBeforeParam = SqlServerHelper.NewParameter("@LastSeenBefore", SqlDbType.DateTime, options.LastSeenBefore.HasValue ? (object)options.LastSeenBefore : DBNull.Value);
                         var productIdParam = SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, options.ProductID ?? (object)DBNull.Value);
                         var instanceStatusIDsXMLParam = SqlServerHelper.NewParameter("@InstanceStatusXML", SqlDbType.NVarChar, (object)instanceStatusIDsXML);
 
@@ -160,7 +160,7 @@ namespace Melretro.CoreServices.Helpers
                         using (var rdr = cnn.ExecuteStoredProcedureQueryR(
                             "Common.p_GetFilteredInstances", nameParam, mssqlVersionParam,
                             tagsXMLParam, discoveredAfterParam, discoveredBeforeParam, lastSeenAfterParam,
-                            lastSeenAfterBefore, productIdParam, instanceStatusIDsXMLParam, viewerId, dashboardIdParam))
+                            lastSeenBeforeParam, productIdParam, instanceStatusIDsXMLParam, viewerId, dashboardIdParam))
                         {
                             // The first result set can hold several rows per instance, keyed by
                             // column 0. The first row for an ID creates the instance, and every
@@ -479,18 +479,18 @@ namespace Melretro.CoreServices.Helpers
 
                     return result;
                 }
-                catch (System.Data.SqlClient.SqlException sex)
+                catch (System.Data.SqlClient.SqlException sqlEx)
                 {
                      // Severity 16 errors go back to the caller as BadRequest with the server's
                      // message. Other severities are logged and rethrown unchanged.
-                     if (16 == sex.Class) //code 16: Invalid parameters were passed. 
+                     if (16 == sqlEx.Class) //code 16: Invalid parameters were passed. 
                     {
-                        LogX.ErrorFormat("Invalid parameters were passed. ", sex);
+                        LogX.ErrorFormat("Invalid parameters were passed. ", sqlEx);
                         // This is thrown from a catch clause, so the catch (Exception) below does
                         // not handle it.
-                        throw new CoreWebFaultException(HttpStatusCode.BadRequest, sex.Message);
+                        throw new CoreWebFaultException(HttpStatusCode.BadRequest, sqlEx.Message);
                     }
-                    LogX.Error("Error getting GetUserGroupsMap.", sex);
+                    LogX.Error("Error getting GetUserGroupsMap.", sqlEx);
                     throw;
                 }
                 catch (Exception ex)
@@ -526,11 +526,11 @@ namespace Melretro.CoreServices.Helpers
                         // category is kept, and later repeats are dropped.
                         while (reader.Read())
                         {
-                            var tempCSPair = new CategorySeverity(reader);
-                            var query = categorySeverityList.Where(x => x.Category == tempCSPair.Category);
+                            var categorySeverity = new CategorySeverity(reader);
+                            var query = categorySeverityList.Where(x => x.Category == categorySeverity.Category);
 
                             if (query.Count() == 0) //Remove duplicates
-                                categorySeverityList.Add(tempCSPair);
+                                categorySeverityList.Add(categorySeverity);
                         }
 
                         if (reader.NextResult())
