@@ -138,13 +138,13 @@ namespace Melretro.CoreServices.Helpers
 
                         var nameParam = SqlServerHelper.NewParameter("@Name", SqlDbType.NVarChar, (object)options.Name ?? DBNull.Value);
                         var mssqlVersionParam = SqlServerHelper.NewParameter("@MSSQLVersion", SqlDbType.NVarChar, (object)options.Version ?? DBNull.Value);
-                        var tagsXMLParam = SqlServerHelper.NewParameter("@TagsXML", SqlDbType.NVarChar, (object)tagsXml.ToString());
+                        var tagsXMLParam = SqlServerHelper.NewParameter("@TagsXML", SqlDbType.NVarChar, tagsXml.ToString());
                         var discoveredAfterParam = SqlServerHelper.NewParameter("@DiscoveredAfter", SqlDbType.DateTime, options.DiscoveredAfter.HasValue ? (object)options.DiscoveredAfter : DBNull.Value);
                         var discoveredBeforeParam = SqlServerHelper.NewParameter("@DiscoveredBefore", SqlDbType.DateTime, options.DiscoveredBefore.HasValue ? (object)options.DiscoveredBefore : DBNull.Value);
                         var lastSeenAfterParam = SqlServerHelper.NewParameter("@LastSeenAfter", SqlDbType.DateTime, options.LastSeenAfter.HasValue ? (object)options.LastSeenAfter : DBNull.Value);
                         var lastSeenBeforeParam = SqlServerHelper.NewParameter("@LastSeenBefore", SqlDbType.DateTime, options.LastSeenBefore.HasValue ? (object)options.LastSeenBefore : DBNull.Value);
                         var productIdParam = SqlServerHelper.NewParameter("@ProductID", SqlDbType.Int, options.ProductID ?? (object)DBNull.Value);
-                        var instanceStatusIDsXMLParam = SqlServerHelper.NewParameter("@InstanceStatusXML", SqlDbType.NVarChar, (object)instanceStatusIDsXML);
+                        var instanceStatusIDsXMLParam = SqlServerHelper.NewParameter("@InstanceStatusXML", SqlDbType.NVarChar, instanceStatusIDsXML);
 
                         var user = WebHelper.GetUserFromContext().User;
                         var cwfProduct = WebHelper.GetCWFProduct();
@@ -155,7 +155,7 @@ namespace Melretro.CoreServices.Helpers
                             user = null;
 
                         var viewerId = SqlServerHelper.NewParameter("@ViewerUserId", SqlDbType.Int, (object)user?.Id ?? DBNull.Value);
-                        var dashboardIdParam = SqlServerHelper.NewParameter("@DashboardId", SqlDbType.Int, (object)dashboardId);
+                        var dashboardIdParam = SqlServerHelper.NewParameter("@DashboardId", SqlDbType.Int, dashboardId);
 
                         using (var rdr = cnn.ExecuteStoredProcedureQueryR(
                             "Common.p_GetFilteredInstances", nameParam, mssqlVersionParam,
@@ -238,9 +238,9 @@ namespace Melretro.CoreServices.Helpers
                         string instancesXML = getXMLWithID(options.Instances, "Instances");
                         string databasesXML = getXMLWithID(options.Databases, "Databases");
 
-                        var productsXMLParam = SqlServerHelper.NewParameter("@ProductsXML", SqlDbType.NVarChar, (object)productsXML);
-                        var instancesXMLParam = SqlServerHelper.NewParameter("@InstancesXML", SqlDbType.NVarChar, (object)instancesXML);
-                        var databasesXMLParam = SqlServerHelper.NewParameter("@DatabasesXML", SqlDbType.NVarChar, (object)databasesXML);
+                        var productsXMLParam = SqlServerHelper.NewParameter("@ProductsXML", SqlDbType.NVarChar, productsXML);
+                        var instancesXMLParam = SqlServerHelper.NewParameter("@InstancesXML", SqlDbType.NVarChar, instancesXML);
+                        var databasesXMLParam = SqlServerHelper.NewParameter("@DatabasesXML", SqlDbType.NVarChar, databasesXML);
 
                         using (var rdr = cnn.ExecuteStoredProcedureQueryR(
                             "Common.p_GetFilteredTags", productsXMLParam, instancesXMLParam, databasesXMLParam))
