@@ -128,9 +128,9 @@ namespace Melretro.CoreServices.Helpers
                         // Only the exact value "2" is widened: "2" becomes "2,4,0,5,6". This
                         // changes the caller's options object. A list such as "2,3" is passed
                         // through as is.
-                        if (options.InstanceStatus != null && options.InstanceStatus.Equals(Convert.ToString(2)))
+                        if (options.InstanceStatus != null && options.InstanceStatus.Equals(Convert.ToString((int)InstanceStatus.Managed)))
                         {
-                            options.InstanceStatus = options.InstanceStatus + "," + 4 + "," + 0 + "," + 5 + "," + 6;
+                            options.InstanceStatus = options.InstanceStatus + "," + (int)InstanceStatus.Licensed + "," + (int)InstanceStatus.Enabled + "," + (int)InstanceStatus.Active + "," + (int)InstanceStatus.UnSupported;
                         }
 
                         // A null or empty status filter yields "<Status></Status>", not NULL.
