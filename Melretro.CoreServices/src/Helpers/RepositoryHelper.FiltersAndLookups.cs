@@ -247,7 +247,6 @@ namespace Melretro.CoreServices.Helpers
                         {
                             while (rdr.Read())
                             {
-                                var id = rdr.ReadColumn<int>("TagID");
                                 // Rows for which CreateTag returns null are skipped.
                                 var tag = CreateTag(rdr);
                                 if (tag != null)
@@ -366,8 +365,6 @@ namespace Melretro.CoreServices.Helpers
                     using (var cnn = RepositoryManager.OpenConnection())
                     {
 
-                        var databases = new Databases();
-
                         var productsXml = new StringBuilder("<Products>");
                         foreach (var p in instance.Products)
                         {
@@ -386,7 +383,7 @@ namespace Melretro.CoreServices.Helpers
                             // it, and every row adds product info.
                             while (rdr.Read())
                             {
-                                var id = rdr.GetInt32(0);
+                                rdr.GetInt32(0);
 
                                 if (inst == null)
                                 {
@@ -424,8 +421,6 @@ namespace Melretro.CoreServices.Helpers
                 {
                     using (var cnn = RepositoryManager.OpenConnection())
                     {
-                        var databases = new Databases();
-
                         var userIdsXmlParam = SqlServerHelper.NewParameter("@UserIdsXml", SqlDbType.NVarChar, userIdsXml != null ? userIdsXml.ToString() : (object)DBNull.Value);
                         var usernamesXmlParam = SqlServerHelper.NewParameter("@UsernamesXml", SqlDbType.NVarChar, usernamesXml != null ? usernamesXml.ToString() : (object)DBNull.Value); ;
 
