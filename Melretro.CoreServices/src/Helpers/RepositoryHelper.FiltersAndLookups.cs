@@ -568,8 +568,7 @@ namespace Melretro.CoreServices.Helpers
         {
             using (var cnn = RepositoryManager.OpenConnection())
             {
-                string result = cnn.ExecuteScalar("select dbo.f_GetRepositoryVersion();") as string;
-                return result;
+                return cnn.ExecuteScalar("select dbo.f_GetRepositoryVersion();") as string;
             }
         }
 
