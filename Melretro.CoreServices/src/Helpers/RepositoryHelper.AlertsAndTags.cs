@@ -187,7 +187,7 @@ namespace Melretro.CoreServices.Helpers
         }
 
         /// <summary>
-        /// Same grouping as GetTagDatabases: one ProductInstance per product id in column 0, with
+        /// Same grouping as GetTagDatabases: one ProductInstance per instance id in column 0, with
         /// each row's details added to it.
         /// </summary>
         internal static ProductInstances GetTagInstances(string tagId)

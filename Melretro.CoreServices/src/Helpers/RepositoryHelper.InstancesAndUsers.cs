@@ -624,7 +624,6 @@ namespace Melretro.CoreServices.Helpers
                     {
                         var pUserId = SqlServerHelper.NewParameter("@UserID", SqlDbType.Int,
                             user.Id);
-                        // Despite the variable name, this parameter carries the permissions XML.
                         var pPermissionsXml = SqlServerHelper.NewParameter("@PermissionsXML", SqlDbType.NVarChar,
                             xmlPermissions.ToString());
 

@@ -242,7 +242,7 @@ namespace Melretro.CoreServices.Helpers
                     // <Resources></Resources> to the procedure.
                     foreach (var entry in tags)
                     {
-                        // Despite its name, tagProductId holds a product id. Global tags go to the
+                        // tagProductId holds a product id. Global tags go to the
                         // dashboard product and others to the entry's own ProductID. For example,
                         // with dashboard id 1, a non-global tag with ProductID 7 writes 7.
                         var tagProductId = (entry.IsGlobal ? cwfProdId.ToString() : entry.ProductID.ToString());
