@@ -240,8 +240,8 @@ namespace Melretro.CoreServices
         {
             try
             {
-                var groomer = new Helpers.ActionsPoolProcessor(new Helpers.Repository(), LogX);
-                groomer.DeleteFiles();
+                var actionsPoolProcessor = new Helpers.ActionsPoolProcessor(new Helpers.Repository(), LogX);
+                actionsPoolProcessor.DeleteFiles();
             }
             catch (Exception ex)
             {
@@ -405,8 +405,8 @@ namespace Melretro.CoreServices
                     _authHost.Authorization.ServiceAuthorizationManager = new CustomAuthorizationManager();
                     _authHost.Authorization.ExternalAuthorizationPolicies = policyList.AsReadOnly();
 
-                    var _busSvc = new BusService();
-                    _busHost = new WebServiceHost(_busSvc, new Uri(Constants.BaseUrl + "/"));
+                    var busService = new BusService();
+                    _busHost = new WebServiceHost(busService, new Uri(Constants.BaseUrl + "/"));
 
                     
 

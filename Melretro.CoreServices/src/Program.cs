@@ -199,16 +199,16 @@ namespace Melretro.CoreServices
                 {
                     // This picks the view that matches the OS, so a 32-bit process on 64-bit
                     // Windows writes the native key rather than the WOW6432Node copy.
-                    var x64Hive = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem == true ? RegistryView.Registry64 : RegistryView.Registry32);
+                    var localMachine = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem == true ? RegistryView.Registry64 : RegistryView.Registry32);
                     Log.DebugFormat("User: {0} have access to Registry", Constants.ServiceAdminAccount);
-                    if (x64Hive != null)
+                    if (localMachine != null)
                     {
                         try
                         {
                             Log.DebugFormat("CWF Registry path: {0} ", CWF_REGISTRY_PATH);
                             // The key is opened writable and never created. If it is missing,
                             // nothing is written and an error is logged.
-                            RegistryKey regKey = x64Hive.OpenSubKey(CWF_REGISTRY_PATH, true);
+                            RegistryKey regKey = localMachine.OpenSubKey(CWF_REGISTRY_PATH, true);
                             if (regKey != null)
                             {
                                 updateCWFRegistryKeyValue(regKey, SERVICE_PORT_KEY,
@@ -233,7 +233,7 @@ namespace Melretro.CoreServices
                         }
                         finally
                         {
-                            x64Hive.Close();
+                            localMachine.Close();
                         }
                     }
                     else

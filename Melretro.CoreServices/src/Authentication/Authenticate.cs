@@ -58,8 +58,8 @@ namespace Melretro.CoreServices.Authentication
                 AuthenticatedUser authenticatedUser = new AuthenticatedUser();
                 authenticatedUser.User = principal.User;
                 authenticatedUser.ExpiryTime = getExpiryTime(authenticatedUser.User);
-                string decodedToken = EncryptionHelper.QuickDecrypt(Settings.Default.TokenSigningKey);
-                authenticatedUser.HeaderSignature = authenticatedUser.GetSerializedClaimsSignature(Encoding.ASCII.GetBytes(decodedToken));
+                string signingKey = EncryptionHelper.QuickDecrypt(Settings.Default.TokenSigningKey);
+                authenticatedUser.HeaderSignature = authenticatedUser.GetSerializedClaimsSignature(Encoding.ASCII.GetBytes(signingKey));
                 LogX.DebugFormat("Token generated for user: {0}. Token ExpiryTime : {1}, CurrentTime: {2}", authenticatedUser.User, authenticatedUser.ExpiryTime, DateTime.UtcNow);
                 if (isTokenEmitted)
                     authenticatedUser.AuthorizationHeader = authenticatedUser.GetAuthorizationHeaderWithDateSerialized();
@@ -156,9 +156,9 @@ namespace Melretro.CoreServices.Authentication
                 authenticatedUser.ExpiryTime = getExpiryTime(authenticatedUser.User);
 
                 LogX.DebugFormat("Token created for user: {0} with ExpiryTime : {1}, CurrentTime: {2}", authenticatedUser.User.Account, authenticatedUser.ExpiryTime, DateTime.UtcNow);
-                string decodedToken = EncryptionHelper.QuickDecrypt(Settings.Default.TokenSigningKey);
+                string signingKey = EncryptionHelper.QuickDecrypt(Settings.Default.TokenSigningKey);
                 stopWatch.Restart();
-                authenticatedUser.HeaderSignature = authenticatedUser.GetSerializedClaimsSignature(Encoding.ASCII.GetBytes(decodedToken));
+                authenticatedUser.HeaderSignature = authenticatedUser.GetSerializedClaimsSignature(Encoding.ASCII.GetBytes(signingKey));
                 LogX.DebugFormat("Time taken to generate header signature : {0}", stopWatch.Elapsed.Milliseconds);
 
                 if (isTokenEmitted)
@@ -204,9 +204,9 @@ namespace Melretro.CoreServices.Authentication
 
                 }
 
-                var user = principal.User.ToJSON();
+                var userJson = principal.User.ToJSON();
 
-                var encryptedUser = EncryptionDecryptionHelper.EncryptData(user, key);
+                var encryptedUser = EncryptionDecryptionHelper.EncryptData(userJson, key);
                 var encryptedPrincipal = EncryptionDecryptionHelper.EncryptData(getBytesFromObject(principal.WrappedPrincipal), key);
 
                 var response = new GetPrincipalResponse(encryptedUser, encryptedPrincipal);

@@ -84,14 +84,14 @@ namespace Melretro.CoreServices.Authentication
                 var userName = windowsIdentity.Name.ToLower();
 
                 LogX.DebugFormat("Checking user with account name: {0} is present in CWF Repository or not", userName);
-                var Users = RepositoryHelper.GetUser(userName);
-                if (Users == null || !Users.IsEnabled)
+                var user = RepositoryHelper.GetUser(userName);
+                if (user == null || !user.IsEnabled)
                 {
                     LogX.ErrorFormat("There is no user with name: {0} in CWF Repository or user account has been disabled in CWF.", userName);
                     throw new SecurityTokenValidationException("There is no user with name: " + userName + "in CWF Repository or user account has been disabled in CWF.");
                 }
-                LogX.DebugFormat("User: {0} exsits in CWF Repository with permissions: {1} ", Users.Account, Users.Permissions);
-                LogX.DebugFormat("Creating Windows Principal Instance for User: {0}", Users.Account);
+                LogX.DebugFormat("User: {0} exsits in CWF Repository with permissions: {1} ", user.Account, user.Permissions);
+                LogX.DebugFormat("Creating Windows Principal Instance for User: {0}", user.Account);
 
                 var winIdentityPrincipal = new WindowsPrincipal(windowsIdentity);
                 if (winIdentityPrincipal == null)
@@ -101,7 +101,7 @@ namespace Melretro.CoreServices.Authentication
                 }
 
                 string[] roles = null;
-                switch (Users.UserType)
+                switch (user.UserType)
                 {
                     case "M":
                     case "A":
@@ -111,9 +111,9 @@ namespace Melretro.CoreServices.Authentication
                         }
                 }
 
-                var userPrincipal = new UserPrincipal(Users, winIdentityPrincipal, roles);
-                LogX.DebugFormat("Created UserPrincipal with details, userAccount: {0}, permissions: {1}", Users.Account, userPrincipal.User.Permissions);
-                LogX.InfoFormat("User: {0} authenticated successfully using NTLM Authentication", Users.Account);
+                var userPrincipal = new UserPrincipal(user, winIdentityPrincipal, roles);
+                LogX.DebugFormat("Created UserPrincipal with details, userAccount: {0}, permissions: {1}", user.Account, userPrincipal.User.Permissions);
+                LogX.InfoFormat("User: {0} authenticated successfully using NTLM Authentication", user.Account);
                 message.Properties["Principal"] = userPrincipal;
                 return authPolicy;
             }
@@ -165,45 +165,45 @@ namespace Melretro.CoreServices.Authentication
 
                 }
 
-                var s = EncryptionHelper.QuickDecrypt(Properties.Settings.Default.TokenSigningKey);
-                if (!authenticatedUser.IsSignatureValid(Encoding.ASCII.GetBytes(s)))
+                var signingKey = EncryptionHelper.QuickDecrypt(Properties.Settings.Default.TokenSigningKey);
+                if (!authenticatedUser.IsSignatureValid(Encoding.ASCII.GetBytes(signingKey)))
                 {
                     LogX.ErrorFormat("Signature match failed for token: {0}, userAccount: {1}", parts, authenticatedUser.User.Account);
                     throw new SecurityTokenValidationException("Authentication token is invalid");
                 }
 
                 var id = authenticatedUser.User.Id;
-                User Users = null;
+                User user = null;
                 //  For service users we use User object from ICS Token directly
                 if (id == 0)
                 {
-                    Users = authenticatedUser.User;
-                    LogX.DebugFormat("User: {0} extracted from ICS token is a service user with id: {1}", Users.Account, id);
+                    user = authenticatedUser.User;
+                    LogX.DebugFormat("User: {0} extracted from ICS token is a service user with id: {1}", user.Account, id);
                 }
                 else
                 {
                     LogX.DebugFormat("Checking user with account name: {0} is present in CWF Repository or not", id);
 
-                    Users = RepositoryHelper.GetUser(id);
+                    user = RepositoryHelper.GetUser(id);
 
-                    if (Users == null)
+                    if (user == null)
                     {
                         LogX.ErrorFormat("Unable to find user with account name : {0} from CWF Repository. User will be redirected to Login page ", id);
                         WebHelper.SendForbidden();
                         return null;
                     }
 
-                    LogX.DebugFormat("User: {0} exsits in CWF Repository with permissions: {1} ", Users.Account, Users.Permissions);
+                    LogX.DebugFormat("User: {0} exsits in CWF Repository with permissions: {1} ", user.Account, user.Permissions);
 
                 }
-                var userName = Users.Account;
+                var userName = user.Account;
                 var roles = new List<string>();
                 var nativeGroups = new List<string>();
 
 
-                if (!Users.IsEnabled)
+                if (!user.IsEnabled)
                 {
-                    LogX.ErrorFormat("User Account: {0} has been disabled in CWF", Users.Account);
+                    LogX.ErrorFormat("User Account: {0} has been disabled in CWF", user.Account);
                     WebHelper.SendForbidden();
                     return null;
                 }
@@ -212,7 +212,7 @@ namespace Melretro.CoreServices.Authentication
                 lock (cache)
                 if (cache.TryGetValue(userName.ToLower(), out cachedCredentials))
                 {
-                    LogX.DebugFormat("Found credentials for account: {0} in cache. Checking expiry", Users.Account);
+                    LogX.DebugFormat("Found credentials for account: {0} in cache. Checking expiry", user.Account);
                     if (cachedCredentials.Expires < DateTime.UtcNow)
                     {
                         LogX.DebugFormat("Cached credential for account: {0} has been expired, removing it from cache. Credenital ExpiryTime: {1}, CurrentTime: {2}", userName, cachedCredentials.Expires, DateTime.UtcNow);
@@ -222,7 +222,7 @@ namespace Melretro.CoreServices.Authentication
                 }
                 if (cachedCredentials == null)
                 {
-                    LogX.DebugFormat("Unable to found cached credential for account:{0}. ", Users.Account);
+                    LogX.DebugFormat("Unable to found cached credential for account:{0}. ", user.Account);
                     if (string.IsNullOrEmpty(userName))
                     {
                         LogX.Error("Authentication token is invalid (identity). The User from cache is null or empty");
@@ -235,7 +235,7 @@ namespace Melretro.CoreServices.Authentication
                     if (userAccount != null)
                     {
 
-                        Users.Permissions = userAccount.Permissions;
+                        user.Permissions = userAccount.Permissions;
                         LogX.DebugFormat("User: {0} exsits in CWF Repository with permissions: {1} ", userAccount.Account, userAccount.Permissions);
                     }
                     else
@@ -243,28 +243,28 @@ namespace Melretro.CoreServices.Authentication
                         LogX.DebugFormat("Unable to find user with account name : {0} from CWF Repository.", id);
                     }
 
-                    nativeGroups = WebHelper.getGroups(Users.Account);
+                    nativeGroups = WebHelper.getGroups(user.Account);
                     LogX.DebugFormat(" Groups in current machine avilable for User : {0}", string.Join(", ", nativeGroups.ToArray()));
 
                     var clientIdentity = new GenericIdentity(userName, "ICSToken");
                     var groupusers = WebHelper.getCWFGroupsFromNativeGroups(nativeGroups.ToArray());
-                    LogX.DebugFormat("Validated machine groups against CWF group users. Total {0} CWF groups avilable for user : {1}", groupusers.Count, Users.Account);
+                    LogX.DebugFormat("Validated machine groups against CWF group users. Total {0} CWF groups avilable for user : {1}", groupusers.Count, user.Account);
                     //Adding groups user to list
                     var cardPricipal = new SimplePrincipal(clientIdentity, nativeGroups.ToArray(), groupusers);
 
                     if (cardPricipal.groupUsers.Count > 0)
                     {
-                        Users = WebHelper.checkIfGroupAccountAndUpdatePermissions(Users, cardPricipal);
+                        user = WebHelper.checkIfGroupAccountAndUpdatePermissions(user, cardPricipal);
                     }
-                    else if (Users.Permissions.Count == 0)
+                    else if (user.Permissions.Count == 0)
                     {
-                        LogX.ErrorFormat("The user {0} has no permissions on any product.", Users.Account);
+                        LogX.ErrorFormat("The user {0} has no permissions on any product.", user.Account);
                         throw new CoreWebFaultException(System.Net.HttpStatusCode.BadRequest, "User has no permissions in any product");
                     }
 
                     
                     //Cached User information
-                    var userPrincipal = new UserPrincipal(Users, cardPricipal, roles.ToArray());
+                    var userPrincipal = new UserPrincipal(user, cardPricipal, roles.ToArray());
                     cachedCredentials = new CachedCredential { Expires = DateTime.UtcNow.AddMinutes(Common.Constants.CacheExpiryInMinutes), Principal = userPrincipal };
                     lock (cache)
                     if (!cache.ContainsKey(userName.ToLower()))
@@ -277,8 +277,8 @@ namespace Melretro.CoreServices.Authentication
 
                 message.Properties["Principal"] = cachedCredentials.Principal;
                 var userPrin = cachedCredentials.Principal as UserPrincipal;
-                LogX.DebugFormat("User: {0} has these permissions: {1}", Users.Account, userPrin.User.Permissions);
-                LogX.InfoFormat("User: {0} authenticated successfully using ICS Token Based Authentication", Users.Account);
+                LogX.DebugFormat("User: {0} has these permissions: {1}", user.Account, userPrin.User.Permissions);
+                LogX.InfoFormat("User: {0} authenticated successfully using ICS Token Based Authentication", user.Account);
                 return authPolicy;
             }
 
@@ -530,26 +530,26 @@ namespace Melretro.CoreServices.Authentication
                     WebHelper.SendForbidden();
                     return null;
                 }
-                var s = EncryptionHelper.QuickDecrypt(Properties.Settings.Default.TokenSigningKey);
+                var signingKey = EncryptionHelper.QuickDecrypt(Properties.Settings.Default.TokenSigningKey);
 
-                if (!authenticatedUser.IsSignatureValid(Encoding.ASCII.GetBytes(s)))
+                if (!authenticatedUser.IsSignatureValid(Encoding.ASCII.GetBytes(signingKey)))
                 {
                     LogX.ErrorFormat("Auth User: {0} signature is invalid", authenticatedUser.User.Account);
                     throw new SecurityTokenValidationException("Authentication token is invalid");
                 }
                 var id = authenticatedUser.User.Id;
-                User Users = null;
+                User user = null;
                 //  For service users we use User object from ICS Token directly
                 if (id == 0)
                 {
-                    Users = authenticatedUser.User;
+                    user = authenticatedUser.User;
                 }
                 else
                 {
                     LogX.DebugFormat("Getting registered user with account name: {0}, from CWF Repository", id);
 
-                    Users = RepositoryHelper.GetUser(id);
-                    if (Users == null)
+                    user = RepositoryHelper.GetUser(id);
+                    if (user == null)
                     {
                         LogX.ErrorFormat("Unable to find any registered user with account: {0}", id);
                         throw new SecurityTokenValidationException("Unable to find any registered user with account:" + id);
@@ -557,14 +557,14 @@ namespace Melretro.CoreServices.Authentication
                 }
 
 
-                var userName = Users.Account;
+                var userName = user.Account;
                 var roles = new List<string>();
                 var nativeGroups = new List<string>();
 
                 //Returning null if user is disabled.
-                if (!Users.IsEnabled)
+                if (!user.IsEnabled)
                 {
-                    LogX.ErrorFormat("User: {0} is not enabled", Users.Account);
+                    LogX.ErrorFormat("User: {0} is not enabled", user.Account);
                     WebHelper.SendForbidden();
                     return null;
                 }
@@ -579,29 +579,29 @@ namespace Melretro.CoreServices.Authentication
                 LogX.DebugFormat("Getting registered user with account name: {0}, from CWF Repository", userName);
                 var registeredUser = RepositoryHelper.GetUser(userName);
 
-                if (Users == null && registeredUser == null)
+                if (user == null && registeredUser == null)
                 {
                     LogX.ErrorFormat("Authentication token is invalid (user). Unable to find any registered user with account: {0}", userName);
                     throw new SecurityTokenValidationException("Authentication token is invalid (user)");
                 }
                 if (registeredUser != null)
                 {
-                    Users.Permissions = registeredUser.Permissions;
+                    user.Permissions = registeredUser.Permissions;
                 }
 
-                nativeGroups = WebHelper.getGroups(Users.Account);
-                LogX.DebugFormat("Groups in current machine available for user: {0} is : {1}", Users.Account, string.Join(",", nativeGroups.ToArray()));
+                nativeGroups = WebHelper.getGroups(user.Account);
+                LogX.DebugFormat("Groups in current machine available for user: {0} is : {1}", user.Account, string.Join(",", nativeGroups.ToArray()));
 
                 var clientIdentity = new GenericIdentity(userName, "ICSToken");
                 var groupusers = WebHelper.getCWFGroupsFromNativeGroups(nativeGroups.ToArray());
-                LogX.DebugFormat("Validated machine groups against CWF group users. Total {0} CWF groups avilable for user : {1}", groupusers.Count, Users.Account);
+                LogX.DebugFormat("Validated machine groups against CWF group users. Total {0} CWF groups avilable for user : {1}", groupusers.Count, user.Account);
 
                 var cardPricipal = new SimplePrincipal(clientIdentity, nativeGroups.ToArray(), groupusers);
-                Users = WebHelper.checkIfGroupAccountAndUpdatePermissions(Users, cardPricipal);
+                user = WebHelper.checkIfGroupAccountAndUpdatePermissions(user, cardPricipal);
 
-                var userPrincipal = new UserPrincipal(Users, cardPricipal, roles.ToArray());
-                LogX.DebugFormat("User: {0} has these permissions: {1}", Users.Account, (userPrincipal.User.Permissions).ToString());
-                LogX.InfoFormat("User: {0} authenticated successfully using ICS Token Based Authentication", Users.Account);
+                var userPrincipal = new UserPrincipal(user, cardPricipal, roles.ToArray());
+                LogX.DebugFormat("User: {0} has these permissions: {1}", user.Account, (userPrincipal.User.Permissions).ToString());
+                LogX.InfoFormat("User: {0} authenticated successfully using ICS Token Based Authentication", user.Account);
                 return userPrincipal;
             }
 

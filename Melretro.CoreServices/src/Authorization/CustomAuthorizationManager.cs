@@ -102,7 +102,7 @@ namespace Melretro.CoreServices.Authorization
                                 {
                                     if (!actionName.Equals("GetFilteredInstances"))
                                     {
-                                        if (!user.User.UserType.Equals(Constants.RedirectingProductUser) || !methodAllowedForProductAdminUser(actionName))
+                                        if (!user.User.UserType.Equals(Constants.RedirectingProductUser) || !methodAllowedForRedirectingProductUser(actionName))
                                         {
                                             LogX.ErrorFormat("User: {0} is  not authorized. The method: {1}  is not allowed for this user ", user.User.Account, actionName);
                                             WebHelper.SendForbidden();
@@ -186,7 +186,7 @@ namespace Melretro.CoreServices.Authorization
         }
 
 
-        private bool methodAllowedForProductAdminUser(string action)
+        private bool methodAllowedForRedirectingProductUser(string action)
         {
             using (LogX.InfoCall("methodAllowedForProductAdminUser"))
             {

@@ -160,11 +160,11 @@ namespace Melretro.CoreServices.Bus
 
         public PluginCommon.DashboardWidgets AddWidgets(string productID, Widgets widgets)
         {
-            int p;
+            int productId;
             // A non-numeric productID returns null instead of the 400 fault used by GetView.
-            if (int.TryParse(productID, out p))
+            if (int.TryParse(productID, out productId))
             {
-                DashboardWidgets _newWidgets=RepositoryHelper.p_RegisterWidgets(p, widgets);
+                DashboardWidgets _newWidgets=RepositoryHelper.p_RegisterWidgets(productId, widgets);
                 return _newWidgets;
             }
             return null;
@@ -197,10 +197,10 @@ namespace Melretro.CoreServices.Bus
         }
         public DashboardWidgets GetWidgetsByProduct(string productID)
         {
-            int p;
-            if (int.TryParse(productID, out p))
+            int productId;
+            if (int.TryParse(productID, out productId))
             {
-                DashboardWidgets Widgets = RepositoryHelper.GetWidgetsByProduct(p);
+                DashboardWidgets Widgets = RepositoryHelper.GetWidgetsByProduct(productId);
                 return Widgets;
             }
             return null;
@@ -208,10 +208,10 @@ namespace Melretro.CoreServices.Bus
 
         public DashboardWidget GetWidget(string widgetID)
         {
-            int p;
-            if (int.TryParse(widgetID, out p))
+            int widgetId;
+            if (int.TryParse(widgetID, out widgetId))
             {
-                DashboardWidget widget = RepositoryHelper.p_GetWidgetById(p);
+                DashboardWidget widget = RepositoryHelper.p_GetWidgetById(widgetId);
                 return widget;
             }
             return null;

@@ -41,12 +41,12 @@ namespace Melretro.CoreServices.Helpers
                 LogX.Debug(ex);
             }
 
-            var width = ProductFolderName(fileName);
+            var productFolder = ProductFolderName(fileName);
 
             //if product is not self hosted i.e - it uses plug-in - Copies the AddIn file to NOT OVERWRITE AddIns folder.
             if (!isSelfHosted)
             {
-                var filepath = AppDomain.CurrentDomain.BaseDirectory + "\\" + width + "\\AddIns";
+                var filepath = AppDomain.CurrentDomain.BaseDirectory + "\\" + productFolder + "\\AddIns";
                 if (Directory.GetFiles(filepath, "*.dll", SearchOption.AllDirectories).Length < 1)
                 {
                     LogX.Error("The Addin folder exists but the dlls are not present");
@@ -56,7 +56,7 @@ namespace Melretro.CoreServices.Helpers
                 try
                 {
                     DirectoryCopy(
-                        AppDomain.CurrentDomain.BaseDirectory + "\\" + width + "\\AddIns",
+                        AppDomain.CurrentDomain.BaseDirectory + "\\" + productFolder + "\\AddIns",
                         AppDomain.CurrentDomain.BaseDirectory + "\\ProductPlugins\\AddIns", true); //copying to this location
                 }
                 catch (Exception ex)
@@ -70,7 +70,7 @@ namespace Melretro.CoreServices.Helpers
             //Copies the Jar file to NOT OVERWRITE Jar folder.
             try
             {
-                DirectoryCopy(AppDomain.CurrentDomain.BaseDirectory + "\\" + width + "\\Jars",
+                DirectoryCopy(AppDomain.CurrentDomain.BaseDirectory + "\\" + productFolder + "\\Jars",
                     AppDomain.CurrentDomain.BaseDirectory + "\\ProductPlugins\\Jars", true);
             }
             catch (Exception ex)
@@ -86,7 +86,7 @@ namespace Melretro.CoreServices.Helpers
                 try
                 {
                     DirectoryCopy(
-                        AppDomain.CurrentDomain.BaseDirectory + "\\" + width + "\\War",
+                        AppDomain.CurrentDomain.BaseDirectory + "\\" + productFolder + "\\War",
                         AppDomain.CurrentDomain.BaseDirectory + "\\ProductPlugins\\War", true);
                 }
                 catch (Exception ex)
@@ -187,14 +187,14 @@ namespace Melretro.CoreServices.Helpers
         public static void DeleteZipDirectory(string fileName)
         {
             // Calculating product path from fileName
-            var finalResult = ProductFolderName(fileName);
+            var productFolder = ProductFolderName(fileName);
 
             // Deleting the zip file
             string[] filePath = { AppDomain.CurrentDomain.BaseDirectory, fileName };
             File.Delete(System.IO.Path.Combine(filePath));
 
             // Deleting the extracted folder
-            string[] folderPath = { AppDomain.CurrentDomain.BaseDirectory, finalResult };
+            string[] folderPath = { AppDomain.CurrentDomain.BaseDirectory, productFolder };
             DeleteDirectory(System.IO.Path.Combine(folderPath), true);
         }
 
@@ -258,14 +258,14 @@ namespace Melretro.CoreServices.Helpers
             var files = dir.GetFiles();
             foreach (var file in files)
             {
-                var temppath = Path.Combine(destDirName, file.Name);
+                var destPath = Path.Combine(destDirName, file.Name);
                 try
                 {
-                    file.CopyTo(temppath, false);
+                    file.CopyTo(destPath, false);
                 }
                 catch (IOException ex)
                 {
-                    LogX.WarnFormat("{0} File alreddy exists. Exception: {1}", temppath, ex.Message);
+                    LogX.WarnFormat("{0} File alreddy exists. Exception: {1}", destPath, ex.Message);
                     LogX.Debug(ex);
                     //ignore the file if already exists               	
                 }
@@ -276,8 +276,8 @@ namespace Melretro.CoreServices.Helpers
             {
                 foreach (var subdir in dirs)
                 {
-                    var temppath = Path.Combine(destDirName, subdir.Name);
-                    DirectoryCopy(subdir.FullName, temppath, copySubDirs);
+                    var destPath = Path.Combine(destDirName, subdir.Name);
+                    DirectoryCopy(subdir.FullName, destPath, copySubDirs);
                 }
             }
         }

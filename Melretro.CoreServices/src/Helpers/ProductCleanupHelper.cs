@@ -165,12 +165,12 @@ namespace Melretro.CoreServices.Helpers
         /// A failure to record the path is logged and swallowed. That file is then never queued for
         /// deletion.
         /// </summary>
-        private void DeleteLater(string jarFile)
+        private void DeleteLater(string filePath)
         {
             try
             {
-                _logger.InfoFormat("Add removing file {0} to actions pool.", jarFile);
-                _repository.AddDeleteFileLater(jarFile);
+                _logger.InfoFormat("Add removing file {0} to actions pool.", filePath);
+                _repository.AddDeleteFileLater(filePath);
             }
             catch (Exception ex)
             {

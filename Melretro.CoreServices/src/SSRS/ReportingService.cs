@@ -79,7 +79,7 @@ namespace Melretro.CoreServices.SSRS
             var reports = GetAllReportsFromFolder(path, true);
             // Check if user is a member of any AD group
             var groupUsers = WebHelper.getGroups(user.Account);
-            var userAndGroups = new Reports ();
+            var userReports = new Reports ();
 
             foreach (var report in reports)
             {
@@ -99,18 +99,18 @@ namespace Melretro.CoreServices.SSRS
                         // report with that id, or an empty result.
                         if (reportId == null)
                         {
-                            userAndGroups.Add(report);
+                            userReports.Add(report);
                             break;
                         }
                         else if (reportId.Equals(report.Id))
                         {                          
-                            userAndGroups.Add(report);
+                            userReports.Add(report);
                             break;
                         }
                     }
                 }
             }
-            return userAndGroups;
+            return userReports;
         }
 
         public List<string> GetAllFolders()
@@ -118,13 +118,13 @@ namespace Melretro.CoreServices.SSRS
             var folder = Constants.SSRSBasePath;
             logger.Debug("Obtaining folders in SSRS Directory");
             var items = webService.ListChildren(folder, true);
-            var dire = new List<string>();
+            var folders = new List<string>();
             foreach (CatalogItem itm in items)
             {
                 if (itm.TypeName.Equals("Folder"))
-                    dire.Add(itm.Path);
+                    folders.Add(itm.Path);
             }
-            return dire;     
+            return folders;     
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace Melretro.CoreServices.SSRS
         /// <returns></returns>
         public bool DeploySSRSReport(UploadReportData uploadData)
         {
-            Warning[] m = null;
+            Warning[] warnings = null;
             string parentFolder = null;
             try
             {
@@ -146,7 +146,7 @@ namespace Melretro.CoreServices.SSRS
                 parentFolder = Constants.SSRSBasePath + "/" + product.Name + "/" + product.InstanceName;
                 CreateReportFolderForProduct(product.Name, product.InstanceName);
 
-                webService.CreateCatalogItem("Report", uploadData.FileName, parentFolder, uploadData.OverwriteReport, fileBytes, null, out m);
+                webService.CreateCatalogItem("Report", uploadData.FileName, parentFolder, uploadData.OverwriteReport, fileBytes, null, out warnings);
 
                 //Set CWF and product admins with Admin permission on the deployed report
                 var productAdmins = RepositoryHelper.GetCWFandProductAdministratorsForProduct(product.Id);
@@ -275,11 +275,11 @@ namespace Melretro.CoreServices.SSRS
                 {
                     // Appends one entry for the user. With 3 policies the array grows to length 4
                     // and the new policy goes at index 3.
-                    var newPolicies = policies.Length;
-                    Array.Resize(ref policies, newPolicies + 1);
-                    policies[newPolicies] = new Policy();
-                    policies[newPolicies].GroupUserName = addReportPermission.User.Account;
-                    policies[newPolicies].Roles = roles;
+                    var newIndex = policies.Length;
+                    Array.Resize(ref policies, newIndex + 1);
+                    policies[newIndex] = new Policy();
+                    policies[newIndex].GroupUserName = addReportPermission.User.Account;
+                    policies[newIndex].Roles = roles;
                 }
                 returnDictionary.Add (report.Name, policies);
             }
