@@ -90,7 +90,7 @@ namespace Melretro.CoreServices.Helpers
 			// with no custom description.
 			var outResponse = WebOperationContext.Current.OutgoingResponse;
 			outResponse.StatusCode = HttpStatusCode.OK;
-			outResponse.StatusDescription = (string)null;
+			outResponse.StatusDescription = null;
 		}//eof ResetOutgoingResponse
 
 	}
