@@ -720,7 +720,7 @@ namespace Melretro.CoreServices
 
             tags.ForEach(tag =>
             {
-                int pId = tag.Product.Id; 
+                _ = tag.Product.Id; 
                 Int32.Parse(productId);
             });
             LogX.InfoFormat("Delete Tags From Product:{0}", productId);

@@ -110,7 +110,6 @@ namespace Melretro.CoreServices
                         // version get an endpoint. One plug-in can serve several product ids.
                         if (product.Version == token.Version)
                         {
-                            string productEndpoint = product.RestURL;
                             LogX.InfoFormat("Product URL:{0}", product.RestURL);
                             plugin.StartREST(Convert.ToString(product.Id), Constants.ProductBaseUrl + product.RestURL);
                             LogX.InfoFormat("Product Has been started on {0}", Constants.ProductBaseUrl + product.RestURL);
@@ -159,7 +158,6 @@ namespace Melretro.CoreServices
 
                 AutomationHost hostObject = new AutomationHost(_service, _dashboard);
                 plugin.Initialize(hostObject);
-                string productEndpoint = installedProduct.RestURL;
                 if (token.Name == installedProduct.Name && token.Version == installedProduct.Version)
                 {
                     plugin.StartREST(Convert.ToString(installedProduct.Id), Constants.ProductBaseUrl + installedProduct.RestURL);

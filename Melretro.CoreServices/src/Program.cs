@@ -350,8 +350,7 @@ namespace Melretro.CoreServices
                 // and the service does not start.
                 var json = File.ReadAllText(Constants.ProductMinCwfConfigFile);
                 Log.DebugFormat("ProductsMinCwfMigrationConfig json : {0}", json);
-                var productMinCwfConfigurations = JsonHelper.FromJSONToDictionary(json);
-                Constants.ProductsMinCwfMigrationConfig = productMinCwfConfigurations;
+                Constants.ProductsMinCwfMigrationConfig = JsonHelper.FromJSONToDictionary(json);
             }
         }
 

@@ -209,9 +209,7 @@ namespace Melretro.CoreServices.Authentication
                 var encryptedUser = EncryptionDecryptionHelper.EncryptData(userJson, key);
                 var encryptedPrincipal = EncryptionDecryptionHelper.EncryptData(getBytesFromObject(principal.WrappedPrincipal), key);
 
-                var response = new GetPrincipalResponse(encryptedUser, encryptedPrincipal);
-
-                return response;
+                return new GetPrincipalResponse(encryptedUser, encryptedPrincipal);
             }
         }
 

@@ -33,8 +33,7 @@ namespace Melretro.CoreServices.Authorization
                 bool allowedForReadOnlyUser = IsMethodAllowedForReadOnlyUsers();
 
                 LogX.DebugFormat("Delegating Auth Decision  to isAuthorized method user: {0}", principal.User.Account);
-                bool isAuthorizedUser = isAuthorized(principal, requestProperty, claimSets, allowedForReadOnlyUser);
-                return isAuthorizedUser;
+                return isAuthorized(principal, requestProperty, claimSets, allowedForReadOnlyUser);
             }
         }
 
@@ -63,8 +62,7 @@ namespace Melretro.CoreServices.Authorization
                 {
                     var serviceType = OperationContext.Current.Host.Description.ServiceType;
                     var methodInfo = serviceType.GetMethod(actionName);
-                    var allowed = methodInfo.GetCustomAttributes(typeof(AllowReadOnlyUsersAttribute), false).Any();
-                    return allowed;
+                    return methodInfo.GetCustomAttributes(typeof(AllowReadOnlyUsersAttribute), false).Any();
                 }
                 catch (Exception exception)
                 {

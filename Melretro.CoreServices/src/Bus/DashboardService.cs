@@ -164,8 +164,7 @@ namespace Melretro.CoreServices.Bus
             // A non-numeric productID returns null instead of the 400 fault used by GetView.
             if (int.TryParse(productID, out productId))
             {
-                DashboardWidgets _newWidgets=RepositoryHelper.p_RegisterWidgets(productId, widgets);
-                return _newWidgets;
+                return RepositoryHelper.p_RegisterWidgets(productId, widgets);
             }
             return null;
         }
@@ -200,8 +199,7 @@ namespace Melretro.CoreServices.Bus
             int productId;
             if (int.TryParse(productID, out productId))
             {
-                DashboardWidgets Widgets = RepositoryHelper.GetWidgetsByProduct(productId);
-                return Widgets;
+                return RepositoryHelper.GetWidgetsByProduct(productId);
             }
             return null;
         }
@@ -211,8 +209,7 @@ namespace Melretro.CoreServices.Bus
             int widgetId;
             if (int.TryParse(widgetID, out widgetId))
             {
-                DashboardWidget widget = RepositoryHelper.p_GetWidgetById(widgetId);
-                return widget;
+                return RepositoryHelper.p_GetWidgetById(widgetId);
             }
             return null;
         }

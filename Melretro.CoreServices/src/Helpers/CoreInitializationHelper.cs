@@ -128,7 +128,7 @@ namespace Melretro.CoreServices.Helpers
         private static CreateProduct CreateInitialProduct(string version, string[] users)
         {
             //Create initial register product record
-            var product = new CreateProduct
+            return new CreateProduct
             {
                 Name = Constants.CWF_PRODUCT_NAME,
                 InstanceName = Constants.CWF_INSTANCE_NAME,
@@ -154,7 +154,6 @@ namespace Melretro.CoreServices.Helpers
                 IsSelfHosted = false,
                 MinCwfVersion = RepositoryHelper.GetCWFVersion()
             };
-            return product;
         }
 
     }

@@ -320,7 +320,7 @@ namespace Melretro.CoreServices.Helpers
             {
                 try
                 {
-                    var attributes = File.GetAttributes(file);
+                    File.GetAttributes(file);
 
                     File.SetAttributes(file, FileAttributes.Normal);
 

@@ -73,8 +73,7 @@ namespace Melretro.CoreServices.Helpers
                 try
                 {
                     algorithm.Mode = CipherMode.ECB;
-                    byte[] key = GenerateKey(algorithm);
-                    algorithm.Key = key;
+                    algorithm.Key = GenerateKey(algorithm);
                     using (ICryptoTransform decryptor = algorithm.CreateDecryptor())
                     {
                         byte[] bytes = Convert.FromBase64String(encryptedText);
@@ -147,8 +146,7 @@ namespace Melretro.CoreServices.Helpers
                 try
                 {
                     algorithm.Mode = CipherMode.ECB;
-                    byte[] key = GenerateKeyV2(algorithm);
-                    algorithm.Key = key;
+                    algorithm.Key = GenerateKeyV2(algorithm);
                     using (ICryptoTransform decryptor = algorithm.CreateDecryptor())
                     {
                         byte[] bytes = Convert.FromBase64String(encryptedText);

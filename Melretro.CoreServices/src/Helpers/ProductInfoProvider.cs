@@ -54,9 +54,8 @@ namespace Melretro.CoreServices.Helpers
 				throw new CoreWebFaultException("Unable to retrieve user to generate the auth token.");
 			}
 
-			var tokenForUser = AuthTokenGenerator.GenerateTokenForUser(user);
 			//Generate authentication token
-			product.AuthToken = tokenForUser;
+			product.AuthToken = AuthTokenGenerator.GenerateTokenForUser(user);
 		}
 	}
 }

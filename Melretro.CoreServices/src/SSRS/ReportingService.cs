@@ -56,8 +56,7 @@ namespace Melretro.CoreServices.SSRS
         /// <returns></returns>
         public SSRSConfigurations getSSRSConfigurations()
         {
-            var configs = new SSRSConfigurations (Constants.SSRSWebserviceUrl, Constants.SSRSReportManagerUrl);
-            return configs;
+            return new SSRSConfigurations (Constants.SSRSWebserviceUrl, Constants.SSRSReportManagerUrl);
         }
 
         public string getSSRSHomePage()
