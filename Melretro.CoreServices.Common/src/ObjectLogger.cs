@@ -119,13 +119,13 @@ namespace Melretro.CoreServices.Common
         {
             // Only properties can pass this filter, so public fields are always left out when it
             // is used.
-            PropertyInfo _propertyInfo = objMemberInfo as PropertyInfo;
-            if (null == _propertyInfo)
+            PropertyInfo propertyInfo = objMemberInfo as PropertyInfo;
+            if (null == propertyInfo)
                 return false;
 
             // Passing true also picks up setting attributes declared on inherited properties.
-            Object[] _attributes = _propertyInfo.GetCustomAttributes(true);
-            Object attr = (from a in _attributes
+            Object[] attributes = propertyInfo.GetCustomAttributes(true);
+            Object attr = (from a in attributes
                            where
                                 a is ApplicationScopedSettingAttribute ||
                                 a is UserScopedSettingAttribute
@@ -136,12 +136,12 @@ namespace Melretro.CoreServices.Common
             // objSearch is read as a list of property names to leave out; null or a non-enumerable
             // value excludes nothing. Names are compared through ToString, case-sensitively. For
             // example, {"CM_Instances"} drops the CM_Instances property.
-            IEnumerable enu = objSearch as IEnumerable;
-            if (null != enu)
+            IEnumerable excludedNames = objSearch as IEnumerable;
+            if (null != excludedNames)
             {
-                foreach (Object nsearch in enu)
+                foreach (Object excludedName in excludedNames)
                 {
-                    if (_propertyInfo.Name == nsearch.ToString())
+                    if (propertyInfo.Name == excludedName.ToString())
                         return false;
                 }
             }
@@ -215,11 +215,11 @@ namespace Melretro.CoreServices.Common
                         return;
                     }
 
-                    MemberInfo[] miarr = t.FindMembers(MemberTypes.Field | MemberTypes.Property,
+                    MemberInfo[] members = t.FindMembers(MemberTypes.Field | MemberTypes.Property,
                         BindingFlags.Public | BindingFlags.Instance, this._filter, this._filterArgs);
-                    if (miarr != null)
+                    if (members != null)
                     {
-                        foreach (MemberInfo mi in miarr)
+                        foreach (MemberInfo mi in members)
                         {
                             if (mi != null)
                                 WriteValue(element, mi);

@@ -431,7 +431,7 @@ namespace Melretro.CoreServices.Common.Diagnostics
 
         private static string[] getNodeClusterNodeNames()
         {
-            List<string> vr = new List<string>();
+            List<string> nodeNames = new List<string>();
             try
             {
                 using (RegistryKey cluster = Registry.LocalMachine.OpenSubKey(@"Cluster\Nodes"))
@@ -446,7 +446,7 @@ namespace Melretro.CoreServices.Common.Diagnostics
                                 {
                                     string name = node.GetValue("NodeName") as string;
                                     if (!string.IsNullOrEmpty(name))
-                                        vr.Add(name);
+                                        nodeNames.Add(name);
                                 }
                             }
                         }
@@ -460,7 +460,7 @@ namespace Melretro.CoreServices.Common.Diagnostics
             }
 
             // Always returns an array, empty when the key is absent or reading fails.
-            return vr.ToArray();
+            return nodeNames.ToArray();
         }
         #endregion
 
