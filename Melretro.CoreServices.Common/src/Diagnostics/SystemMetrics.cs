@@ -416,7 +416,7 @@ namespace Melretro.CoreServices.Common.Diagnostics
                         int result = getClusterNodeStateDelegate(nodeName, out state);
                         // A non-zero result means the query failed and is reported as
                         // NotInstalled.
-                        return (ClusterState)(result == 0 ? state : ClusterState.NotInstalled);
+                        return result == 0 ? state : ClusterState.NotInstalled;
                     }
                 }
                 finally
