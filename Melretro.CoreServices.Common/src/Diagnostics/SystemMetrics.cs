@@ -56,9 +56,9 @@ namespace Melretro.CoreServices.Common.Diagnostics
         public enum ClusterState
         {
             NotInstalled = 0,
-            NotConfigured = 0x1,
-            NotRunning = 0x1 | 0x2,
-            Running = 0x1 | 0x2 | 0x10,
+            NotConfigured = CLUSTER_INSTALLED,
+            NotRunning = CLUSTER_INSTALLED | CLUSTER_CONFIGURED,
+            Running = CLUSTER_INSTALLED | CLUSTER_CONFIGURED | CLUSTER_RUNNING,
         }
         #endregion
 
