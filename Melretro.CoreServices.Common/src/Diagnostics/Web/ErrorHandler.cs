@@ -9,7 +9,6 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
 using TracerX;
-using JSon = System.Runtime.Serialization;
 
 
 namespace Melretro.CoreServices.Common.Diagnostics.Web
