@@ -142,8 +142,7 @@ namespace Melretro.CoreServices.Common.Diagnostics
         {
             // Local DateTime.Now values are subtracted, so a clock or daylight change between the
             // two readings shifts the result, e.g. 10:00:00.000 to 10:00:00.250 gives 250.
-            var ts = endingTime - startingTime;
-            return ts.TotalMilliseconds;
+            return (endingTime - startingTime).TotalMilliseconds;
         }
 
         private string GetLogString(object[] parameters = null, object value = null)
