@@ -68,7 +68,7 @@ namespace Melretro.SQLsafe.PluginAddin
         {
             try
             {
-                SqlSafeHosts testhost = new SqlSafeHosts();
+                SqlSafeHosts productHost = new SqlSafeHosts();
                 SqlSafeAddinService service = new SqlSafeAddinService(_host, ProductsToSync);
                 WebServiceHost webServiceHost = new WebServiceHost(service, new Uri(urlAuthority ?? ""));
                 var binding = new WebHttpBinding(WebHttpSecurityMode.TransportCredentialOnly);
@@ -81,8 +81,8 @@ namespace Melretro.SQLsafe.PluginAddin
                 webServiceHost.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = false;
                 webServiceHost.Open();
 
-                testhost.SQLSafeHost = webServiceHost;
-                hosts.Add(productId, testhost);
+                productHost.SQLSafeHost = webServiceHost;
+                hosts.Add(productId, productHost);
 
                 _timer = new Timer(SynchronizeAction, productId, DueTime, Period);
 				var reg = new WidgetRegistrator(_host, null, new SyncProduct(Int32.Parse(productId), urlAuthority, null));
@@ -182,10 +182,10 @@ namespace Melretro.SQLsafe.PluginAddin
             try
             {
                 RestClient request = new RestClient(string.Format("{0}/IAlertService/Alerts/GetAlerts", prd.Location), HttpVerb.GET);
-                var cwfAlName = request.MakeRequest<List<Melretro.SQLsafe.Services.Contracts.DataContracts.v1.AlertStatus>>();
-                if (cwfAlName != null)
+                var alertStatuses = request.MakeRequest<List<Melretro.SQLsafe.Services.Contracts.DataContracts.v1.AlertStatus>>();
+                if (alertStatuses != null)
                 {
-                    var alerts = new Alerts(cwfAlName.Select(a => SyncronizerHelper.MapFromStatuses(a, prd.ProductId)).ToList());
+                    var alerts = new Alerts(alertStatuses.Select(a => SyncronizerHelper.MapFromStatuses(a, prd.ProductId)).ToList());
                     _host.SynchronizeAlerts(prd.ProductId.ToString(), alerts, prd.Principal);
                 }
             }
@@ -207,15 +207,15 @@ namespace Melretro.SQLsafe.PluginAddin
 					_host.SynchronizeInstances(prd.ProductId.ToString(), instances, prd.Principal);
 					_host.GetProductInstances(null, null, null, null, "true", prd.Principal);
 					var insResult = _host.GetProductInstances(null, null, null, null, null, prd.Principal);
-					IEnumerable<ProductInstance> pmuilist = from pmui in insResult
-															join inst in instanceResult on pmui.Name equals inst.InstanceName
-															select pmui;
+					IEnumerable<ProductInstance> registeredInstances = from instance in insResult
+															join inst in instanceResult on instance.Name equals inst.InstanceName
+															select instance;
 					
-					List<RegisterProductInstance> regProdInstances = pmuilist.Select(res => new RegisterProductInstance(res.Id)).ToList();
+					List<RegisterProductInstance> regProdInstances = registeredInstances.Select(res => new RegisterProductInstance(res.Id)).ToList();
 
 					foreach (var reg in regProdInstances)
 					{
-						string instanceName = pmuilist.FirstOrDefault(p => p.Id == reg.InstanceId).Name;
+						string instanceName = registeredInstances.FirstOrDefault(p => p.Id == reg.InstanceId).Name;
 						ManagedInstance mi = instanceResult.First(p =>p.InstanceName.Equals(instanceName,StringComparison.CurrentCultureIgnoreCase));
 						if(mi != null)
 							reg.Status = mi.IsLicensed ? InstanceStatus.Managed : InstanceStatus.Unmanaged;
