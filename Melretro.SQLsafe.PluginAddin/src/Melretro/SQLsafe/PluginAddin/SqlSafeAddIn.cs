@@ -73,7 +73,7 @@ namespace Melretro.SQLsafe.PluginAddin
                 WebServiceHost webServiceHost = new WebServiceHost(service, new Uri(urlAuthority ?? ""));
                 var binding = new WebHttpBinding(WebHttpSecurityMode.TransportCredentialOnly);
                 binding.MaxBufferSize = Int32.MaxValue;
-                binding.MaxReceivedMessageSize = 2147483647;
+                binding.MaxReceivedMessageSize = Int32.MaxValue;
                 webServiceHost.AddServiceEndpoint(typeof(ISQLSafeAddinProxy), binding, urlAuthority ?? "");
                 if (Type.GetType("Mono.Runtime") != null) webServiceHost.Description.Endpoints[0].Behaviors.Add(new ForbiddenOnMono());
                 var debugBehavior = new ServiceDebugBehavior();
