@@ -76,8 +76,6 @@ namespace Melretro.SQLsafe.PluginAddin
                 binding.MaxReceivedMessageSize = Int32.MaxValue;
                 webServiceHost.AddServiceEndpoint(typeof(ISQLSafeAddinProxy), binding, urlAuthority ?? "");
                 if (Type.GetType("Mono.Runtime") != null) webServiceHost.Description.Endpoints[0].Behaviors.Add(new ForbiddenOnMono());
-                var debugBehavior = new ServiceDebugBehavior();
-                debugBehavior.IncludeExceptionDetailInFaults = true;
                 webServiceHost.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = false;
                 webServiceHost.Open();
 

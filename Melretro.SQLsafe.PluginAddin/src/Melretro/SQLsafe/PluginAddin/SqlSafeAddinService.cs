@@ -51,18 +51,14 @@ namespace Melretro.SQLsafe.PluginAddin
 		public ConnectionCredentials GetConnectionCredentials(IPrincipal principal)
 		{
 			string prodId = GetProductId();
-			ConnectionCredentials cred = dashboardHost.GetConnectionCredentialsOfProductInstance(prodId, principal);
-
-			return cred;
+			return dashboardHost.GetConnectionCredentialsOfProductInstance(prodId, principal);
 		}
 
 		private static string GetProductId()
 		{
 			string requestURL = WebOperationContext.Current.IncomingRequest.UriTemplateMatch.RequestUri.AbsolutePath;
 			string[] pathSegments = requestURL.Split('/');
-			string prodId = pathSegments[2];
-
-			return prodId;
+			return pathSegments[2];
 		}
 
 
@@ -116,8 +112,7 @@ namespace Melretro.SQLsafe.PluginAddin
 			UpdatePrincipal(prodId);
 
 			var segments = WebOperationContext.Current.IncomingRequest.UriTemplateMatch.RequestUri.PathAndQuery.Split('/').Skip(3).ToList();
-			var url = uri + "/" + string.Join("/", segments);
-			return url;
+			return uri + "/" + string.Join("/", segments);
 		}
 
 		/// <summary>
