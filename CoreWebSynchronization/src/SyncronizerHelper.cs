@@ -133,13 +133,13 @@ namespace CoreWebSynchronization
         /// Expired is checked before validity, so an expired token reports Expired even when it is
         /// also invalid.
         /// </summary>
-        private static LicenseStatus GetLicenseStatus(LicenseToken licInfo)
+        private static LicenseStatus GetLicenseStatus(LicenseToken token)
         {
-            if (licInfo.IsExipred)
+            if (token.IsExipred)
             {
                 return LicenseStatus.Expired;
             }
-            if (!licInfo.IsValid)
+            if (!token.IsValid)
             {
                 return LicenseStatus.Invalid;
             }
