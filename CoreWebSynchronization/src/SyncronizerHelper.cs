@@ -19,7 +19,7 @@ namespace CoreWebSynchronization
         /// </summary>
         public static Alert MapFromStatuses(AlertStatus status, int prodcutId)
         {
-            var wrapper =new Alert
+            return new Alert
             {
                 AlertCategory = status.GetAlertCategory(),
                 Value = string.Empty,
@@ -33,7 +33,6 @@ namespace CoreWebSynchronization
                 Summary = string.Empty,
                 Table = string.Empty
             };
-            return wrapper;
         }
 
         /// <summary>
@@ -43,7 +42,7 @@ namespace CoreWebSynchronization
         /// </summary>
         public static CreateInstance MapToCoreInstance(ManagedInstance registeredInstance)
         {
-            var instance = new CreateInstance
+            return new CreateInstance
             {
                 Version = registeredInstance.SQLServerVersion,
                 Name = registeredInstance.InstanceName,
@@ -51,9 +50,6 @@ namespace CoreWebSynchronization
                 UtcLastSeen = DateTime.UtcNow.ToString(),
                 Status = registeredInstance.IsLicensed ? InstanceStatus.Licensed : InstanceStatus.Unlicensed
             };
-
-
-            return instance;
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace CoreWebSynchronization
         /// </summary>
         private Widgets ConfigureWidgets()
         {
-            var widgetsList = new Widgets
+            return new Widgets
             {
                 new Widget
                 {
@@ -103,7 +103,6 @@ namespace CoreWebSynchronization
                     DefaultViews = "Overview"
                 }
             };
-            return widgetsList;
         }
         /// <summary>
         /// Registration is best effort: every exception is swallowed and nothing is logged, so a
