@@ -111,8 +111,7 @@ namespace PluginCommon
         {
             var serializedExpiryTime = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(expiryTime));
             var dateTimeInString = Regex.Unescape(serializedExpiryTime).Replace(@"""/Date(", "").Replace(@")/""", "");
-            DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(Convert.ToInt64(dateTimeInString));
-            return dt;
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(Convert.ToInt64(dateTimeInString));
         }
 
         public string GetAuthorizationHeader()
