@@ -54,8 +54,7 @@ namespace Melretro.SQLsafe.Services.Contracts.DataContracts.v1
                 var userParts = User.Split('\\');
                 string userDomain = userParts[0];
                 string userName = userParts[1];
-                var networkCredentials = new NetworkCredential(userName, Password, userDomain);
-                return networkCredentials;
+                return new NetworkCredential(userName, Password, userDomain);
             }
         }
 
