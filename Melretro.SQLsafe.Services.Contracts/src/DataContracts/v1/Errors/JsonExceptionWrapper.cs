@@ -59,7 +59,7 @@ namespace Melretro.SQLsafe.Services.Contracts.DataContracts.v1.Errors
             }
             else
             {              
-                ApplicationErrorCode = 10001;
+                ApplicationErrorCode = (int)CoreErrorCode.GeneralError;
             }
 
             // ExternalException and SqlException are checked independently, so one exception can
