@@ -720,7 +720,7 @@ namespace Melretro.CoreServices
 
             tags.ForEach(tag =>
             {
-                _ = tag.Product.Id; 
+                int pId = tag.Product.Id; 
                 Int32.Parse(productId);
             });
             LogX.InfoFormat("Delete Tags From Product:{0}", productId);

@@ -186,7 +186,7 @@ namespace Melretro.CoreServices.Authorization
 
         private bool methodAllowedForRedirectingProductUser(string action)
         {
-            using (LogX.InfoCall("methodAllowedForProductAdminUser"))
+            using (LogX.InfoCall("methodAllowedForRedirectingProductUser"))
             {
                 LogX.DebugFormat("Parameter - action: {0}", action);
                 var allowed = action.Equals("AddSecurityConfigurations") ||

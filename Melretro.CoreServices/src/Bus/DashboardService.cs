@@ -160,11 +160,11 @@ namespace Melretro.CoreServices.Bus
 
         public PluginCommon.DashboardWidgets AddWidgets(string productID, Widgets widgets)
         {
-            int productId;
+            int id;
             // A non-numeric productID returns null instead of the 400 fault used by GetView.
-            if (int.TryParse(productID, out productId))
+            if (int.TryParse(productID, out id))
             {
-                return RepositoryHelper.p_RegisterWidgets(productId, widgets);
+                return RepositoryHelper.p_RegisterWidgets(id, widgets);
             }
             return null;
         }
@@ -196,20 +196,20 @@ namespace Melretro.CoreServices.Bus
         }
         public DashboardWidgets GetWidgetsByProduct(string productID)
         {
-            int productId;
-            if (int.TryParse(productID, out productId))
+            int id;
+            if (int.TryParse(productID, out id))
             {
-                return RepositoryHelper.GetWidgetsByProduct(productId);
+                return RepositoryHelper.GetWidgetsByProduct(id);
             }
             return null;
         }
 
         public DashboardWidget GetWidget(string widgetID)
         {
-            int widgetId;
-            if (int.TryParse(widgetID, out widgetId))
+            int id;
+            if (int.TryParse(widgetID, out id))
             {
-                return RepositoryHelper.p_GetWidgetById(widgetId);
+                return RepositoryHelper.p_GetWidgetById(id);
             }
             return null;
         }
