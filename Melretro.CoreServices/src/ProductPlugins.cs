@@ -158,13 +158,9 @@ namespace Melretro.CoreServices
 
                 AutomationHost hostObject = new AutomationHost(_service, _dashboard);
                 plugin.Initialize(hostObject);
-                if (token.Name == installedProduct.Name && token.Version == installedProduct.Version)
-                {
-                    plugin.StartREST(Convert.ToString(installedProduct.Id), Constants.ProductBaseUrl + installedProduct.RestURL);
-                    LogX.InfoFormat("Product Has been started on {0}", Constants.ProductBaseUrl + installedProduct.RestURL);
-                    return;
-                }
-
+                plugin.StartREST(Convert.ToString(installedProduct.Id), Constants.ProductBaseUrl + installedProduct.RestURL);
+                LogX.InfoFormat("Product Has been started on {0}", Constants.ProductBaseUrl + installedProduct.RestURL);
+                return;
             }
         }
         /// <summary>

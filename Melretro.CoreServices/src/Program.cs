@@ -103,7 +103,7 @@ namespace Melretro.CoreServices
                     var ServicesToRun = new ServiceBase[] { new CoreServices() };
 
                     // Arguments are applied after LoadProperties, so a host or database given here
-                    // replaces the configured value. runInteractive is also set before
+                    // replaces the configured value. runInteractive is set from CONSOLE before
                     // LoadProperties, so DecryptPasswords and the registry step above see it.
                     if (args != null)
                     {
@@ -116,10 +116,6 @@ namespace Melretro.CoreServices
                             string[] commandline = argument.Split(':');
                             switch (commandline[0].ToUpper())
                             {
-                                case "CONSOLE":
-                                case "-CONSOLE":
-                                    Constants.runInteractive = Environment.UserInteractive;
-                                    break;
                                 case "HOST":
                                 case "-HOST":
                                 case "REPOSITORYHOST":

@@ -254,10 +254,9 @@ namespace Melretro.CoreServices.SSRS
             // Non-recursive listing, so a report counts only if it sits directly in the instance
             // folder. Both the name and the caller's path must match a child item.
             var childReports = webService.ListChildren(parentFolder, false);
-            var childReportsNameList = childReports.Select(x => x.Name).ToList();
             foreach (var report in addReportPermission.Reports)
             {
-               if(!childReportsNameList.Contains(report.Name) || !childReports.Any(x => x.Name == report.Name && string.Equals(x.Path, report.Path, StringComparison.OrdinalIgnoreCase)))
+               if(!childReports.Any(x => x.Name == report.Name && string.Equals(x.Path, report.Path, StringComparison.OrdinalIgnoreCase)))
                {
                     var errorMessage=string.Format("The report: {0} doesnot exist in the folder: {1}", report.Name, addReportPermission.Product.Name);
                     logger.Error(errorMessage);
