@@ -100,6 +100,20 @@ namespace Melretro.Tests.Repository
         }
 
         [Fact]
+        public void AddUsersToProduct_GivesEachAccountItsRole_WithMarkupCharactersAsGiven()
+        {
+            var product = StandInRepository.Register(StandInRepository.Unique("AddUsers"), "1.0");
+            RepositoryHelper.CreateRole(new Roles { new Role { RoleName = "R&D <lab>" } }, product.Id);
+            string account = StandInRepository.Unique(@"DOM\R&D <lab>");
+
+            RepositoryHelper.AddUsersToProduct(product.Id, new MigrateUsers { new MigrateUser(new User(account, "U", true)) { RoleName = "R&D <lab>" } }, false);
+
+            var permission = RepositoryHelper.GetUser(account).Permissions.Single();
+            Assert.Equal("R&D <lab>", permission.RoleName);
+            Assert.Equal(product.Name, permission.ProductName);
+        }
+
+        [Fact]
         public void CreateUser_ForAnExistingAccount_ReturnsThatUser()
         {
             string account = StandInRepository.Unique(@"dom\twice");

@@ -523,12 +523,12 @@ namespace Melretro.CoreServices.Helpers
                         StringBuilder concatenated = new StringBuilder("<Users>");
                         // Each entry becomes
                         // "<User><Name>account</Name><RoleName>role</RoleName></User>", with
-                        // Account and RoleName appended exactly as given.
+                        // Account and RoleName escaped for XML.
                         foreach (MigrateUser user in users)
                         {
                             concatenated.Append("<User>");
-                            concatenated.Append("<Name>").Append(user.Account).Append("</Name>");
-                            concatenated.Append("<RoleName>").Append(user.RoleName).Append("</RoleName>");
+                            concatenated.Append("<Name>").Append(EscapeXMLString(user.Account)).Append("</Name>");
+                            concatenated.Append("<RoleName>").Append(EscapeXMLString(user.RoleName)).Append("</RoleName>");
                             concatenated.Append("</User>");
                         }
                         concatenated.Append("</Users>");
