@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using Melretro.SQLsafe.Application.ManagementCommands;
 using Melretro.SQLsafe.Application.ManagementConsole;
 using Melretro.SQLsafe.Services.Contracts.DataContracts.v1;
 using Melretro.SQLsafe.Services.Contracts.DataContracts.v1.Backup;
+using Melretro.SQLsafe.Services.Contracts.DataContracts.v1.ObjectLevelRecovery;
 using Melretro.SQLsafe.Services.Contracts.DataContracts.v1.Policies.PolicyWizards;
 using Melretro.SQLsafe.Services.Contracts.RequestValidators;
 using Melretro.SQLsafe.Shared.Application.Policy;
@@ -143,6 +145,22 @@ namespace Melretro.Tests.SQLsafeContracts
             // Read off the wire, where field initializers don't run.
             var read = (ActionInfo)new DataContractJsonSerializer(typeof(ActionInfo)).ReadObject(new MemoryStream(Encoding.UTF8.GetBytes("{\"StorageOptions\":\"container=bk\"}")));
             Assert.Equal("bk", read.StorageOptionsDictionary["container"]);
+        }
+
+        [Fact]
+        public void ObjectLevelRecoveryModelWithItsObjectsGoesThroughBinarySerialization()
+        {
+            var model = new ObjectLevelRecoveryModel { DatabaseObjectsStepModel = new DatabaseObjectsModel
+            {
+                DatabaseName = "Sales", DatabaseObjects = new List<DatabaseObjectInformation> { new DatabaseObjectInformation { Id = 5, Name = "dbo.Orders" } }
+            } };
+            var stream = new MemoryStream();
+
+            new BinaryFormatter().Serialize(stream, model);
+            stream.Position = 0;
+
+            var copy = (ObjectLevelRecoveryModel)new BinaryFormatter().Deserialize(stream);
+            Assert.Equal("dbo.Orders", copy.DatabaseObjectsStepModel.DatabaseObjects.Single().Name);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 
 namespace Melretro.SQLsafe.Services.Contracts.DataContracts.v1.ObjectLevelRecovery
@@ -5,6 +6,7 @@ namespace Melretro.SQLsafe.Services.Contracts.DataContracts.v1.ObjectLevelRecove
     /// <summary>
     /// Object used to hold database objects
     /// </summary>
+    [Serializable]
     [DataContract]
     public class DatabaseObjectInformation
     {
