@@ -471,9 +471,6 @@ namespace Melretro.SQLsafe.Common.Helpers
             try
             {
                 source = source.Replace("'", "''").Replace(@"\", @"\\");
-                // The destination is escaped as well, even though it is passed as a method
-                // argument rather than placed in the query.
-                destination = destination.Replace("'", "''").Replace(@"\", @"\\");
 
                 var managementScope = this.GetManagementScopeCimV2(hostname);
 
@@ -1133,9 +1130,9 @@ namespace Melretro.SQLsafe.Common.Helpers
                     // As with EnumKey, the value is returned in the last array slot.
                     var methodParams = new object[] {(uint) hive, keyPath, valueName, null};
                     managementClass.InvokeMethod(readMethod, methodParams);
-                    // A missing value leaves null there, so value types (uint, ulong) throw
-                    // NullReferenceException on unboxing, and reference types return null.
-                    return (T)methodParams[methodParams.Length - 1];
+                    // A missing value leaves null there, which comes back as default(T): null for
+                    // reference types, 0 for value types (uint, ulong).
+                    return (T)(methodParams[methodParams.Length - 1] ?? default(T));
                 }
             }
             catch (System.Runtime.InteropServices.COMException ex)
