@@ -90,8 +90,8 @@ namespace Melretro.CoreServices
 
         /// <summary>
         /// Run executes on its own task, and OnStart waits until Run has opened the hosts and
-        /// signalled. The SCM therefore sees the service as started only once the endpoints are
-        /// listening.
+        /// signalled, or has ended on a failed start. The SCM therefore sees the service as started
+        /// only once the endpoints are listening or the start has failed.
         /// </summary>
         protected override void OnStart(string[] args)
         {
@@ -116,7 +116,15 @@ namespace Melretro.CoreServices
 				if(_mainTask == null)
 					return;
 				_serviceCancellationToken.Cancel();                
-                _mainTask.Wait();
+                try
+                {
+                    _mainTask.Wait();
+                }
+                catch (AggregateException ae)
+                {
+                    // Run rethrew a failure of Initialize, which it has logged already.
+                    LogX.Debug(ae);
+                }
 
                 if ((_workTask != null) && !_workTask.IsCompleted)
                 {
@@ -165,7 +173,7 @@ namespace Melretro.CoreServices
                         LogX.InfoFormat("Startup time: {0}", sw.ElapsedMilliseconds);
 
                         // Signalled only after the hosts are open, so OnStart cannot return before
-                        // the endpoints exist.
+                        // the endpoints exist, unless Run ends first.
                         SetServiceIsRunning();
                         Task.Factory.StartNew(() =>
                             {
@@ -551,7 +559,16 @@ namespace Melretro.CoreServices
                         cancellationToken.ThrowIfCancellationRequested();
 
                         LogX.Info("Updating groups cache");
-                        Helpers.WebHelper.LoadGroupUsersCache();
+                        try
+                        {
+                            Helpers.WebHelper.LoadGroupUsersCache();
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failed load is tried again after the same wait.
+                            LogX.WarnFormat("Failed to update groups cache. Exception: {0}", ex.Message);
+                            LogX.Debug(ex);
+                        }
 
                         // Refreshes every CacheExpiryInMinutes. With 15, a new load starts 15
                         // minutes after the previous one finished.
@@ -594,11 +611,12 @@ namespace Melretro.CoreServices
         }
 
         /// <summary>
-        /// Blocks until Run calls SetServiceIsRunning.
+        /// Blocks until Run calls SetServiceIsRunning, or until Run ends without it when the start
+        /// fails.
         /// </summary>
         private void WaitUntilServiceIsRunning()
         {
-            _serviceStartEvent.WaitOne();
+            WaitHandle.WaitAny(new[] { _serviceStartEvent, ((IAsyncResult)_mainTask).AsyncWaitHandle });
         }
 
         private void SetServiceIsRunning()

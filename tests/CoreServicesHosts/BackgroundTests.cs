@@ -114,7 +114,10 @@ namespace Melretro.Tests.CoreServicesHosts
         {
             // The start is not waited for: a registered product without an instance name (other tests leave such) gets
             // no folder from the report server, which ends Initialize and closes the hosts after the dashboard's
-            // folders are made.
+            // folders are made. Two are registered, as on a repository that no start has loaded yet the first takes
+            // the dashboard's id and becomes the dashboard.
+            StandInRepository.Register(StandInRepository.Unique("NoInstance"), "1.0");
+            StandInRepository.Register(StandInRepository.Unique("NoInstance"), "1.0");
             using (var service = new CoreServicesProcess(new Dictionary<string, string>
             {
                 { "SSRSEnabled", "True" }, { "SSRSWebserviceUrl", "http://127.0.0.1/ReportServer" },
@@ -125,6 +128,11 @@ namespace Melretro.Tests.CoreServicesHosts
                 var host = Regex.Escape(Environment.MachineName);
                 var folders = new Regex("Creating folder:Melretro\\s.*Creating folder:" + host + "\\s.*Creating folder:Dashboard\\s.*Creating folder:" + host + "\\s", RegexOptions.Singleline);
                 Assert.True(Until(30, () => folders.IsMatch(service.ReadLog())), "report folders not created within 30 s");
+
+                // Run has rethrown the failure of Initialize; the stop still ends cleanly.
+                Assert.True(Until(30, () => service.ReadLog().Contains("Caught an AggregateException")), "Initialize did not fail within 30 s");
+                Assert.True(service.Stop(30000), "still running 30 s after SIGTERM");
+                Assert.DoesNotContain("Failed to start service!", service.ReadLog());
             }
         }
 

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 // Mono's configuration system fails when two threads read it for the first time at once (a DataContract serializer
@@ -99,6 +103,32 @@ namespace Melretro.Tests.CoreServicesHosts
                 Assert.True(service.Stop(30000), "still running 30 s after SIGTERM");
                 Assert.Equal(0, service.Process.ExitCode);
                 Assert.Equal(0, service.Get("/Version", null));
+            }
+        }
+
+        [Fact]
+        public void StopsCleanlyOnSigtermAfterItsHostsFailedToOpen()
+        {
+            // Another listener holds the service's port.
+            var taken = new TcpListener(IPAddress.Any, 0);
+            taken.Start();
+            try
+            {
+                var port = ((IPEndPoint)taken.LocalEndpoint).Port.ToString();
+                using (var service = new CoreServicesProcess(new Dictionary<string, string> { { "ServicePort", port } }, false))
+                {
+                    for (var i = 0; i < 60 && !service.ReadLog().Contains("} OnStart: exiting"); i++)
+                        Thread.Sleep(1000);
+                    Assert.Contains("Error while starting REST services.", service.ReadLog());
+                    // mono-service takes SIGTERM to OnStop only once OnStart has returned and it waits for signals.
+                    Thread.Sleep(2000);
+                    Assert.True(service.Stop(30000), "still running 30 s after SIGTERM");
+                    Assert.Equal(0, service.Process.ExitCode);
+                }
+            }
+            finally
+            {
+                taken.Stop();
             }
         }
     }
