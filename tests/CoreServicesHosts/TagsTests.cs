@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Melretro.CoreServices.Helpers;
+using Melretro.CoreServices.Repository;
 using PluginCommon;
 using Xunit;
 
@@ -32,6 +35,7 @@ namespace Melretro.Tests.CoreServicesHosts
 
             _service.Call(_token, HttpMethod.Put, "/Tags", "[{\"ID\":" + id + ",\"NewName\":\"" + name + "x\"}]");
 
+            Assert.Contains("Renamed tag " + name + " to " + name + "x", AuditedChanges(id));
             Assert.Contains("\"ID\":" + id + ",\"Name\":\"" + name + "x\",\"Description\":\"d\",\"Product\":{\"Id\":1,", _service.Call(_token, HttpMethod.Get, "/Tag/" + id));
             Assert.Contains("\"ID\":" + id + ",", _service.Call(_token, HttpMethod.Get, "/GlobalTags"));
             Assert.Contains("\"ID\":" + id + ",", _service.Call(_token, HttpMethod.Get, "/Tags"));
@@ -134,6 +138,21 @@ namespace Melretro.Tests.CoreServicesHosts
             Assert.Contains("\"Name\":\"" + own + "\",\"Description\":null,\"Product\":{\"Id\":" + product + ",", added);
             Assert.Contains("\"Name\":\"" + global + "\",\"Description\":null,\"Product\":{\"Id\":1,", added);
             Assert.Contains("[{\"Id\":" + database + ",", _service.Call(_token, HttpMethod.Get, "/Tags/" + ownId + "/Databases"));
+        }
+
+        /// <summary>The Changes of the tag's audit entries, read from the repository's audit table.</summary>
+        private static List<string> AuditedChanges(int tagId)
+        {
+            var changes = new List<string>();
+            using (var connection = RepositoryManager.OpenConnection())
+            using (var command = new SqlCommand("SELECT Changes FROM Common.AuditLog WHERE TagID = @TagID", connection))
+            {
+                command.Parameters.AddWithValue("@TagID", tagId.ToString());
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        changes.Add(reader.GetString(0));
+            }
+            return changes;
         }
 
         /// <summary>An instance and one of its databases, both registered to the product.</summary>

@@ -406,16 +406,16 @@ namespace Melretro.CoreServices.Helpers
                 {
                     using (SqlConnection conn = RepositoryManager.OpenConnection())
                     {
+                        // The tag is read before the rename through GetTag on its own connection,
+                        // so tag.Name here is the old name. GetTag returns null when the id has
+                        // no row.
+                        Tag tag = GetTag(TagID);
                         SqlParameter tagID = SqlServerHelper.NewParameter("@TagID", SqlDbType.NVarChar, TagID);
                         SqlParameter newTag = SqlServerHelper.NewParameter("@NewTag", SqlDbType.NVarChar, newname.ToLower());
                         SqlServerHelper.ExecuteNonQueryStoredProc(conn, "Common.p_RenameTag", tagID, newTag);
                         LogX.DebugFormat("Renamed tag of ID:{0} to {1}", TagID, newname);
 
 
-                        // The tag is read back after the rename through GetTag on its own
-                        // connection, so tag.Name here is the stored, lower-cased new name, not
-                        // the old one. GetTag returns null when the id has no row.
-                        Tag tag = GetTag(TagID);
                         StringBuilder auditXML = new StringBuilder();
                         auditXML.Append("<AuditLogs>");
                         tag.Name = EscapeXMLString(tag.Name);
