@@ -88,7 +88,8 @@ namespace Melretro.CoreServices.Helpers
             int widgetorder = 0;
             DashboardWidgets pendingWidgets = view.Widgets;
 
-            while (pendingWidgets.Count > 0)
+            // A view without columns leaves its widgets undealt.
+            while (pendingWidgets.Count > 0 && view.Columns.Count > 0)
             {
                 widgetorder++;
                 foreach (Column col in view.Columns)
@@ -324,7 +325,7 @@ namespace Melretro.CoreServices.Helpers
                 {
                     SqlParameter viewID = SqlServerHelper.NewParameter("@ViewID", System.Data.SqlDbType.Int, DBNull.Value);
                     viewID.Direction = ParameterDirection.Output;
-                    SqlServerHelper.ExecuteStoredProcedureQueryR(connection, "Common.p_GetViewIdByName",
+                    SqlServerHelper.ExecuteNonQueryStoredProc(connection, "Common.p_GetViewIdByName",
                         SqlServerHelper.NewParameter("@ViewName", System.Data.SqlDbType.VarChar, view),
                         viewID);
                     // A null output value means no view has that name. It is returned as 0, which
@@ -526,9 +527,10 @@ namespace Melretro.CoreServices.Helpers
         }
 
         /// <summary>
-        /// Update tab order of products
+        /// Update tab order of products; on a failure the old orders are written back once, unless
+        /// restoreOnFailure is false, as it is for that write-back.
         /// </summary>
-        internal static void UpdateTabOrder(Dictionary<string, string> tabOrders)
+        internal static void UpdateTabOrder(Dictionary<string, string> tabOrders, bool restoreOnFailure = true)
         {
             // The current orders are read before anything is changed, so a failure partway through
             // the loop can be followed by writing this snapshot back. Each entry is updated on its
@@ -554,9 +556,10 @@ namespace Melretro.CoreServices.Helpers
                 catch (Exception ex)
                 {
                     LogX.ErrorFormat("Exception in updating tab order of products: {0}", ex);
-                    // The snapshot is passed back through this same method before the original
-                    // exception is rethrown.
-                    UpdateTabOrder(oldTabOrders);
+                    // The snapshot is passed back through this same method, which does not restore
+                    // again if that fails too, before the original exception is rethrown.
+                    if (restoreOnFailure)
+                        UpdateTabOrder(oldTabOrders, false);
                     throw ex;
                 }
             }
@@ -582,7 +585,7 @@ namespace Melretro.CoreServices.Helpers
                 catch (Exception ex)
                 {
                     LogX.ErrorFormat("Exception in resetting tab order of products: {0}", ex);
-                    UpdateTabOrder(oldTabOrders);
+                    UpdateTabOrder(oldTabOrders, false);
                     throw ex;
                 }
             }
