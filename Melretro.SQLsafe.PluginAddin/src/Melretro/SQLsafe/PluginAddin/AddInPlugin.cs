@@ -106,13 +106,23 @@ namespace Melretro.SQLsafe.PluginAddin
             WriteEvent(sb.ToString());
         }
 
+        /// <summary>
+        /// Registering the source needs administrative rights; where the event log can't be
+        /// written the message is dropped, so the caller (StartREST) goes on.
+        /// </summary>
         void WriteEvent(string message)
         {
-            if (!EventLog.SourceExists("SQLSafe"))
+            try
             {
-                EventLog.CreateEventSource("SQLSafe", "Application");
+                if (!EventLog.SourceExists("SQLSafe"))
+                {
+                    EventLog.CreateEventSource("SQLSafe", "Application");
+                }
+                EventLog.WriteEntry("SQLSafe", message);
             }
-            EventLog.WriteEntry("SQLSafe", message);
+            catch (Exception)
+            {
+            }
         }
         #endregion
     }

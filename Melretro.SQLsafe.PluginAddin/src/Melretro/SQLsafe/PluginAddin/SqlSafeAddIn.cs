@@ -108,7 +108,11 @@ namespace Melretro.SQLsafe.PluginAddin
             {
                 if (ProductsToSync.Count != 0)
                 {
-                    foreach (var prod in ProductsToSync)
+                    // A copy taken under the lock that the service's requests add under.
+                    SyncProduct[] products;
+                    lock (ProductsToSync)
+                        products = ProductsToSync.ToArray();
+                    foreach (var prod in products)
                     {
                         var tempProd = prod;
                         if (!_tasks.ContainsKey(prod.ProductId))

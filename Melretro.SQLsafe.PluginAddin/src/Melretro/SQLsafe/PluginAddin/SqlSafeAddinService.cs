@@ -102,7 +102,9 @@ namespace Melretro.SQLsafe.PluginAddin
 				uri = credentials.Location;
 				_redirectCache.TryAdd(prodId, uri);
 				var prod = new SyncProduct(Int32.Parse(prodId), uri, principal);
-				productsToSync.Add(prod);
+				// The set is shared with the add-in's timer, which reads it under the same lock.
+				lock (productsToSync)
+					productsToSync.Add(prod);
 			}
 			else
 			{
@@ -121,7 +123,9 @@ namespace Melretro.SQLsafe.PluginAddin
 		/// <param name="prodId"></param>
 		private void UpdatePrincipal(string prodId)
 		{
-			SyncProduct product = productsToSync.Single(a => a.ProductId == Int32.Parse(prodId));
+			SyncProduct product;
+			lock (productsToSync)
+				product = productsToSync.Single(a => a.ProductId == Int32.Parse(prodId));
 
 			//We want to make sure that our object has admin privileges for the thread that runs the widget registration
 			//When widgets are being drawn, the current request will generally NOT have an admin priciple.
