@@ -556,8 +556,9 @@ namespace Melretro.CoreServices.Helpers
                 catch (Exception ex)
                 {
                     LogX.ErrorFormat("Exception in updating tab order of products: {0}", ex);
-                    // The snapshot is passed back through this same method, which does not restore
-                    // again if that fails too, before the original exception is rethrown.
+                    // The snapshot is written back once through this same method, which does not
+                    // restore again; the original exception is rethrown unless that write-back
+                    // throws its own.
                     if (restoreOnFailure)
                         UpdateTabOrder(oldTabOrders, false);
                     throw ex;
